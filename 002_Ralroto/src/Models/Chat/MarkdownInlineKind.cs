@@ -1,0 +1,11 @@
+namespace ralroto.Models.Chat;
+
+public enum MarkdownInlineKind
+{
+    Text,
+    Bold,
+    Italic,
+    BoldItalic,
+    Code,
+    Link
+}

@@ -1,0 +1,8 @@
+namespace ralroto.Models.Drawings;
+
+internal enum DrawingBomType
+{
+    Indented,
+    TopLevel,
+    PartsOnly
+}

@@ -1,0 +1,9 @@
+namespace ralroto.Models.Drawings;
+
+internal enum DrawingCodeCorner
+{
+    BottomLeft,
+    BottomRight,
+    TopLeft,
+    TopRight
+}

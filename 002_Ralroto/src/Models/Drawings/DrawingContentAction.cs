@@ -1,0 +1,9 @@
+namespace ralroto.Models.Drawings;
+
+internal enum DrawingContentAction
+{
+    Structure,
+    Tables,
+    Annotations,
+    Fonts
+}

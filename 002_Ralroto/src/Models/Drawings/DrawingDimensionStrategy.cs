@@ -1,0 +1,9 @@
+namespace ralroto.Models.Drawings;
+
+internal enum DrawingDimensionStrategy
+{
+    ModelItems,
+    Baseline,
+    Chain,
+    Ordinate
+}

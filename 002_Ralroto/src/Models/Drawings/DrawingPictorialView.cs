@@ -1,0 +1,7 @@
+namespace ralroto.Models.Drawings;
+
+internal enum DrawingPictorialView
+{
+    Isometric,
+    Trimetric
+}

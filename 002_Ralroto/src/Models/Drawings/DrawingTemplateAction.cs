@@ -1,0 +1,14 @@
+namespace ralroto.Models.Drawings;
+
+internal enum DrawingTemplateAction
+{
+    Prepare,
+    Batch,
+    Close,
+    List,
+    AddLines,
+    AddNotes,
+    SetNotes,
+    Delete,
+    Save
+}

@@ -1,0 +1,11 @@
+namespace ralroto.Models.Drawings;
+
+internal enum DrawingViewOrientation
+{
+    Front,
+    Back,
+    Left,
+    Right,
+    Top,
+    Bottom
+}

@@ -1,0 +1,9 @@
+namespace ralroto.Models.SolidWorks.Modeling;
+
+internal enum PartGeometryInspectionAction
+{
+    Summary,
+    Check,
+    Edges,
+    Faces
+}

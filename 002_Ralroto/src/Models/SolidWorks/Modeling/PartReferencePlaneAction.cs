@@ -1,0 +1,8 @@
+namespace ralroto.Models.SolidWorks.Modeling;
+
+internal enum PartReferencePlaneAction
+{
+    List,
+    Create,
+    Delete
+}

@@ -1,0 +1,9 @@
+namespace ralroto.Models.SolidWorks;
+
+internal enum ParametricCurveAction
+{
+    List,
+    Create,
+    Edit,
+    Delete
+}

@@ -1,0 +1,8 @@
+namespace ralroto.Models.Tables;
+
+internal enum ExpressionValueKind
+{
+    Number,
+    Text,
+    Boolean
+}

@@ -1,0 +1,8 @@
+namespace ralroto.Services.Chat
+{
+    internal enum DesktopGoogleAuthStage
+    {
+        WaitingForBrowser,
+        Exchanging
+    }
+}

@@ -1,0 +1,8 @@
+namespace ralroto.Services;
+
+internal enum StandardProductsSummaryViewMode
+{
+    Full,
+    Partial,
+    Hidden
+}

@@ -1,0 +1,11 @@
+namespace ralroto.Services.SolidWorks3DModelsGenerator
+{
+    /// <summary>
+    /// Section shape of a rolled steel profile.
+    /// </summary>
+    internal enum RolledSteelProfileKind
+    {
+        Channel,
+        IBeam
+    }
+}

@@ -1,0 +1,8 @@
+namespace ralroto.Services;
+
+internal enum SolidWorksWindowState
+{
+    Normal,
+    Minimized,
+    Maximized
+}

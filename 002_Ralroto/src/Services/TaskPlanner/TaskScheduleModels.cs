@@ -1,0 +1,15 @@
+namespace ralroto.Services.TaskPlanner
+{
+    // Selects the editor layout.
+    internal enum TaskEditorMode { Create, Edit }
+
+    /// <summary>
+    /// None is value 0 and is the default when no schedule is set.
+    /// </summary>
+    internal enum TaskScheduleMode { None, Dates, Timed }
+    internal enum WorkDayError { None, NoIntervals, TooManyIntervals }
+    /// <summary>
+    /// OverlapsPrevious implies that intervals are checked in order against the one before them.
+    /// </summary>
+    internal enum WorkIntervalError { None, InvalidStart, InvalidEnd, InvalidTimes, StartNotBeforeEnd, OverlapsPrevious }
+}
