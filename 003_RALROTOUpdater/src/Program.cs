@@ -375,9 +375,16 @@ namespace RALROTO.Updater
                         return 0;
                     }
 
-                    // A false result means the parent was still running after the timeout. It
+                    // Mono returns from WaitForExit at once for a process it did not start, so
+                    // HasExited is polled until the timeout. A parent still running after it
                     // falls through to the timeout error below, and the setup is not run.
-                    if (parent.WaitForExit(ParentWaitTimeoutMilliseconds))
+                    Stopwatch waited = Stopwatch.StartNew();
+                    while (!parent.HasExited && waited.ElapsedMilliseconds < ParentWaitTimeoutMilliseconds)
+                    {
+                        System.Threading.Thread.Sleep(100);
+                    }
+
+                    if (parent.HasExited)
                     {
                         return 0;
                     }
