@@ -57,7 +57,9 @@ namespace RALROTO.Mcp
             Dictionary<string, object> message;
             try { message = AutomationJson.CreateSerializer().DeserializeObject(line)
                 as Dictionary<string, object>; }
-            catch (ArgumentException) { await SendErrorAsync(null, -32700,
+            // Mono's serializer throws InvalidOperationException for some malformed JSON.
+            catch (Exception error) when (error is ArgumentException ||
+                error is InvalidOperationException) { await SendErrorAsync(null, -32700,
                 "Invalid JSON.").ConfigureAwait(false); return; }
             if (message == null ||
                 JsonObjectReader.GetString(message, "jsonrpc") != "2.0" ||

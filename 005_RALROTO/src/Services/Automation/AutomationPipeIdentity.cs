@@ -8,6 +8,8 @@ namespace ralroto.Services.Automation
 {
     internal static class AutomationPipeIdentity
     {
+        private static readonly bool IsUnix = Environment.OSVersion.Platform == PlatformID.Unix;
+
         /// <summary>
         /// The prefix includes the user SID and the session ID, so only the current user's
         /// instances in this logon session are discovered.
@@ -17,7 +19,8 @@ namespace ralroto.Services.Automation
             using (var identity = WindowsIdentity.GetCurrent())
             using (var process = Process.GetCurrentProcess())
             {
-                return "RALROTO.Tools." + identity.User.Value + "." +
+                // Mono has no SIDs (User throws there), so on Unix the user name stands in.
+                return "RALROTO.Tools." + (IsUnix ? identity.Name : identity.User.Value) + "." +
                     process.SessionId + ".";
             }
         }
@@ -32,9 +35,11 @@ namespace ralroto.Services.Automation
         {
             var prefix = GetPrefix();
             // Lists the named-pipe namespace as files. Each matching name ends in the desktop
-            // process ID.
-            return Directory.GetFiles(@"\\.\pipe\")
-                .Select(Path.GetFileName)
+            // process ID. Mono on Unix keeps a pipe as the socket CoreFxPipe_<name> in the temp
+            // folder.
+            var unixPrefix = IsUnix ? "CoreFxPipe_" : "";
+            return Directory.GetFiles(IsUnix ? Path.GetTempPath() : @"\\.\pipe\", unixPrefix + "*")
+                .Select(path => Path.GetFileName(path).Substring(unixPrefix.Length))
                 .Where(name => name.StartsWith(prefix, StringComparison.Ordinal))
                 .Select(name =>
                 {
