@@ -129,7 +129,7 @@ namespace RALROTO.Mcp
                     await client.SendAsync(new
                     {
                         operation = "execute",
-                        tool = name,
+                        name = name,
                         arguments = arguments
                     }, token).ConfigureAwait(false));
             }

@@ -21,9 +21,10 @@ namespace RALROTO.Mcp
             string status = JsonObjectReader.GetString(response, "status");
             if (status == "pending")
             {
-                // The pending marker is written into the result so the caller can tell it from a
-                // completed result with the same shape.
-                Dictionary<string, object> result = JsonObjectReader.GetObject(response, "result");
+                // The desktop sends the pending handle (operation_id, state, ...) as "operation".
+                // The pending marker is written into it so the caller can tell it from a
+                // completed result.
+                Dictionary<string, object> result = JsonObjectReader.GetObject(response, "operation");
                 result["status"] = "pending";
                 return Success(result);
             }
