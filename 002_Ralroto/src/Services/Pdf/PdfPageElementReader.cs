@@ -230,12 +230,12 @@ namespace ralroto.Services.Pdf
                 IntPtr segment = PdfiumNative.FPDFPath_GetPathSegment(path, index);
                 Point point = GetPoint(segment);
                 int type = PdfiumNative.FPDFPathSegment_GetType(segment);
-                if (type == PdfiumNative.SegmentMove || line == null)
+                if (type == PdfiumNative.SegmentMoveTo || line == null)
                 {
                     line = new List<Point> { matrix.Transform(point) };
                     lines.Add(line);
                 }
-                else if (type == PdfiumNative.SegmentCurve && index + 2 < count)
+                else if (type == PdfiumNative.SegmentBezierTo && index + 2 < count)
                 {
                     IntPtr end = PdfiumNative.FPDFPath_GetPathSegment(path, index + 2);
                     point = AddCurve(

@@ -76,6 +76,12 @@ namespace ralroto.Services.Pdf
 
         private static void LoadNativeLibrary()
         {
+            // kernel32 is Windows only; under Mono pdfium.dll resolves through the dllmap in RALROTO's .config file.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                return;
+            }
+
             if (PdfiumNative.LoadLibrary(GetNativeLibraryPath()) != IntPtr.Zero)
             {
                 return;

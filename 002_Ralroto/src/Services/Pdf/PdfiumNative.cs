@@ -48,6 +48,10 @@ namespace ralroto.Services.Pdf
         public const int SegmentBezierTo = 1;
         public const int SegmentMoveTo = 2;
         /// <summary>
+        /// Fill mode returned by FPDFPath_GetDrawMode for a path that is not filled.
+        /// </summary>
+        public const int FillModeNone = 0;
+        /// <summary>
         /// Font type argument for FPDFText_LoadFont.
         /// </summary>
         public const int FontTrueType = 2;
