@@ -58,9 +58,9 @@ namespace ralroto.Services.Excel
             if (string.IsNullOrWhiteSpace(path) || !Path.IsPathRooted(path) || path.StartsWith(@"\\?\", StringComparison.Ordinal) || path.StartsWith(@"\\.\", StringComparison.Ordinal))
                 throw new ExcelClosedXmlException("An absolute workbook file path is required; device paths are unsupported.");
             string root = Path.GetPathRoot(path);
-            // A root shorter than three characters, such as "C:", means a drive-relative path; any
-            // colon after the root would name an alternate data stream.
-            if (root.Length < 3 || path.Substring(root.Length).Contains(':')) throw new ExcelClosedXmlException("Relative drive paths and alternate data streams are unsupported.");
+            // On Windows a root shorter than three characters, such as "C:", means a drive-relative
+            // path (a Unix root is "/"); any colon after the root would name an alternate data stream.
+            if (root.Length < 3 && Path.DirectorySeparatorChar == '\\' || path.Substring(root.Length).Contains(':')) throw new ExcelClosedXmlException("Relative drive paths and alternate data streams are unsupported.");
             string full = Path.GetFullPath(path), extension = Path.GetExtension(full).ToLowerInvariant();
             if (extension != ".xlsx" && extension != ".xlsm" && extension != ".xltx" && extension != ".xltm")
                 throw new ExcelClosedXmlException("ClosedXML supports .xlsx, .xlsm, .xltx and .xltm; use Excel COM for other formats.");

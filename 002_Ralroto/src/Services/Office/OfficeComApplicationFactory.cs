@@ -21,8 +21,12 @@ namespace ralroto.Services.Office {
 
         public bool IsInstalled() {
             // A null type means the ProgID is not registered, so the application counts as not
-            // installed.
-            return Type.GetTypeFromProgID(profile.ProgramId, false) != null;
+            // installed; so does a runtime without COM activation (Mono).
+            try {
+                return Type.GetTypeFromProgID(profile.ProgramId, false) != null;
+            } catch (NotImplementedException) {
+                return false;
+            }
         }
 
         public object Connect(string mode) {

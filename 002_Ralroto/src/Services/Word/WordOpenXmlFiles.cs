@@ -134,9 +134,9 @@ namespace ralroto.Services.Word
                 path.StartsWith(@"\\.\", StringComparison.Ordinal))
                 throw new OfficeComException("An absolute file path is required; device paths are unsupported.");
             string root = Path.GetPathRoot(path);
-            // A root shorter than 3 characters, such as "C:" or "\", is drive-relative; a later
-            // ':' would name an alternate data stream.
-            if (root.Length < 3 || path.Substring(root.Length).Contains(':'))
+            // On Windows a root shorter than 3 characters, such as "C:" or "\", is drive-relative (a
+            // Unix root is "/"); a later ':' would name an alternate data stream.
+            if (root.Length < 3 && Path.DirectorySeparatorChar == '\\' || path.Substring(root.Length).Contains(':'))
                 throw new OfficeComException("Relative drive paths and alternate data streams are unsupported.");
             return System.IO.Path.GetFullPath(path);
         }
