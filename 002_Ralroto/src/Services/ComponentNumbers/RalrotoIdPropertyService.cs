@@ -268,7 +268,7 @@ namespace ralroto.Services.ComponentNumbers
                     return "[TSFPID-009] SolidWorks is not running.";
                 if (string.IsNullOrWhiteSpace(path) || !File.Exists(path))
                     return "[TSFPID-010] The file does not exist: " + path;
-                if (SolidWorksHiddenDocumentOpener.GetDocumentType(path) == swDocumentTypes_e.swDocNONE)
+                if (SolidWorksHiddenDocumentOpener.GetDocumentType(path) == (int)swDocumentTypes_e.swDocNONE)
                     return "[TSFPID-011] The file is not a SolidWorks part, assembly or drawing: " + path;
                 return "";
             }

@@ -41,7 +41,7 @@ namespace ralroto.Services.FileExplorer
             }
 
             if (SolidWorksHiddenDocumentOpener.GetDocumentType(path) ==
-                swDocumentTypes_e.swDocNONE)
+                (int)swDocumentTypes_e.swDocNONE)
             {
                 return false;
             }

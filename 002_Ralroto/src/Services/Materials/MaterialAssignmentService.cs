@@ -5,6 +5,7 @@ using ralroto.Models.Materials;
 
 namespace ralroto.Services.Materials
 {
+    using SolidWorks = global::SolidWorks;
     /// <summary>Applies on-disk SolidWorks material assignments to the active part or a standalone part file.</summary>
     internal sealed class MaterialAssignmentService
     {

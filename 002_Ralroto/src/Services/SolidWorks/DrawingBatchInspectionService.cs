@@ -174,7 +174,7 @@ namespace ralroto.Services.SolidWorks
             {
                 int errors = 0;
                 if (application.ActivateDoc3(title, false,
-                    (int)SldWorks.swRebuildOnActivation_e.swDontRebuildActiveDoc, ref errors) == null)
+                    (int)global::SolidWorks.Interop.swconst.swRebuildOnActivation_e.swDontRebuildActiveDoc, ref errors) == null)
                 {
                     warnings.Add("[DRAWSCAN-007] Could not restore the active SolidWorks document: "
                         + errors);

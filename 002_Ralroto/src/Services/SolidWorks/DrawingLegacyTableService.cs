@@ -254,7 +254,7 @@ namespace ralroto.Services.SolidWorks
             // Only table annotations are examined; they are then matched by feature name against
             // the configured templates.
             if (annotation == null || ((SldWorks.IAnnotation)annotation).GetType()
-                != (int)SldWorks.swAnnotationType_e.swTableAnnotation)
+                != (int)global::SolidWorks.Interop.swconst.swAnnotationType_e.swTableAnnotation)
             {
                 return;
             }
@@ -285,7 +285,7 @@ namespace ralroto.Services.SolidWorks
             SldWorks.SelectionMgr selection = document.SelectionManager;
             SldWorks.TableAnnotation table = selection.GetSelectedObject6(1, -1)
                 as SldWorks.TableAnnotation;
-            return table != null && table.Type == (int)SldWorks.swTableAnnotationType_e.swTableAnnotation_General
+            return table != null && table.Type == (int)global::SolidWorks.Interop.swconst.swTableAnnotationType_e.swTableAnnotation_General
                 ? selection.GetSelectedObject6(1, -1) as SldWorks.GeneralTableAnnotation
                 : null;
         }
@@ -314,13 +314,13 @@ namespace ralroto.Services.SolidWorks
             // The table is inserted at the origin with a bottom-right anchor, taking its layout
             // from the template file.
             SldWorks.TableAnnotation table = drawing.InsertTableAnnotation2(
-                true, 0, 0, (int)SldWorks.swBOMConfigurationAnchorType_e.swBOMConfigurationAnchor_BottomRight,
+                true, 0, 0, (int)global::SolidWorks.Interop.swconst.swBOMConfigurationAnchorType_e.swBOMConfigurationAnchor_BottomRight,
                 template.TemplatePath, 0, 0);
             if (table == null)
             {
                 return false;
             }
-            table.BorderLineWeight = (int)SldWorks.swLineWeights_e.swLW_NORMAL;
+            table.BorderLineWeight = (int)global::SolidWorks.Interop.swconst.swLineWeights_e.swLW_NORMAL;
             table.GridLineWeight = 0;
             return ConfigureInsertedTable(
                 document, table, featureName, visibility);

@@ -189,7 +189,7 @@ namespace ralroto.Services.SolidWorks
                 int errors = 0;
                 var active = Application.ActivateDoc3(
                     Convert.ToString(document.GetTitle()) ?? "", false,
-                    (int)SldWorks.swRebuildOnActivation_e.swDontRebuildActiveDoc, ref errors)
+                    (int)global::SolidWorks.Interop.swconst.swRebuildOnActivation_e.swDontRebuildActiveDoc, ref errors)
                     as SldWorks.ModelDoc2;
                 if (active != null && IsSameDocument(active, path))
                 {
@@ -215,7 +215,7 @@ namespace ralroto.Services.SolidWorks
             errors = 0;
             int warnings = 0;
             return document != null
-                && document.Save3((int)SldWorks.swSaveAsOptions_e.swSaveAsOptions_Silent,
+                && document.Save3((int)global::SolidWorks.Interop.swconst.swSaveAsOptions_e.swSaveAsOptions_Silent,
                     ref errors, ref warnings)
                 && errors == 0;
         }

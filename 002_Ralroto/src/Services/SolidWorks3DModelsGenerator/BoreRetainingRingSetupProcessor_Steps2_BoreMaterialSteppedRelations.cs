@@ -1,5 +1,6 @@
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
+    using SolidWorks = global::SolidWorks;
     /// <summary>
     /// The two-level bore thin sector's BodyProfile: the segments of its
     /// closed contour, from the left gap edge round the lugs, the thin rim

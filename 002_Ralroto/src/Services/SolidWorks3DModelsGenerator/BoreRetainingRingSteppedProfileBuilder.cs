@@ -1,5 +1,6 @@
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
+    using SolidWorks = global::SolidWorks;
     /// <summary>
     /// Draws the two-level bore thin sector as a closed contour symmetric about the vertical axis;
     /// every left point is the mirror of a right point, made by negating its X.

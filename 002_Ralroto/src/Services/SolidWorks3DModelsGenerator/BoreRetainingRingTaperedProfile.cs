@@ -1,5 +1,6 @@
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
+    using SolidWorks = global::SolidWorks;
     /// <summary>
     /// The tapered bore thin sector's BodyProfile: the segments of its closed
     /// contour -- per lug a gap edge, an inner edge, a tip arc and a root

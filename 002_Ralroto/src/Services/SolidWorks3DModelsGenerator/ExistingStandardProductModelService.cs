@@ -6,6 +6,7 @@ using ralroto.Models.StandardProducts;
 
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
+    using SolidWorks = global::SolidWorks;
     internal sealed class ExistingStandardProductModelService
     {
         private const string PartExtension = ".SLDPRT";

@@ -5,6 +5,7 @@ using ralroto.Properties;
 
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
+    using SolidWorks = global::SolidWorks;
     /// <summary>
     /// Suggests a file name for a generated model, opens the SolidWorks Save As dialog in the last
     /// used folder, and remembers the folder the model ends up in.

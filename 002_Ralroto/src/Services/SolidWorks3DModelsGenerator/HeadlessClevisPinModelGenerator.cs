@@ -8,6 +8,7 @@ using SldWorks = SolidWorks.Interop.sldworks.SldWorks;
 
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
+    using SolidWorks = global::SolidWorks;
     /// <summary>
     /// Builds a headless clevis pin part: a revolved body with chamfered ends, then optional
     /// split-pin cross holes.

@@ -1,5 +1,6 @@
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
+    using SolidWorks = global::SolidWorks;
     /// <summary>
     /// Reads one part's solid faces once and picks the references used to mate round parts: the
     /// main axis, a seating edge, a seating cylinder and the largest end face. All lengths share

@@ -1,5 +1,6 @@
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
+    using SolidWorks = global::SolidWorks;
     /// <summary>
     /// Orders solid bodies the same way on every run, so callers that index bodies get the same
     /// body at each index.

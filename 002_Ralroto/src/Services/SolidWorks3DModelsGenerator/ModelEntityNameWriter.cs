@@ -1,5 +1,6 @@
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
+    using SolidWorks = global::SolidWorks;
     /// <summary>
     /// Gives faces and edges fixed names so that references to them still resolve in every
     /// configuration.

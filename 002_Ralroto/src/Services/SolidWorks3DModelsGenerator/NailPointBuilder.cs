@@ -1,5 +1,6 @@
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
+    using SolidWorks = global::SolidWorks;
     /// <summary>
     /// Cuts one flat facet near the tip and patterns it around the nail axis, so the point has
     /// FacetCount faces.

@@ -1,5 +1,6 @@
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
+    using SolidWorks = global::SolidWorks;
     /// <summary>
     /// Builds the shank body from a section sketch on its own plane, plus the optional flutes.
     /// </summary>

@@ -1,5 +1,6 @@
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
+    using SolidWorks = global::SolidWorks;
     /// <summary>
     /// Adds relations and driving dimensions to the nail sketches so they stay fully defined when
     /// parameters change.

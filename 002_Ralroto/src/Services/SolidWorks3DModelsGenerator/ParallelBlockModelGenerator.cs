@@ -2,6 +2,7 @@ using ralroto.Models.StandardProducts;
 
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
+    using SolidWorks = global::SolidWorks;
     // Sources:
     // DZhK.323112.001 GOST-23462-79_Parallel_key.pdf
     // Основания.pdf

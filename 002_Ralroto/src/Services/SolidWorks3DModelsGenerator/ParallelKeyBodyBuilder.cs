@@ -1,5 +1,6 @@
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
+    using SolidWorks = global::SolidWorks;
     // Source: DZhK.323112.001 GOST-23462-79_Parallel_key.pdf.
     internal static class ParallelKeyBodyBuilder
     {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
+    using SolidWorks = global::SolidWorks;
     internal static class ProductLengthUnits
     {
         private const double MillimetersPerMeter = 1000d;

@@ -2,6 +2,7 @@ using SolidWorks.Interop.swconst;
 
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
+    using SolidWorks = global::SolidWorks;
     internal static class RadialBearingSimplifiedBuilder
     {
         /// <summary>

@@ -2,6 +2,7 @@ using SolidWorks.Interop.swconst;
 
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
+    using SolidWorks = global::SolidWorks;
     /// <summary>
     /// Creates closed 2D bearing sections for the standard solid operations.
     /// </summary>

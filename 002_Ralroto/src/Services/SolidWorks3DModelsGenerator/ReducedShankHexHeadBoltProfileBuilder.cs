@@ -1,7 +1,7 @@
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
-    using SolidWorks.Interop.sldworks;
-    using SolidWorks.Interop.swconst;
+    using global::SolidWorks.Interop.sldworks;
+    using global::SolidWorks.Interop.swconst;
     using System.Linq;
     using Models.StandardProducts;
 

@@ -1,5 +1,6 @@
 using System;
 using SolidWorks.Interop.sldworks;
+using SolidWorks.Interop.swconst;
 
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {

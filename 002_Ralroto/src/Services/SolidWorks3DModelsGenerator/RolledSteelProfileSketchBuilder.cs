@@ -1,8 +1,8 @@
 namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
     using System;
-    using SolidWorks.Interop.sldworks;
-    using SolidWorks.Interop.swconst;
+    using global::SolidWorks.Interop.sldworks;
+    using global::SolidWorks.Interop.swconst;
     using System.Collections.Generic;
 
     internal static class RolledSteelProfileSketchBuilder

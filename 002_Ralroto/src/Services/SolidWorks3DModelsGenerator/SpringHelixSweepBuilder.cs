@@ -2,7 +2,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
 {
     using System;
     using System.Collections.Generic;
-    using SolidWorks.Interop.sldworks;
+    using global::SolidWorks.Interop.sldworks;
 
     /// <summary>
     /// Builds one helix and one swept wire section per spring segment, then ties their dimensions

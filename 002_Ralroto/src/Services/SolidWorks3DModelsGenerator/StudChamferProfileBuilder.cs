@@ -1,6 +1,6 @@
 namespace ralroto.Services.SolidWorks3DModelsGenerator;
 
-using SolidWorks.Interop.sldworks;
+using global::SolidWorks.Interop.sldworks;
 
 /// <summary>
 /// Creates the closed triangle profiles (cylinder side, end-face side and

@@ -1,7 +1,7 @@
 namespace ralroto.Services.SolidWorks3DModelsGenerator;
 
 using System;
-using SolidWorks.Interop.sldworks;
+using global::SolidWorks.Interop.sldworks;
 using ralroto.Models.StandardProducts;
 
 /// <summary>

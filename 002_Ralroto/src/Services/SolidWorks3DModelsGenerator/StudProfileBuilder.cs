@@ -1,6 +1,6 @@
 namespace ralroto.Services.SolidWorks3DModelsGenerator;
 
-using SolidWorks.Interop.sldworks;
+using global::SolidWorks.Interop.sldworks;
 using ralroto.Models.StandardProducts;
 
 /// <summary>

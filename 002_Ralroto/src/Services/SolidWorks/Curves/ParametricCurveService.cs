@@ -326,7 +326,7 @@ namespace ralroto.Services.SolidWorks.Curves
                 { (int)swLengthUnit_e.swFEET, "ft" },
                 { (int)swLengthUnit_e.swFEETINCHES, "ft-in" },
                 { (int)swLengthUnit_e.swANGSTROM, "angstrom" },
-                { (int)swLengthUnit_e.swNM, "nm" },
+                { (int)swLengthUnit_e.swNANOMETER, "nm" },
                 { (int)swLengthUnit_e.swMICRON, "micron" },
                 { (int)swLengthUnit_e.swMIL, "mil" },
                 { (int)swLengthUnit_e.swUIN, "microinch" }

@@ -1,0 +1,9 @@
+// Stand-in for SolidWorks' interop (SolidWorks is not on this machine): members written from the callers.
+namespace SolidWorks.Interop.swconst
+{
+    public enum swBendTableTagStyle_e
+    {
+        swBendTable_AlphaNumericTags,
+        swBendTable_NumericTags,
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for SolidWorks' interop (SolidWorks is not on this machine): members written from the callers.
+namespace SolidWorks.Interop.swconst
+{
+    public enum swDetailingChamferDimLeaderStyle_e
+    {
+        swDetailChamferDimLeaderHorizBeside,
+        swDetailChamferDimLeaderHorizAbove,
+        swDetailChamferDimLeaderAngBeside,
+        swDetailChamferDimLeaderAngAbove,
+        swDetailChamferDimLeaderAlongEdge,
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for SolidWorks' interop (SolidWorks is not on this machine): members written from the callers.
+namespace SolidWorks.Interop.swconst
+{
+    public enum swDimensionType_e
+    {
+        swLinearDimension,
+        swHorLinearDimension,
+        swVertLinearDimension,
+        swAngularDimension,
+        swRadialDimension,
+        swDiameterDimension,
+        swArcLengthDimension,
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for SolidWorks' interop (SolidWorks is not on this machine): members written from the callers.
+namespace SolidWorks.Interop.swconst
+{
+    public enum swMessageBoxIcon_e
+    {
+        swMbInformation,
+        swMbStop,
+        swMbQuestion,
+        swMbWarning,
+    }
+}

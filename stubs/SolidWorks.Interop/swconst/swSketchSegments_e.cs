@@ -1,0 +1,13 @@
+// Stand-in for SolidWorks' interop (SolidWorks is not on this machine): members written from the callers.
+namespace SolidWorks.Interop.swconst
+{
+    public enum swSketchSegments_e
+    {
+        swSketchSPLINE,
+        swSketchLINE,
+        swSketchARC,
+        swSketchELLIPSE,
+        swSketchPARABOLA,
+        swSketchTEXT,
+    }
+}

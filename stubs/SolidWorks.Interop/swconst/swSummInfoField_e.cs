@@ -1,0 +1,15 @@
+// Stand-in for SolidWorks' interop (SolidWorks is not on this machine): members written from the callers.
+namespace SolidWorks.Interop.swconst
+{
+    public enum swSummInfoField_e
+    {
+        swSumInfoTitle,
+        swSumInfoSubject,
+        swSumInfoAuthor,
+        swSumInfoKeywords,
+        swSumInfoComment,
+        swSumInfoSavedBy,
+        swSumInfoCreateDate,
+        swSumInfoSaveDate,
+    }
+}
