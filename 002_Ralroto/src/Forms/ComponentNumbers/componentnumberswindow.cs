@@ -22,6 +22,7 @@ using WpfBrushes = System.Windows.Media.Brushes;
 
 namespace ralroto.Forms.ComponentNumbers
 {
+    using Settings = ralroto.Properties.Settings;
     public partial class ComponentNumbersWindow : Window, ILocalizableWindow
     {
         private const string UnauthenticatedErrorCode = "UNAUTHENTICATED";

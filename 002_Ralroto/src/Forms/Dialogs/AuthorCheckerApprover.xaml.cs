@@ -11,6 +11,7 @@ using ralroto.Services.Windows;
 
 namespace ralroto.Forms.Dialogs
 {
+    using Settings = ralroto.Properties.Settings;
     public partial class AuthorCheckerApprover : DesktopWindow
     {
         /// <summary>

@@ -16,6 +16,7 @@ using ralroto.Services.Windows;
 
 namespace ralroto.Forms.Dialogs
 {
+    using Settings = ralroto.Properties.Settings;
     /// <summary>
     /// Lists open SOLIDWORKS documents that must be saved and closed before file names can change.
     /// </summary>

@@ -7,6 +7,7 @@ using ralroto.Services.Windows;
 
 namespace ralroto.Forms.Dialogs
 {
+    using Settings = ralroto.Properties.Settings;
     public partial class SelectSolidWorksVersion : DesktopWindow
     {
         /// <summary>

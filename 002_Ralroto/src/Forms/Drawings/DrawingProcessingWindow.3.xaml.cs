@@ -29,6 +29,7 @@ using ralroto.Resources;
 
 namespace ralroto.Forms.Drawings
 {
+    using Settings = ralroto.Properties.Settings;
     public partial class DrawingProcessingWindow
     {
         private static List<DrawingProcessingTableItem> GetCommandRows(IEnumerable<DrawingProcessingTableItem> rows)

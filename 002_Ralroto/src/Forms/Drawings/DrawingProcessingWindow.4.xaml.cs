@@ -19,6 +19,7 @@ using Point = System.Windows.Point;
 
 namespace ralroto.Forms.Drawings
 {
+    using Settings = ralroto.Properties.Settings;
     /// <summary>
     /// Окно экспорта чертежей со стадией чтения, таблицей свойств и формированием чертежей.
     /// </summary>

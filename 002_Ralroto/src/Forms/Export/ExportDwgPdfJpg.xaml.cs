@@ -21,6 +21,7 @@ using SolidWorks.Interop.sldworks;
 
 namespace ralroto.Forms.Export
 {
+    using Settings = ralroto.Properties.Settings;
     public partial class ExportDwgPdfJpg : Window, ILocalizableWindow
     {
         private static readonly ResourceTextProvider TextProvider = new ResourceTextProvider("ralroto.Forms.Export.ExportDwgPdfJpg");

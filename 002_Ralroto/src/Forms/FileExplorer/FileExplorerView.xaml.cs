@@ -21,6 +21,7 @@ using ralroto.Properties;
 
 namespace ralroto.Forms.FileExplorer
 {
+    using Settings = ralroto.Properties.Settings;
     public partial class FileExplorerView : UserControl, IDisposable, ILocalizableWindow
     {
         private readonly FileDependencyScanService _scanner;

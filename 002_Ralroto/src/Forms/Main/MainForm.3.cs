@@ -28,6 +28,7 @@ using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace ralroto.Forms.Main
 {
+    using Settings = ralroto.Properties.Settings;
     public partial class MainForm : DesktopWindow
     {
         private void RenameModelFiles(List<string[]> fileNamePairs, bool copy_file, List<string> files_error)

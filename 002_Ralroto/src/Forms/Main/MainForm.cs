@@ -23,6 +23,7 @@ using ralroto.Services.Windows;
 
 namespace ralroto.Forms.Main
 {
+    using Settings = ralroto.Properties.Settings;
     public partial class MainForm : DesktopWindow
     {
         private bool _isColumnWidthLoaded;

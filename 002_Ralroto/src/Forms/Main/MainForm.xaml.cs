@@ -31,6 +31,7 @@ using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace ralroto.Forms.Main
 {
+    using Settings = ralroto.Properties.Settings;
     public partial class MainForm : DesktopWindow
     {
         #region Methods

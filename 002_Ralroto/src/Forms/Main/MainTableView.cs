@@ -33,6 +33,7 @@ using ralroto.Services.Windows;
 
 namespace ralroto.Forms.Main
 {
+    using Settings = ralroto.Properties.Settings;
     /// <summary>
     /// Отображает состояние MainTable в WPF DataGrid без бизнес-логики.
     /// </summary>

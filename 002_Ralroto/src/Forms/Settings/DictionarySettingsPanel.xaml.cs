@@ -12,6 +12,7 @@ using ralroto.Services.Windows;
 
 namespace ralroto.Forms.Settings
 {
+    using Settings = ralroto.Properties.Settings;
     public partial class DictionarySettingsPanel : UserControl
     {
         private const string TextKeyPrefix = "MainSettings.";
