@@ -11,7 +11,7 @@ namespace ralroto.Services.Chat
     /// </summary>
     internal static class JsonObjectReader
     {
-        public static string GetString(Dictionary<string, object> data, string key)
+        public static string GetString(this Dictionary<string, object> data, string key)
         {
             object value;
             if (data == null ||
@@ -26,7 +26,7 @@ namespace ralroto.Services.Chat
         /// Returns 0 for missing, null or unparsable values, so 0 doubles as "absent"; use
         /// GetNullableInt when 0 is meaningful.
         /// </summary>
-        public static int GetInt(Dictionary<string, object> data, string key)
+        public static int GetInt(this Dictionary<string, object> data, string key)
         {
             object value;
             int result;
@@ -38,7 +38,7 @@ namespace ralroto.Services.Chat
             return result;
         }
 
-        public static int? GetNullableInt(Dictionary<string, object> data, string key)
+        public static int? GetNullableInt(this Dictionary<string, object> data, string key)
         {
             object value;
             int result;
@@ -71,7 +71,7 @@ namespace ralroto.Services.Chat
         }
 
         public static bool GetBool(
-            Dictionary<string, object> data,
+            this Dictionary<string, object> data,
             string key)
         {
             object value;
@@ -106,7 +106,7 @@ namespace ralroto.Services.Chat
         /// present.
         /// </summary>
         public static bool HasValue(
-            Dictionary<string, object> data,
+            this Dictionary<string, object> data,
             string key)
         {
             object value;
@@ -139,7 +139,7 @@ namespace ralroto.Services.Chat
         }
 
         public static Dictionary<string, object> GetObject(
-            Dictionary<string, object> data,
+            this Dictionary<string, object> data,
             string key)
         {
             object value;
@@ -157,7 +157,7 @@ namespace ralroto.Services.Chat
         }
 
         public static List<Dictionary<string, object>> GetObjectList(
-            Dictionary<string, object> data,
+            this Dictionary<string, object> data,
             string key)
         {
             object value;
