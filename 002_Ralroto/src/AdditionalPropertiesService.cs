@@ -289,7 +289,7 @@ namespace ralroto
                 value);
         }
 
-        private static string GetPropertyValue(
+        internal static string GetPropertyValue(
             ModelDoc2 model,
             string configurationName,
             string propertyName)
@@ -302,7 +302,7 @@ namespace ralroto
             return value ?? "";
         }
 
-        private static string GetResolvedPropertyValue(
+        internal static string GetResolvedPropertyValue(
             ModelDoc2 model,
             string configurationName,
             string propertyName)
