@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using ralroto.Models.Tables;
-using SolidWorks.Interop.sldworks;
 
 namespace ralroto.Models
 {
@@ -13,7 +12,7 @@ namespace ralroto.Models
     /// its custom properties (Parameters), the marks put on its cells and the copy taken at load
     /// (OriginalSnapshot) that tells which values changed.
     /// </summary>
-    public sealed class SWModelsData
+    public sealed partial class SWModelsData
     {
         private Dictionary<int, CellMark> marks = new Dictionary<int, CellMark>();
 
@@ -168,22 +167,6 @@ namespace ralroto.Models
                 string name = Services.Windows.AdditionalPropertySettingsService.GetOriginalPropertyName(field.Key);
                 if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(field.Value)) SetParameterValue(name, field.Value);
             }
-        }
-
-        /// <summary>
-        /// Reads the custom properties of the model's configuration again, so typed and evaluated
-        /// values match the file.
-        /// </summary>
-        public void UpdatePropertiesFromModel(ModelDoc2 document)
-        {
-            if (document == null) return;
-            foreach (SolidWorksFileParameter parameter in Parameters.Where(item => !item.IsDefault))
-            {
-                parameter.Value = AdditionalPropertiesService.GetPropertyValue(document, name_config, parameter.Name);
-                parameter.ResolvedValue = AdditionalPropertiesService.GetResolvedPropertyValue(document, name_config, parameter.Name);
-                parameter.IsResolvedValueCurrent = true;
-            }
-            OriginalSnapshot = Clone();
         }
 
         public CellMark GetMark(int columnIndex)

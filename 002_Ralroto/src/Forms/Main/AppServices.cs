@@ -5,15 +5,11 @@ using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Windows;
-using System.Windows.Threading;
-using ralroto.Forms.Dialogs;
 using ralroto.Models;
 using ralroto.Models.Tables;
 using ralroto.Resources;
 using ralroto.Services;
 using ralroto.Services.Tables;
-using IWin32Window = System.Windows.Forms.IWin32Window;
 
 namespace ralroto.Forms.Main
 {
@@ -24,11 +20,8 @@ namespace ralroto.Forms.Main
     /// </summary>
     internal static partial class AppServices
     {
-        internal static MainForm main_form;
         internal static TableState my_dataGridView_main;
         internal static ModelsStore models_store = new ModelsStore();
-        internal static ServiceForm ServiceForm;
-        internal static OperationProgress progress_bar_main;
         internal static string my_main_assembly_path = "";
         /// <summary>File names as first loaded, before renames; null when nothing was loaded.</summary>
         internal static string[] files_first_load;
@@ -41,7 +34,6 @@ namespace ralroto.Forms.Main
         internal static readonly service_class service = new service_class();
         internal static bool IsSameValueCheckEnabled { get; set; }
 
-        private static LoadForm progressDialog;
         private static bool sameValueUpdatePending;
 
         /// <summary>Property links a fill command writes ("SW-Mass@Part1.SLDPRT" and the like).</summary>
@@ -456,13 +448,6 @@ namespace ralroto.Forms.Main
             my_dataGridView_main.Invalidate();
         }
 
-        internal static void activate_main_window()
-        {
-            if (main_form == null) return;
-            if (main_form.WindowState == WindowState.Minimized) main_form.WindowState = WindowState.Normal;
-            main_form.Activate();
-        }
-
         /// <summary>Files of the folder matching the pattern, sorted by file name.</summary>
         internal static string[] get_folder_files(string folder, string pattern, SearchOption option)
         {
@@ -477,101 +462,5 @@ namespace ralroto.Forms.Main
             return new ArrayList(FilePathSortService.SortByFileName((files ?? new ArrayList()).Cast<string>()));
         }
 
-        internal static void RestartApplication()
-        {
-            System.Diagnostics.Process.Start(System.Reflection.Assembly.GetEntryAssembly().Location);
-            Application.Current?.Shutdown();
-        }
-
-        // Progress of long jobs: the dialog shows load_process and sets cancel.
-
-        internal static void progress_bar_start(int maximum, OperationProgress bar = null, IWin32Window owner = null)
-        {
-            load_process.cancel = false;
-            load_process.maximum = Math.Max(1, maximum);
-            load_process.value = 0;
-            load_process.load_form_is_run = true;
-            bar?.Start(load_process.maximum);
-            if (Application.Current == null || main_form == null) return;
-            if (progressDialog == null || progressDialog.IsClosed)
-            {
-                progressDialog = new LoadForm();
-                WpfWindowService.Show(progressDialog, owner as Window ?? (Window)main_form);
-            }
-            progressDialog.Configure(load_process.maximum);
-        }
-
-        /// <summary>Moves one step on (or to value); false once the user cancelled.</summary>
-        internal static bool progress_bar_next_value(OperationProgress bar = null, int value = -1)
-        {
-            load_process.value = value > 0 ? value : load_process.value + 1;
-            bar?.SetValue(load_process.value);
-            DoEvents();
-            return !load_process.cancel;
-        }
-
-        internal static void progress_bar_close(OperationProgress bar = null)
-        {
-            load_process.load_form_is_run = false;
-            bar?.Stop();
-            CloseLegacyProgressDialog();
-        }
-
-        internal static void SetProgressCounter(int value, int maximum)
-        {
-            load_process.value = value;
-            load_process.maximum = Math.Max(1, maximum);
-            if (service.tool_strip_status_label_counter != null)
-                service.tool_strip_status_label_counter.Text = value + " / " + maximum;
-        }
-
-        internal static void SetProgressValue(int maximum, int value)
-        {
-            load_process.maximum = Math.Max(1, maximum);
-            load_process.value = value;
-            progressDialog?.UpdateProgress(value, maximum);
-        }
-
-        internal static void SetProgressMessage(string message)
-        {
-            progressDialog?.UpdateMessage(message);
-        }
-
-        internal static void UpdateProgressMessage(string message)
-        {
-            SetProgressMessage(message);
-            DoEvents();
-        }
-
-        internal static void AddProgressError(string message)
-        {
-            progressDialog?.AddError(message);
-        }
-
-        internal static bool IsLegacyProgressDialogActive()
-        {
-            return progressDialog != null && !progressDialog.IsClosed;
-        }
-
-        internal static bool IsLegacyProgressComplete()
-        {
-            return !load_process.load_form_is_run;
-        }
-
-        internal static void CloseLegacyProgressDialog()
-        {
-            LoadForm dialog = progressDialog;
-            progressDialog = null;
-            dialog?.CloseProgress();
-        }
-
-        /// <summary>Lets the window draw and take the cancel click during a job on the UI thread.</summary>
-        private static void DoEvents()
-        {
-            if (Application.Current == null || !Application.Current.Dispatcher.CheckAccess()) return;
-            DispatcherFrame frame = new DispatcherFrame();
-            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => frame.Continue = false));
-            Dispatcher.PushFrame(frame);
-        }
     }
 }
