@@ -138,7 +138,14 @@ public enum MainTableFillKind
     MaterialLink,
     MassLink,
     VolumeLink,
-    SurfaceAreaLink
+    SurfaceAreaLink,
+    // The names the desktop's table adapter uses for the same fills.
+    Position = Positions,
+    ResponsiblePerson = ResponsiblePersons,
+    Material = MaterialLink,
+    Mass = MassLink,
+    Volume = VolumeLink,
+    SurfaceArea = SurfaceAreaLink
 }
 
 public enum RowSelectionMode

@@ -498,7 +498,7 @@ namespace ralroto.Forms.Main
             {
                 return AddInCommandMenuBuilder.CreateGroups(
                     ralroto.Services.AddIns.AddInHostService.Current.Commands,
-                    CommandPlacement.Main,
+                    CommandPlacement.MainWindow,
                     this);
             }
             catch (Exception exception)
