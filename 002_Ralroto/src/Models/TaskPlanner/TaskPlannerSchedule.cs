@@ -217,4 +217,52 @@ namespace ralroto.Models.TaskPlanner
             return result;
         }
     }
+
+    /// <summary>
+    /// Clock conversions of the planner: the server keeps instants, the views show local days and
+    /// times.
+    /// </summary>
+    internal static class TaskPlannerSchedule
+    {
+        public static DateTime ToLocal(DateTimeOffset value, TimeZoneInfo zone = null)
+            => TimeZoneInfo.ConvertTime(value, zone ?? TimeZoneInfo.Local).DateTime;
+
+        /// <summary>
+        /// The instant of a local day and time of day in the zone.
+        /// </summary>
+        public static DateTimeOffset ToUtc(DateTime date, TimeSpan time, TimeZoneInfo zone = null)
+        {
+            var local = DateTime.SpecifyKind(date.Date.Add(time), DateTimeKind.Unspecified);
+            return new DateTimeOffset(local, (zone ?? TimeZoneInfo.Local).GetUtcOffset(local)).ToUniversalTime();
+        }
+
+        /// <summary>
+        /// From the month's first local midnight up to the next month's, end excluded.
+        /// </summary>
+        public static (DateTimeOffset, DateTimeOffset) GetMonthRange(DateTime month)
+        {
+            var first = new DateTime(month.Year, month.Month, 1);
+            return (ToUtc(first, TimeSpan.Zero), ToUtc(first.AddMonths(1), TimeSpan.Zero));
+        }
+
+        public static DateTime GetWeekStart(DateTime date, CultureInfo culture)
+        {
+            var firstDay = (culture ?? CultureInfo.CurrentCulture).DateTimeFormat.FirstDayOfWeek;
+            var offset = ((int)date.DayOfWeek - (int)firstDay + 7) % 7;
+            return date.Date.AddDays(-offset);
+        }
+
+        /// <summary>
+        /// An open task whose last scheduled day lies before today.
+        /// </summary>
+        public static bool IsOverdue(TaskPlannerTask task, DateTime today)
+        {
+            if (task == null || task.IsDone)
+                return false;
+            DateTime? lastDay = task.StartsAt.HasValue
+                ? ToLocal(task.StartsAt.Value.AddMinutes(Math.Max(0, task.DurationMinutes ?? 0))).Date
+                : (task.EndDate ?? task.StartDate)?.Date;
+            return lastDay.HasValue && lastDay.Value < today.Date;
+        }
+    }
 }

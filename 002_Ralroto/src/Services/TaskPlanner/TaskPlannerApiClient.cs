@@ -48,7 +48,7 @@ namespace ralroto.Services.TaskPlanner
             this.apiClient = apiClient ?? throw new ArgumentNullException(nameof(apiClient));
         }
 
-        public Task<ChatOperationResult<TaskPlannerStatus>> GetStatusAsync(CancellationToken ct)
+        public Task<ChatOperationResult<TaskPlannerStatus>> GetStatusAsync(CancellationToken ct = default)
         {
             return GetAsync(
                 "task-planner/status",
@@ -59,7 +59,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<TaskPlannerModuleState>> EnableModuleAsync(
             int businessAccountId,
             string timeZoneWindowsId,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             // Blank or whitespace time zone ids are sent as JSON null rather than an empty string.
             // "time_zone" is always sent as null, so the server gets only the Windows id.
@@ -77,7 +77,7 @@ namespace ralroto.Services.TaskPlanner
 
         public Task<ChatOperationResult<TaskPlannerModuleState>> DisableModuleAsync(
             int businessAccountId,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             // Disabling is a DELETE on the same "module" path that enabling POSTs to; both
             // responses are read through ParseModuleState.
@@ -89,7 +89,7 @@ namespace ralroto.Services.TaskPlanner
 
         public Task<ChatOperationResult<TaskPlannerSettings>> GetSettingsAsync(
             int businessAccountId,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             return GetAsync(
                 GetBusinessPath(businessAccountId, "settings"),
@@ -100,7 +100,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<TaskPlannerSettings>> UpdateSettingsAsync(
             int businessAccountId,
             TaskPlannerSettingsInput changes,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             // Fails fast with an exception rather than a failed result, because a null input is a
             // caller bug, not a server or session condition.
@@ -137,7 +137,7 @@ namespace ralroto.Services.TaskPlanner
             int businessAccountId,
             DateTime from,
             DateTime to,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             // Dates go through TaskPlannerJson.FormatDate so the query and the delete path below
             // use the same date text.
@@ -153,7 +153,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<TaskPlannerScheduleException>> SaveScheduleExceptionAsync(
             int businessAccountId,
             TaskPlannerScheduleException exception,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             if (exception == null)
             {
@@ -171,7 +171,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<bool>> DeleteScheduleExceptionAsync(
             int businessAccountId,
             DateTime date,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             // The date itself identifies the exception in the path, so there is at most one
             // exception per date for this path scheme.
@@ -185,7 +185,7 @@ namespace ralroto.Services.TaskPlanner
             int businessAccountId,
             DateTime fromBusinessDate,
             DateTime toBusinessDate,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             string path = AppendQuery(
                 GetBusinessPath(businessAccountId, "work-calendar"),
@@ -199,7 +199,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<List<TaskPlannerMember>>> GetMembersAsync(
             int businessAccountId,
             DateTime localToday,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             // Members are requested for the caller's local date, passed in by the caller rather
             // than taken from the clock here.
@@ -217,7 +217,7 @@ namespace ralroto.Services.TaskPlanner
 
         public Task<ChatOperationResult<List<TaskPlannerColumn>>> GetColumnsAsync(
             int businessAccountId,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             return GetAsync(
                 GetBusinessPath(businessAccountId, "columns"),
@@ -228,7 +228,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<TaskPlannerColumn>> CreateColumnAsync(
             int businessAccountId,
             TaskPlannerColumnInput input,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             if (input == null)
             {
@@ -246,7 +246,7 @@ namespace ralroto.Services.TaskPlanner
             int businessAccountId,
             int columnId,
             TaskPlannerColumnInput changes,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             if (changes == null)
             {
@@ -265,7 +265,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<List<TaskPlannerColumn>>> ReorderColumnsAsync(
             int businessAccountId,
             IReadOnlyList<int> columnIds,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             // A null id list is sent as an empty array rather than left out, so "column_ids" is
             // always present in the body.
@@ -284,7 +284,7 @@ namespace ralroto.Services.TaskPlanner
             int businessAccountId,
             int columnId,
             int? moveToColumnId,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             string path = GetBusinessPath(
                 businessAccountId,
@@ -311,7 +311,7 @@ namespace ralroto.Services.TaskPlanner
             int businessAccountId,
             string template,
             IReadOnlyList<string> names,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             // The template name is passed as given and may be null; a null names list becomes an
             // empty array.
@@ -345,7 +345,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<TaskPlannerTaskList>> GetTasksAsync(
             int businessAccountId,
             TaskPlannerTaskQuery query,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             // A null query becomes a default TaskPlannerTaskQuery, so the list call works with no
             // filters.
@@ -361,7 +361,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<TaskPlannerTaskDetails>> GetTaskAsync(
             int businessAccountId,
             int taskId,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             return GetAsync(
                 GetTaskPath(businessAccountId, taskId),
@@ -372,7 +372,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<TaskPlannerTask>> CreateTaskAsync(
             int businessAccountId,
             TaskPlannerTaskInput input,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             if (input == null)
             {
@@ -390,7 +390,7 @@ namespace ralroto.Services.TaskPlanner
             int businessAccountId,
             int taskId,
             TaskPlannerTaskInput changes,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             if (changes == null)
             {
@@ -410,7 +410,7 @@ namespace ralroto.Services.TaskPlanner
             int columnId,
             int? afterTaskId,
             bool withSubtasks,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             return PostAsync(
                 GetTaskPath(businessAccountId, taskId) + "/move",
@@ -449,7 +449,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<List<int>>> DeleteTaskAsync(
             int businessAccountId,
             int taskId,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             // The response lists every deleted task id, which can be more than the one requested.
             return DeleteAsync(
@@ -662,7 +662,7 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<List<TaskPlannerWorkLog>>> GetWorkLogsAsync(
-            int businessAccountId, TaskPlannerWorkLogQuery query, CancellationToken ct)
+            int businessAccountId, TaskPlannerWorkLogQuery query, CancellationToken ct = default)
         {
             // Unlike the task and history queries, a null work log query is rejected rather than
             // defaulted.
@@ -680,7 +680,7 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<TaskPlannerTimerResult>> StartTimerAsync(
-            int businessAccountId, int taskId, string note, CancellationToken ct)
+            int businessAccountId, int taskId, string note = null, CancellationToken ct = default)
         {
             // Notes are trimmed, and a blank note becomes null, for both starting and stopping the
             // timer.
@@ -697,7 +697,7 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<TaskPlannerWorkLog>> StopTimerAsync(
-            string note, CancellationToken ct)
+            string note = null, CancellationToken ct = default)
         {
             var payload = new Dictionary<string, object>
             {
@@ -713,13 +713,13 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<TaskPlannerWorkLog>> GetCurrentWorkLogAsync(
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             return GetAsync("task-planner/work-logs/current", ct, ParseWorkLog);
         }
 
         public Task<ChatOperationResult<TaskPlannerManualLogResult>> CreateManualWorkLogAsync(
-            int businessAccountId, TaskPlannerWorkLogInput input, CancellationToken ct)
+            int businessAccountId, TaskPlannerWorkLogInput input, CancellationToken ct = default)
         {
             if (input == null) { throw new ArgumentNullException(nameof(input)); }
             return PostAsync(
@@ -729,7 +729,7 @@ namespace ralroto.Services.TaskPlanner
 
         public Task<ChatOperationResult<TaskPlannerWorkLog>> UpdateWorkLogAsync(
             int businessAccountId, int workLogId,
-            TaskPlannerWorkLogInput changes, CancellationToken ct)
+            TaskPlannerWorkLogInput changes, CancellationToken ct = default)
         {
             if (changes == null) { throw new ArgumentNullException(nameof(changes)); }
             return PatchAsync(
@@ -738,7 +738,7 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<bool>> DeleteWorkLogAsync(
-            int businessAccountId, int workLogId, CancellationToken ct)
+            int businessAccountId, int workLogId, CancellationToken ct = default)
         {
             return DeleteAsync(
                 GetBusinessPath(businessAccountId, "work-logs/" + ToText(workLogId)),
@@ -746,7 +746,7 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<TaskPlannerActivityList>> GetActivitiesAsync(
-            int businessAccountId, CancellationToken ct)
+            int businessAccountId, CancellationToken ct = default)
         {
             return GetAsync(
                 GetBusinessPath(businessAccountId, "activities"),
@@ -761,8 +761,8 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<List<TaskPlannerVacation>>> GetVacationsAsync(
-            int businessAccountId, DateTime from, DateTime to, int? userId,
-            CancellationToken ct)
+            int businessAccountId, DateTime from, DateTime to, int? userId = null,
+            CancellationToken ct = default)
         {
             // The date range is always sent; "user_id" is only added when a user is given.
             var parameters = new List<KeyValuePair<string, string>>(
@@ -775,7 +775,7 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<TaskPlannerVacation>> CreateVacationAsync(
-            int businessAccountId, TaskPlannerVacationInput input, CancellationToken ct)
+            int businessAccountId, TaskPlannerVacationInput input, CancellationToken ct = default)
         {
             if (input == null) { throw new ArgumentNullException(nameof(input)); }
             return PostAsync(GetBusinessPath(businessAccountId, "vacations"),
@@ -784,7 +784,7 @@ namespace ralroto.Services.TaskPlanner
 
         public Task<ChatOperationResult<TaskPlannerVacation>> UpdateVacationAsync(
             int businessAccountId, int id,
-            TaskPlannerVacationInput changes, CancellationToken ct)
+            TaskPlannerVacationInput changes, CancellationToken ct = default)
         {
             if (changes == null) { throw new ArgumentNullException(nameof(changes)); }
             return PatchAsync(
@@ -793,7 +793,7 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<bool>> DeleteVacationAsync(
-            int businessAccountId, int id, CancellationToken ct)
+            int businessAccountId, int id, CancellationToken ct = default)
         {
             return DeleteAsync(
                 GetBusinessPath(businessAccountId, "vacations/" + ToText(id)),
@@ -809,7 +809,7 @@ namespace ralroto.Services.TaskPlanner
 
         public Task<ChatOperationResult<TaskPlannerHistoryPage>> GetHistoryAsync(
             int businessAccountId, TaskPlannerHistoryQuery query,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             string path = AppendQuery(
                 GetBusinessPath(businessAccountId, "history"),
@@ -819,7 +819,7 @@ namespace ralroto.Services.TaskPlanner
 
         public Task<ChatOperationResult<TaskPlannerMonthlyReport>> GetMonthlyReportAsync(
             int businessAccountId, DateTimeOffset from, DateTimeOffset to,
-            int? userId, CancellationToken ct)
+            int? userId = null, CancellationToken ct = default)
         {
             var parameters = CreateReportRange(from, to);
             if (userId.HasValue) { parameters.Add(CreateParameter("user_id", ToText(userId.Value))); }
@@ -831,7 +831,7 @@ namespace ralroto.Services.TaskPlanner
 
         public Task<ChatOperationResult<TaskPlannerProjectReport>> GetProjectReportAsync(
             int businessAccountId, int projectId, DateTimeOffset? from,
-            DateTimeOffset? to, CancellationToken ct)
+            DateTimeOffset? to, CancellationToken ct = default)
         {
             var parameters = new List<KeyValuePair<string, string>>();
             // The range is only sent when both ends are given. A single bound is ignored and no
@@ -872,7 +872,7 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<List<TaskPlannerConversation>>> GetConversationsAsync(
-            int businessAccountId, CancellationToken ct)
+            int businessAccountId, CancellationToken ct = default)
         {
             return GetAsync(GetBusinessPath(businessAccountId, "conversations"), ct,
                 data => TaskPlannerJson.GetList(
@@ -880,7 +880,7 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<TaskPlannerConversation>> GetDirectConversationAsync(
-            int businessAccountId, int userId, CancellationToken ct)
+            int businessAccountId, int userId, CancellationToken ct = default)
         {
             var payload = new Dictionary<string, object> { { "user_id", userId } };
             return PostAsync(GetBusinessPath(businessAccountId, "conversations/direct"),
@@ -888,7 +888,7 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<TaskPlannerConversation>> GetTaskConversationAsync(
-            int businessAccountId, int taskId, CancellationToken ct)
+            int businessAccountId, int taskId, CancellationToken ct = default)
         {
             return GetAsync(GetTaskPath(businessAccountId, taskId) + "/conversation",
                 ct, ParseConversation);
@@ -896,7 +896,7 @@ namespace ralroto.Services.TaskPlanner
 
         public Task<ChatOperationResult<TaskPlannerMessagePage>> GetMessagesAsync(
             int businessAccountId, int conversationId, int? beforeId,
-            int? afterId, int limit, CancellationToken ct)
+            int? afterId, int limit, CancellationToken ct = default)
         {
             // The limit is clamped to 1..100 before sending; for example 0 becomes 1 and 500
             // becomes 100. The before and after cursors are only added when given.
@@ -916,7 +916,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<TaskPlannerMessage>> PostMessageAsync(
             int businessAccountId, int conversationId, string body,
             IReadOnlyList<string> attachmentIds, string clientMessageId,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             // A null body is sent as an empty string. A blank client message id is sent as null.
             // "attachment_ids" is only included when at least one id is given.
@@ -935,7 +935,7 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<TaskPlannerMessage>> DeleteMessageAsync(
-            int businessAccountId, int conversationId, int messageId, CancellationToken ct)
+            int businessAccountId, int conversationId, int messageId, CancellationToken ct = default)
         {
             string path = GetConversationPath(businessAccountId, conversationId) +
                 "/messages/" + ToText(messageId);
@@ -944,7 +944,7 @@ namespace ralroto.Services.TaskPlanner
 
         public Task<ChatOperationResult<TaskPlannerUnreadCounts>> MarkConversationReadAsync(
             int businessAccountId, int conversationId, int messageId,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             // Marks read up to the given message; the reply carries the updated unread counts
             // under "unread".
@@ -971,7 +971,7 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<TaskPlannerNotificationPage>> GetNotificationsAsync(
-            int? businessAccountId, bool unreadOnly, int? beforeId, int limit, CancellationToken ct)
+            int? businessAccountId, bool unreadOnly, int? beforeId, int limit, CancellationToken ct = default)
         {
             // "unread_only" is sent as "1" or "0" and the limit is clamped to 1..100. Without a
             // business id the request covers notifications across businesses.
@@ -987,7 +987,7 @@ namespace ralroto.Services.TaskPlanner
             return GetAsync(path, ct, TaskPlannerNotificationPage.FromDictionary);
         }
 
-        public Task<ChatOperationResult<TaskPlannerUnreadCounts>> GetUnreadCountAsync(CancellationToken ct)
+        public Task<ChatOperationResult<TaskPlannerUnreadCounts>> GetUnreadCountAsync(CancellationToken ct = default)
         {
             // Counts here are read from the top level of the body, not the "unread" key that
             // ParseNestedUnread uses. Both fall back to empty counts rather than null.
@@ -996,7 +996,7 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<TaskPlannerUnreadCounts>> MarkNotificationsReadAsync(
-            TaskPlannerReadRequest r, CancellationToken ct)
+            TaskPlannerReadRequest r, CancellationToken ct = default)
         {
             if (r == null) { throw new ArgumentNullException(nameof(r)); }
             return PostAsync("task-planner/notifications/read", r.ToDictionary(), ct, ParseNestedUnread);
@@ -1016,7 +1016,7 @@ namespace ralroto.Services.TaskPlanner
             byte[] thumbnailBytes,
             string thumbnailContentType,
             IProgress<long> progress,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             // Only the path is checked here; file existence and reading are left to
             // MultipartFilePart and the transfer client.
@@ -1058,7 +1058,7 @@ namespace ralroto.Services.TaskPlanner
             string attachmentId,
             System.IO.Stream destination,
             IProgress<long> progress,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             string path = GetAttachmentPath(businessAccountId, attachmentId) + "/download";
             // Download bytes go to the destination stream, and the result only reports success.
@@ -1073,7 +1073,7 @@ namespace ralroto.Services.TaskPlanner
             int businessAccountId,
             string attachmentId,
             System.IO.Stream destination,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             string path = GetAttachmentPath(businessAccountId, attachmentId) + "/thumbnail";
             return SendTransferAsync(
@@ -1085,7 +1085,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<TaskPlannerAttachmentResult>> DeleteAttachmentAsync(
             int businessAccountId,
             string attachmentId,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             return DeleteAsync(
                 GetAttachmentPath(businessAccountId, attachmentId),
@@ -1095,7 +1095,7 @@ namespace ralroto.Services.TaskPlanner
 
         public Task<ChatOperationResult<TaskPlannerStorage>> GetStorageAsync(
             int businessAccountId,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             return GetAsync(
                 GetBusinessPath(businessAccountId, "storage"),
@@ -1107,7 +1107,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<TaskPlannerAttachmentPage>> GetLargestAttachmentsAsync(
             int businessAccountId,
             string before,
-            CancellationToken ct)
+            CancellationToken ct = default)
         {
             // Always sorted by size. "before" is an opaque cursor passed through as given and is
             // omitted when null or empty.

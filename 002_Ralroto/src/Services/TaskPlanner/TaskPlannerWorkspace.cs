@@ -186,11 +186,11 @@ namespace ralroto.Services.TaskPlanner
             // loaded are ignored rather than fetched.
             foreach (var entry in move.Reordered)
             {
-                var task = FindTask(entry.TaskId);
+                var task = FindTask(entry.Id);
                 if (task != null)
                 {
                     task.Position = entry.Position;
-                    changedIds.Add(entry.TaskId);
+                    changedIds.Add(entry.Id);
                 }
             }
             var changed = new[] { move.Task }.Concat(move.MovedSubtasks).Where(task => task != null).ToList();
@@ -207,7 +207,7 @@ namespace ralroto.Services.TaskPlanner
 
         public async Task<ChatOperationResult<TaskPlannerTimerResult>> StartTimerAsync(int taskId)
         {
-            var result = await api.StartTimerAsync(BusinessAccountId, taskId, cancellationToken: lifetime.Token);
+            var result = await api.StartTimerAsync(BusinessAccountId, taskId, ct: lifetime.Token);
             if (!result.IsSuccessful)
                 return result;
 
@@ -226,7 +226,7 @@ namespace ralroto.Services.TaskPlanner
 
         public async Task<ChatOperationResult<TaskPlannerWorkLog>> StopTimerAsync()
         {
-            var result = await api.StopTimerAsync(cancellationToken: lifetime.Token);
+            var result = await api.StopTimerAsync(ct: lifetime.Token);
             if (!result.IsSuccessful)
                 return result;
 
@@ -557,7 +557,7 @@ namespace ralroto.Services.TaskPlanner
 
         public Task<ChatOperationResult<List<TaskPlannerVacation>>> LoadVacationsAsync(DateTime fromLocalDate, DateTime toLocalDate)
         {
-            return api.GetVacationsAsync(BusinessAccountId, fromLocalDate.Date, toLocalDate.Date, cancellationToken: lifetime.Token);
+            return api.GetVacationsAsync(BusinessAccountId, fromLocalDate.Date, toLocalDate.Date, ct: lifetime.Token);
         }
 
         public async Task<ChatOperationResult<TaskPlannerWorkCalendar>> LoadWorkCalendarAsync(DateTime fromLocalDate, DateTime toLocalDate)

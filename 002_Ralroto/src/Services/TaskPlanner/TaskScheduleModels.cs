@@ -3,10 +3,6 @@ namespace ralroto.Services.TaskPlanner
     // Selects the editor layout.
     internal enum TaskEditorMode { Create, Edit }
 
-    /// <summary>
-    /// None is value 0 and is the default when no schedule is set.
-    /// </summary>
-    internal enum TaskScheduleMode { None, Dates, Timed }
     internal enum WorkDayError { None, NoIntervals, TooManyIntervals }
     /// <summary>
     /// OverlapsPrevious implies that intervals are checked in order against the one before them.
