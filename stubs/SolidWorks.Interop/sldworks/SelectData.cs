@@ -3,5 +3,7 @@ namespace SolidWorks.Interop.sldworks
 {
     public interface SelectData
     {
+        View View { get; set; }
+        int Mark { get; set; }
     }
 }

@@ -1,0 +1,5 @@
+// Stand-in for SolidWorks' interop (SolidWorks is not on this machine): members written from the callers.
+namespace SolidWorks.Interop.sldworks
+{
+    public delegate int DDrawingDocEvents_SketchSolveNotifyEventHandler(string FeatureName);
+}
