@@ -3,5 +3,7 @@ namespace SolidWorks.Interop.sldworks
 {
     public interface FaultEntity
     {
+        int Count { get; }
+        int this[int index] { get; }
     }
 }

@@ -1,0 +1,8 @@
+// Stand-in for SolidWorks' interop (SolidWorks is not on this machine): members written from the callers.
+namespace SolidWorks.Interop.sldworks
+{
+    public interface GeneralTableAnnotation
+    {
+        GeneralTableFeature GeneralTable { get; }
+    }
+}

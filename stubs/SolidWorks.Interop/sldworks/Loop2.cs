@@ -1,0 +1,9 @@
+// Stand-in for SolidWorks' interop (SolidWorks is not on this machine): members written from the callers.
+namespace SolidWorks.Interop.sldworks
+{
+    public interface Loop2
+    {
+        bool IsOuter();
+        object GetEdges();
+    }
+}
