@@ -5,5 +5,6 @@ namespace SolidWorks.Interop.sldworks
     {
         object ArrayData { get; }
         object Inverse();
+        MathTransform IInverse();
     }
 }
