@@ -23,7 +23,7 @@ namespace Ralroto.SolidWorksAddIn.PartViews
 
         public PartViewSource Source { get; }
 
-        public string Name => Path.GetFileNameWithoutExtension(Source.Path);
+        public string Name => System.IO.Path.GetFileNameWithoutExtension(Source.Path);
 
         public string Configuration => Source.Configuration;
 

@@ -136,7 +136,7 @@ namespace Ralroto.SolidWorksAddIn.PartViews
                     : GetText(nameof(ReferenceLabel), "Property or dimension");
             // View and Drawing sources start at a fixed property name; other sources start at
             // their first name or an empty string.
-            ReferenceComboBox.Text = choice.Source.Kind == PartViewLinkKind.View
+            ReferenceComboBox.Text = choice.Source.Kind == PartViewLinkKind.ViewModel
                 ? "SW-File Name"
                 : choice.Source.Kind == PartViewLinkKind.Drawing
                     ? "SW-View Scale"

@@ -57,7 +57,7 @@ namespace Ralroto.SolidWorksAddIn.Threads
         public static MetricThreadFit GetFit(ThreadSize size, bool isInternal)
         {
             if (size == null ||
-                size.Standard != ThreadStandardKind.MetricIso261 ||
+                size.Standard != ThreadStandardKind.Metric ||
                 size.Profile != ThreadProfileKind.IsoMetric)
             {
                 return null;

@@ -20,7 +20,7 @@ namespace Ralroto.SolidWorksAddIn.Threads
         /// <summary>
         /// Verdicts are tried in order: a cut with material left over forces ChooseAnother, a
         /// deviation within 20% of profile depth is Good, within the full depth is
-        /// IncreaseAllowance, else ChooseAnother.
+        /// Poor (the allowance should grow), else ChooseAnother.
         /// </summary>
         public static ThreadSizeFit Create(
             double nominalDiameter,
@@ -48,7 +48,7 @@ namespace Ralroto.SolidWorksAddIn.Threads
                 return new ThreadSizeFit(ThreadSizeFitVerdict.Good, deviation);
             }
             var verdict = deviation <= profileDepth
-                ? ThreadSizeFitVerdict.IncreaseAllowance
+                ? ThreadSizeFitVerdict.Poor
                 : ThreadSizeFitVerdict.ChooseAnother;
             return new ThreadSizeFit(verdict, deviation);
         }

@@ -35,7 +35,7 @@ namespace Ralroto.SolidWorksAddIn.Threads
 
             Vector3 origin = _transformer.GetTransformedPoint(transform, PlaneOrigin);
             Vector3 direction = _transformer.GetTransformedDirection(transform, PlaneNormal);
-            return ThreadStartElement.CreatePlane(origin, direction);
+            return ThreadStartElement.CreatePlane(origin, direction, null);
         }
 
         public static ThreadStartElement GetAxisElement(object selected)
@@ -98,7 +98,7 @@ namespace Ralroto.SolidWorksAddIn.Threads
                     outer = face;
             }
 
-            return outer == null ? null : ThreadStartFaceReader.GetElement(outer);
+            return outer == null ? null : ThreadStartFaceReader.GetElement(outer, null);
         }
 
         /// <summary>

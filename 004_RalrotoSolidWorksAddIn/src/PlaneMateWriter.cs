@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using SolidWorks.Interop.sldworks;
+
+namespace Ralroto.SolidWorksAddIn
+{
+    /// <summary>
+    /// Mates the three origin planes (Front, Top, Right: the first three reference planes of the
+    /// tree) of a component to three other planes, each pair coincident with the closest alignment.
+    /// </summary>
+    internal static class PlaneMateWriter
+    {
+        private const int OriginPlaneCount = 3;
+        private const string PlaneTypeName = "RefPlane";
+        private const int CoincidentMate = 0;
+        private const int ClosestAlignment = 2;
+
+        public static List<Feature> GetOriginPlanes(Feature firstFeature)
+        {
+            List<Feature> planes = new List<Feature>();
+            for (Feature feature = firstFeature; feature != null && planes.Count < OriginPlaneCount;
+                feature = (Feature)feature.GetNextFeature())
+            {
+                if (feature.GetTypeName2() == PlaneTypeName)
+                {
+                    planes.Add(feature);
+                }
+            }
+
+            return planes;
+        }
+
+        /// <summary>
+        /// Returns the number of mates added; a pair that SOLIDWORKS refuses is logged and skipped.
+        /// </summary>
+        public static int AddMates(ModelDoc2 assembly, List<Feature> planes, List<Feature> targetPlanes)
+        {
+            int count = 0;
+            for (int index = 0; index < OriginPlaneCount && index < planes.Count && index < targetPlanes.Count; index++)
+            {
+                assembly.ClearSelection2(true);
+                planes[index].Select2(false, 1);
+                targetPlanes[index].Select2(true, 1);
+                int error = 0;
+                object mate = ((AssemblyDoc)assembly).AddMate5(CoincidentMate, ClosestAlignment, false,
+                    0, 0, 0, 0, 0, 0, 0, 0, false, false, 0, out error);
+                if (mate == null)
+                {
+                    AddInDiagnosticsLog.WriteWarning("PLANEMATE-001", "Plane mate " + index + " was not added, error " + error + ".");
+                    continue;
+                }
+
+                count++;
+            }
+
+            assembly.ClearSelection2(true);
+            assembly.EditRebuild3();
+            return count;
+        }
+    }
+}
