@@ -177,7 +177,8 @@ public enum DrawingsTableCommand
     ReplaceSheetFormats,
     ReplaceTables,
     ExportPdf,
-    CreateDrawings
+    CreateDrawings,
+    ApplyCodes
 }
 
 /// <summary>

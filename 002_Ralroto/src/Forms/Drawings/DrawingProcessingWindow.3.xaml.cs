@@ -505,7 +505,7 @@ namespace ralroto.Forms.Drawings
 
             // Saving and deleting properties are reported as done even when IsSuccessful is false,
             // provided there were no errors.
-            bool succeeded = result.IsSuccessful || command == DrawingsTableCommand.SaveProperties || command == DrawingsTableCommand.DeleteProperties;
+            bool succeeded = result.IsSuccessful || command == DrawingsTableCommand.SaveProperties || command == DrawingsTableCommand.DeleteAllProperties;
             ShowCommandSummary(succeeded ? ralroto.Resources.Globalization.Done : ralroto.Resources.Globalization.ActionStoped);
         }
 
@@ -549,7 +549,7 @@ namespace ralroto.Forms.Drawings
             {
                 case DrawingsTableCommand.SaveProperties:
                     return SavePropertiesMenuItem.Text;
-                case DrawingsTableCommand.DeleteProperties:
+                case DrawingsTableCommand.DeleteAllProperties:
                     return GetText("DeleteAllPropertiesContextMenuItem.Text", "Delete all properties");
                 case DrawingsTableCommand.ReplaceDraftingStandard:
                     return ReplaceDraftingStandardMenuItem.Text;

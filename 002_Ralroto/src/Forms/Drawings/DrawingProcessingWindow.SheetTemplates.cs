@@ -383,9 +383,9 @@ namespace ralroto.Forms.Drawings
                 return;
             }
 
-            var options = CreateCommandOptions(DrawingsTableCommand.ReplaceSheetFormat, null);
+            var options = CreateCommandOptions(DrawingsTableCommand.ReplaceSheetFormats, null);
             options.SheetTemplate = template;
-            await RunTableCommandAsync(DrawingsTableCommand.ReplaceSheetFormat, options);
+            await RunTableCommandAsync(DrawingsTableCommand.ReplaceSheetFormats, options);
         }
 
         private static Geometry CreateFrozenGeometry(string data)

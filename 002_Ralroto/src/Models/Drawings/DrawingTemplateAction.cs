@@ -10,5 +10,8 @@ internal enum DrawingTemplateAction
     AddNotes,
     SetNotes,
     Delete,
-    Save
+    Save,
+    Get,
+    View,
+    Edit
 }
