@@ -111,7 +111,7 @@ public partial class DrawingProcessingWindow
             VerticalAlignment.Stretch);
         var binding = CreatePropertyBinding(
             code.PropertyName,
-            nameof(DrawingProcessingTableItem.Value),
+            nameof(DrawingPropertyCell.Value),
             BindingMode.OneWay);
         // The cell shows a preview rendered by the converter from the property value rather than
         // the raw text, so the column is read-only and cannot be sorted.
