@@ -12,7 +12,7 @@ namespace ralroto.Services.Localization
     public sealed class LocalizationService
     {
         private readonly ICultureSettingsStore store;
-        private SupportedLanguage currentLanguage = SupportedLanguagesProvider.GetDefault();
+        private SupportedLanguage currentLanguage;
 
         public LocalizationService(ICultureSettingsStore store)
         {
@@ -26,7 +26,10 @@ namespace ralroto.Services.Localization
         /// </summary>
         public event EventHandler LanguageChanged;
 
-        public SupportedLanguage CurrentLanguage => currentLanguage;
+        /// <summary>
+        /// The default language until Initialize has run.
+        /// </summary>
+        public SupportedLanguage CurrentLanguage => currentLanguage ?? SupportedLanguagesProvider.GetDefault();
 
         public void Initialize()
         {
@@ -37,7 +40,7 @@ namespace ralroto.Services.Localization
 
         public bool IsCurrentLanguage(string cultureName)
         {
-            return string.Equals(currentLanguage.CultureName, cultureName, StringComparison.OrdinalIgnoreCase);
+            return string.Equals(CurrentLanguage.CultureName, cultureName, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>

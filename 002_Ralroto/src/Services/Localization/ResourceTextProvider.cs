@@ -1,11 +1,13 @@
+using System.Globalization;
 using Ralroto.SolidWorksAddIn.Localization;
 
 namespace ralroto.Services.Localization
 {
     /// <summary>
     /// Texts of one resource set (base name such as "ralroto.Resources.Localization.DesktopDialogs")
-    /// in the current desktop language. The lookup is the add-in's: the culture, its parents, then
-    /// the neutral set, and the fallback when none has the key.
+    /// in the UI culture, which LocalizationService sets to the desktop language. The lookup is the
+    /// add-in's: the culture, its parents, then the neutral set, and the fallback when none has the
+    /// key.
     /// </summary>
     public sealed class ResourceTextProvider
     {
@@ -18,7 +20,7 @@ namespace ralroto.Services.Localization
 
         public string GetString(string key, string fallback)
         {
-            return provider.GetString(key, fallback, LocalizationService.Current.CurrentLanguage.Culture);
+            return provider.GetString(key, fallback, CultureInfo.CurrentUICulture);
         }
     }
 }

@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using ralroto.Services.Chat;
+using Xunit;
+
+namespace Ralroto.Tests.Desktop
+{
+    public sealed class DesktopSettingsTests
+    {
+        [Fact]
+        public void ServerAddressesOfTheDefaultSettingsStayOnThisMachine()
+        {
+            Assert.True(ChatApiClient.BuildUri("/models").IsLoopback);
+            Assert.Equal("/api/v1/models", ChatApiClient.BuildUri("/models").AbsolutePath);
+        }
+
+        [Fact]
+        public void ServerJsonIsReadLeniently()
+        {
+            var data = new Dictionary<string, object>
+            {
+                { "flag", "true" },
+                { "count", "x" },
+                { "items", new object[] { new Dictionary<string, object> { { "id", 4 } }, 5, null } }
+            };
+
+            Assert.True(data.GetBool("flag"));
+            Assert.Null(data.GetNullableInt("count"));
+            Assert.Equal(0, data.GetInt("missing"));
+            Assert.Equal(4, Assert.Single(data.GetObjectList("items")).GetInt("id"));
+            Assert.Empty(data.GetObject("flag"));
+        }
+    }
+}
