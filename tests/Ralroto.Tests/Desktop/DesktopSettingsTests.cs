@@ -7,10 +7,11 @@ namespace Ralroto.Tests.Desktop
     public sealed class DesktopSettingsTests
     {
         [Fact]
-        public void ServerAddressesOfTheDefaultSettingsStayOnThisMachine()
+        public void DefaultSettingsKeepServersOnThisMachineAndAskBeforeAssistantTools()
         {
             Assert.True(ChatApiClient.BuildUri("/models").IsLoopback);
             Assert.Equal("/api/v1/models", ChatApiClient.BuildUri("/models").AbsolutePath);
+            Assert.False(AssistantAccessPolicy.HasFullAccess);
         }
 
         [Fact]
