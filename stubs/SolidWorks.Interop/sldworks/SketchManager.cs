@@ -9,7 +9,7 @@ namespace SolidWorks.Interop.sldworks
         Sketch ActiveSketch { get; }
         bool AddToDB { get; set; }
         SketchSegment Create3PointArc(double X1, double Y1, double Z1, double X2, double Y2, double Z2, double X3, double Y3, double Z3);
-        SketchSegment CreateArc(double XC, double YC, double Zc, double X1, double Y1, double Z1, double X2, double Y2, double Z2, short Direction);
+        SketchSegment CreateArc(double XC, double YC, double Zc, double X1, double Y1, double Z1, double X2, double Y2, double Z2, int Direction);
         SketchSegment CreateCenterLine(double X1, double Y1, double Z1, double X2, double Y2, double Z2);
         SketchSegment CreateCircleByRadius(double XC, double YC, double Zc, double Radius);
         object CreateCornerRectangle(double X1, double Y1, double Z1, double X2, double Y2, double Z2);
