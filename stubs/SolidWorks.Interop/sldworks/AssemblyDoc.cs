@@ -4,7 +4,7 @@ namespace SolidWorks.Interop.sldworks
     public interface AssemblyDoc
     {
         object AddMate5(int MateType, int Alignment, bool Flip, double Distance, double DistanceUpperLimit, double DistanceLowerLimit, double GearRatioNumerator, double GearRatioDenominator, double Angle, double AngleUpperLimit, double AngleLowerLimit, bool ForPositioningOnly, bool LockRotation, int WidthMateOption, out int ErrorStatus);
-        object AddComponent5(string CompName, int ConfigOption, string NewConfigName, bool UseConfigForPartReferences, string ExistingConfigName, double X, double Y, double Z);
+        Component2 AddComponent5(string CompName, int ConfigOption, string NewConfigName, bool UseConfigForPartReferences, string ExistingConfigName, double X, double Y, double Z);
         object EditMate3(int MateType, int Alignment, bool Flip, double Distance, double DistanceUpperLimit, double DistanceLowerLimit, double GearRatioNumerator, double GearRatioDenominator, double Angle, double AngleUpperLimit, double AngleLowerLimit, bool ForPositioningOnly, bool LockRotation, int WidthMateOption, out int ErrorStatus);
         object GetBox(int Options);
         object GetComponents(bool TopLevelOnly);

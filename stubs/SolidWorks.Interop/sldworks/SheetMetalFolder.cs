@@ -3,6 +3,6 @@ namespace SolidWorks.Interop.sldworks
 {
     public interface SheetMetalFolder
     {
-        object GetFeature();
+        Feature GetFeature();
     }
 }
