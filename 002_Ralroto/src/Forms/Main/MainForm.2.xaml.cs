@@ -10,20 +10,13 @@ using System.Drawing;
 using System.Windows.Threading;
 using ralroto.Forms.Common;
 using ralroto.Forms.Dialogs;
-using ralroto.Functions;
 using ralroto.Models;
 using ralroto.Models.Files;
 using ralroto.Models.Tables;
 using ralroto.Resources;
 using ralroto.Services;
-using ralroto.Services.Connections;
-using ralroto.Services.Integrations;
-using ralroto.Services.Operations;
-using ralroto.Services.Settings;
 using ralroto.Services.Tables;
-using ralroto.Services.UI;
 using ralroto.Services.Windows;
-using ralroto.UI.Theme;
 
 namespace ralroto.Forms.Main
 {

@@ -1,8 +1,4 @@
-using ralroto.Models.Documents;
-using ralroto.Models.Groups;
 using ralroto.Models.Tables;
-using ralroto.Models.Tasks;
-using ralroto.Services.Documents;
 using ralroto.Services.Tables;
 
 namespace ralroto.Forms.Main

@@ -9,7 +9,6 @@ using ralroto.Models;
 using ralroto.Models.Tables;
 using ralroto.Services;
 using ralroto.Services.ComponentNumbers;
-using ralroto.Services.Storage;
 using ralroto.Services.Tables;
 using WinFormsMessageBox = System.Windows.Forms.MessageBox;
 using WinFormsMessageBoxButtons = System.Windows.Forms.MessageBoxButtons;

@@ -7,17 +7,14 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using ralroto.Forms.Common;
-using ralroto.Models.Settings;
 using ralroto.Models;
 using ralroto.Models.Tables;
 using ralroto.Models.Windows;
-using ralroto.Services.Common;
 using ralroto.Services.Tables;
 using ralroto.Services.Windows;
 using Ralroto.AddIn;
 using DataGridView = System.Windows.Forms.DataGridView;
 using DataGridViewCellEventArgs = System.Windows.Forms.DataGridViewCellEventArgs;
-using TreeNode = ralroto.Services.Explorer.ExplorerTreeNode;
 using Point = System.Drawing.Point;
 using windows_hot_key_catcher = HotkeyCatcher.HotkeyCatcher;
 

@@ -1,16 +1,12 @@
 using System.Net.Http;
 using System.Windows.Controls;
 using System.Windows.Forms;
-using ralroto.Forms.AI;
 using ralroto.Forms.Common;
 using ralroto.Forms.Dialogs;
 using ralroto.Models;
-using ralroto.Models.Account;
 using ralroto.Properties;
 using ralroto.Resources;
 using ralroto.Services;
-using ralroto.Services.AI;
-using ralroto.Services.Storage;
 using WinFormsMessageBox = System.Windows.Forms.MessageBox;
 using WinFormsMessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
 using WinFormsMessageBoxIcon = System.Windows.Forms.MessageBoxIcon;

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using System.Threading.Tasks;
-using ralroto.Forms.Main.AppServices;
+using static ralroto.Forms.Main.AppServices;
 
 namespace ralroto.Services.Windows
 {
