@@ -8,6 +8,7 @@ using ralroto.Models.Tables;
 using ralroto.Models.Windows;
 using ralroto.Properties;
 using ralroto.Services.Localization;
+using ralroto.Services.Tables;
 using ralroto.Services.Windows;
 
 namespace ralroto.Services

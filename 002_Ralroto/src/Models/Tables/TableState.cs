@@ -174,6 +174,11 @@ namespace ralroto.Models.Tables
             return true;
         }
 
+        public void RemoveAt(int index)
+        {
+            Remove(columns[index]);
+        }
+
         public bool Contains(string name) => this[name] != null;
 
         public IEnumerator<TableColumn> GetEnumerator() => columns.GetEnumerator();
