@@ -108,10 +108,10 @@ namespace ralroto.Forms.TaskPlanner
                 TaskPlannerPalette.GetAbsenceStroke(kind)));
         private static readonly Dictionary<string, Brush> AbsenceFills = AbsenceKinds.ToDictionary(
             kind => kind,
-            kind => TaskPlannerBrushes.CreateFrozenBrush(TaskPlannerPalette.GetAbsenceFill(kind)));
+            kind => (Brush)TaskPlannerBrushes.CreateFrozenBrush(TaskPlannerPalette.GetAbsenceFill(kind)));
         private static readonly Dictionary<string, Brush> AbsenceStrokes = AbsenceKinds.ToDictionary(
             kind => kind,
-            kind => TaskPlannerBrushes.CreateFrozenBrush(TaskPlannerPalette.GetAbsenceStroke(kind)));
+            kind => (Brush)TaskPlannerBrushes.CreateFrozenBrush(TaskPlannerPalette.GetAbsenceStroke(kind)));
 
         private static string NormalizeKind(string kind)
         {

@@ -763,7 +763,7 @@ namespace ralroto.Forms.TaskPlanner
         /// Frozen brushes cached by color and opacity, so cards share one instance instead of allocating a new
         /// <see cref="SolidColorBrush"/> per card per refresh.
         /// </summary>
-        internal static Brush GetBrush(string hexColor, double opacity)
+        internal static Brush GetBrush(string hexColor, double opacity = 1)
         {
             // The opacity is formatted with the invariant culture so the key does not depend on
             // the user's decimal separator. The same color at opacities 1 and 0.12 gives two
