@@ -198,7 +198,7 @@ namespace Ralroto.SolidWorksAddIn.BomPreview
 
         static BomTablePieceLayout ReadLayout(TableAnnotation table)
         {
-            double[] position = table.GetAnnotation().GetPosition();
+            double[] position = (double[])table.GetAnnotation().GetPosition();
             var widths = Enumerable.Range(0, table.ColumnCount).Select(table.GetColumnWidth).ToArray();
             var heights = Enumerable.Range(0, table.RowCount).Select(table.GetRowHeight).ToArray();
             var index = 0;
@@ -252,7 +252,7 @@ namespace Ralroto.SolidWorksAddIn.BomPreview
 
         static void AppendGeometry(System.Text.StringBuilder builder, TableAnnotation table, string sheetName)
         {
-            double[] position = table.GetAnnotation().GetPosition();
+            double[] position = (double[])table.GetAnnotation().GetPosition();
             int index = 0, count = 0, rangeStart = 0, rangeEnd = 0;
             var split = table.GetSplitInformation(ref index, ref count, ref rangeStart, ref rangeEnd);
             // Every field ends with a separator, so adjacent values cannot run together into the

@@ -377,7 +377,7 @@ namespace Ralroto.SolidWorksAddIn.Threads
                 plan.GetStartCutOrigin(references.HelixStart),
                 plan.Direction,
                 plan.GetRadialDirection(references.HelixStart),
-                outward: true);
+                isMaterialOutward: true);
             SketchManager manager = OpenSketch(references.Plane);
             Sketch sketch = manager.ActiveSketch;
             List<ThreadContourSegment> contour = ThreadBlankCutContour.Create(plan.Parameters);
@@ -675,7 +675,7 @@ namespace Ralroto.SolidWorksAddIn.Threads
                 references.HelixStart,
                 plan.Direction,
                 plan.GetRadialDirection(references.HelixStart),
-                outward: plan.Parameters.IsMaterialOutward());
+                isMaterialOutward: plan.Parameters.IsMaterialOutward());
             SketchManager manager = OpenSketch(references.Plane);
             Sketch sketch = manager.ActiveSketch;
             List<ThreadContourSegment> contour = plan.Parameters.CreateSweptContour();
@@ -967,7 +967,7 @@ namespace Ralroto.SolidWorksAddIn.Threads
                 origin,
                 plan.Direction,
                 plan.GetRadialDirection(references.HelixStart),
-                outward: plan.Parameters.IsStartCutOutward());
+                isMaterialOutward: plan.Parameters.IsStartCutOutward());
             SketchManager manager = OpenSketch(references.Plane);
             Sketch sketch = manager.ActiveSketch;
             ThreadSketchContour profile = new ThreadSketchContour(

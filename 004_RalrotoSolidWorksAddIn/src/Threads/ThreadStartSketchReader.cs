@@ -27,7 +27,7 @@ namespace Ralroto.SolidWorksAddIn.Threads
             Vector3 axis = GetArcAxis(sketch, arc, center);
             Vector3 normalized;
             return axis.TryGetNormalized(out normalized)
-                ? ThreadStartElement.CreateCircle(center, normalized, arc.GetRadius(), 0)
+                ? ThreadStartElement.CreateCircle(center, normalized, arc.GetRadius(), 0, null)
                 : null;
         }
 
