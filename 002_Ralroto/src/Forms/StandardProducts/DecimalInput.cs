@@ -47,12 +47,13 @@ namespace ralroto.Forms.StandardProducts
         }
 
         /// <summary>
-        /// Accepts the current culture's decimal separator and the point.
+        /// Accepts the current culture's decimal separator and the point; group separators are
+        /// refused, so "1.5" is never read as 15.
         /// </summary>
         internal static bool TryParse(string text, out decimal result)
         {
-            return decimal.TryParse(text, NumberStyles.Number, CultureInfo.CurrentCulture, out result)
-                || decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out result);
+            return decimal.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out result)
+                || decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
 
         protected override void OnTextChanged(TextChangedEventArgs e)
