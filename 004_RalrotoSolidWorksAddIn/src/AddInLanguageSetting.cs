@@ -21,7 +21,12 @@ namespace Ralroto.SolidWorksAddIn
             {
                 if (_current == null)
                 {
-                    _current = SupportedLanguagesProvider.GetByCultureNameOrDefault(Store.LoadCultureName());
+                    // Until a language is chosen, the add-in follows the Windows display language,
+                    // as the desktop program does.
+                    string cultureName = Store.LoadCultureName();
+                    _current = cultureName == null
+                        ? SupportedLanguagesProvider.GetWindowsUiLanguageOrDefault()
+                        : SupportedLanguagesProvider.GetByCultureNameOrDefault(cultureName);
                 }
 
                 return _current;

@@ -24,9 +24,7 @@ namespace Ralroto.Localization
             Iso6391 = iso6391 ?? "";
             CultureName = cultureName;
             FlagFileName = flagFileName ?? "";
-            // GetCultureInfo throws for an unknown culture name, so an invalid entry fails here at
-            // construction and not later when it is used.
-            Culture = CultureInfo.GetCultureInfo(cultureName);
+            Culture = GetCulture(cultureName);
         }
 
         public int SortOrder { get; private set; }
@@ -42,5 +40,21 @@ namespace Ralroto.Localization
         public string MenuText { get { return NativeName; } }
 
         public override string ToString() { return MenuText; }
+
+        /// <summary>
+        /// Windows knows every culture of the list; Mono lacks a few (eo, es-419, zh-Hans-CN), and
+        /// those languages then read the neutral texts instead of failing the whole list.
+        /// </summary>
+        private static CultureInfo GetCulture(string cultureName)
+        {
+            try
+            {
+                return CultureInfo.GetCultureInfo(cultureName);
+            }
+            catch (CultureNotFoundException)
+            {
+                return CultureInfo.InvariantCulture;
+            }
+        }
     }
 }
