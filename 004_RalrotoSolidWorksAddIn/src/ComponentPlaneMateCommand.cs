@@ -40,12 +40,12 @@ namespace Ralroto.SolidWorksAddIn
                     return;
                 }
 
-                List<Feature> basePlanes = PlaneMateWriter.GetOriginPlanes((Feature)components[0].FirstFeature());
+                List<Feature> basePlanes = PlaneMateWriter.GetOriginPlanes(components[0]);
                 int count = 0;
                 for (int index = 1; index < components.Count; index++)
                 {
                     count += PlaneMateWriter.AddMates(
-                        assembly, PlaneMateWriter.GetOriginPlanes((Feature)components[index].FirstFeature()), basePlanes);
+                        assembly, PlaneMateWriter.GetOriginPlanes(components[index]), basePlanes);
                 }
 
                 ShowMessage("Mates added: " + count + ".", swMessageBoxIcon_e.swMbInformation);

@@ -45,7 +45,7 @@ namespace Ralroto.SolidWorksAddIn
                 foreach (Component2 component in components)
                 {
                     count += PlaneMateWriter.AddMates(
-                        assembly, PlaneMateWriter.GetOriginPlanes((Feature)component.FirstFeature()), originPlanes);
+                        assembly, PlaneMateWriter.GetOriginPlanes(component), originPlanes);
                 }
 
                 ShowMessage("Mates added: " + count + ".", swMessageBoxIcon_e.swMbInformation);

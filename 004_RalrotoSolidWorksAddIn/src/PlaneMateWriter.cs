@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using SolidWorks.Interop.sldworks;
 
 namespace Ralroto.SolidWorksAddIn
@@ -30,6 +31,20 @@ namespace Ralroto.SolidWorksAddIn
         }
 
         /// <summary>
+        /// The component's origin planes as they stand in the assembly; a component whose model is
+        /// not loaded has none.
+        /// </summary>
+        public static List<Feature> GetOriginPlanes(Component2 component)
+        {
+            ModelDoc2 model = component.GetModelDoc2() as ModelDoc2;
+            return model == null
+                ? new List<Feature>()
+                : GetOriginPlanes((Feature)model.FirstFeature())
+                    .Select(plane => component.GetCorrespondingEntity(plane) as Feature)
+                    .ToList();
+        }
+
+        /// <summary>
         /// Returns the number of mates added; a pair that SOLIDWORKS refuses is logged and skipped.
         /// </summary>
         public static int AddMates(ModelDoc2 assembly, List<Feature> planes, List<Feature> targetPlanes)
@@ -37,6 +52,11 @@ namespace Ralroto.SolidWorksAddIn
             int count = 0;
             for (int index = 0; index < OriginPlaneCount && index < planes.Count && index < targetPlanes.Count; index++)
             {
+                if (planes[index] == null || targetPlanes[index] == null)
+                {
+                    continue;
+                }
+
                 assembly.ClearSelection2(true);
                 planes[index].Select2(false, 1);
                 targetPlanes[index].Select2(true, 1);

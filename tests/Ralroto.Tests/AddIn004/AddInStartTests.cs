@@ -3,24 +3,55 @@ extern alias addin;
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using addin::Ralroto.ProjectOrganization;
+using addin::Ralroto.SolidWorksAddIn;
 using addin::Ralroto.SolidWorksAddIn.BomPreview;
 using addin::Ralroto.SolidWorksAddIn.ProjectOrganizer;
 using addin::Ralroto.SolidWorksAddIn.Threads;
+using SolidWorks.Interop.sldworks;
 using Xunit;
 
 namespace Ralroto.Tests.AddIn004
 {
     /// <summary>
-    /// SolidWorks' part, played by the stand-in application: load the add-in, run each command once
-    /// with no document open, unload it. Dialogs that open are closed again at once.
+    /// SolidWorks' part, played by the stand-in application, and the dialogs the commands open.
+    /// Dialogs are cancelled at once.
     /// </summary>
     public sealed class AddInStartTests
     {
+        /// <summary>
+        /// ConnectToSW builds this UI with the stand-in's command manager. Under Mono the whole
+        /// connect stops earlier, at the first command that holds a WPF window (Mono has no WPF),
+        /// so the command manager part is run on its own here.
+        /// </summary>
+        [Fact]
+        public void CommandsAreRegisteredInIconOrderWithCallbacksOfTheAddInAndRemovedAgain()
+        {
+            var application = new StandInSldWorks();
+            var builder = new CommandManagerBuilder(application.GetCommandManager(7));
+
+            Assert.True(builder.AddCommands());
+
+            StandInSldWorks.StandInCommandGroup group = application.Commands.Groups.Single();
+            Assert.True(group.IsActive);
+            Assert.Equal(Enumerable.Range(0, 18), group.Items.Select(item => item.ImageIndex));
+            Assert.Equal("OpenApplication", group.Items[0].CallbackFunction);
+            Assert.Equal("SelectLineChain", group.Items[17].CallbackFunction);
+            Assert.All(group.Items, item =>
+            {
+                Assert.NotNull(typeof(RalrotoSolidWorksAddIn).GetMethod(item.CallbackFunction));
+                Assert.Equal(typeof(int), typeof(RalrotoSolidWorksAddIn).GetMethod(item.EnableMethod).ReturnType);
+            });
+            Assert.Equal(3, application.Commands.Tabs.Count);
+            Assert.All(application.Commands.Tabs, tab => Assert.NotEmpty(tab.Boxes));
+            builder.RemoveCommands();
+            Assert.Empty(application.Commands.Groups);
+            Assert.Empty(application.Commands.Tabs);
+        }
+
         [Fact]
         public void CommandDialogsOpenAndCloseUnderXvfb()
         {
-            using (CloseDialogs())
+            using (CancelDialogs())
             {
                 Assert.Null(ThreadParametersForm.GetParameters(10, 20));
                 Assert.Null(ProjectOrganizeForm.GetOptions());
@@ -31,7 +62,7 @@ namespace Ralroto.Tests.AddIn004
         /// <summary>
         /// A timer on this thread ticks inside each modal loop and cancels the dialog it finds.
         /// </summary>
-        private static IDisposable CloseDialogs()
+        private static IDisposable CancelDialogs()
         {
             var timer = new Timer { Interval = 200 };
             timer.Tick += delegate
