@@ -35,22 +35,27 @@ namespace Ralroto.SolidWorksAddIn.SurfaceFinish
                     return;
                 }
 
-                if (_window != null)
-                {
-                    _window.Activate();
-                    return;
-                }
-
-                _window = new SurfaceFinishReferenceWindow(_placement);
-                _window.Closed += HandleWindowClosed;
-                SolidWorksOwnerWindow.SetOwner(_window);
-                _window.Show();
+                ShowWindow();
             }
             catch (Exception exception)
             {
                 AddInDiagnosticsLog.WriteError("SFCMD-002", exception.ToString());
                 ShowMessage("[SFCMD-002] The surface finish reference was not opened. " + exception.Message);
             }
+        }
+
+        private void ShowWindow()
+        {
+            if (_window != null)
+            {
+                _window.Activate();
+                return;
+            }
+
+            _window = new SurfaceFinishReferenceWindow(_placement);
+            _window.Closed += HandleWindowClosed;
+            SolidWorksOwnerWindow.SetOwner(_window);
+            _window.Show();
         }
 
         private void HandleWindowClosed(object sender, EventArgs e)
