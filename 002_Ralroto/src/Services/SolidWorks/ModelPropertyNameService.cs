@@ -5,6 +5,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
+using ralroto.Models.SolidWorks;
 using ralroto.Models.Windows;
 using ralroto.Services.SolidWorks.FileProperties;
 

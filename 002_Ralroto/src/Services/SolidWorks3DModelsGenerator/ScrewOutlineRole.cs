@@ -22,6 +22,9 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
         DrillTip,
         PointCone,
         TipFace,
-        Axis
+        Axis,
+        /// <summary>The sharp point cone of the cut-away body and of the nominal body.</summary>
+        SharpPoint,
+        SharpTip
     }
 }

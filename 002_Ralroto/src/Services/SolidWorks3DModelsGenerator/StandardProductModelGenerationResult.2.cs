@@ -9,7 +9,11 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
         /// </summary>
         Unknown,
         NewPart,
-        SelectedPlane
+        SelectedPlane,
+        /// <summary>The model was built into a part that was already open.</summary>
+        ExistingPart,
+        /// <summary>The profile options name no target yet (the same value as Unknown).</summary>
+        Undefined = Unknown
     }
 
     // Keeps unsupported families non-fatal while reporting real runtime failures.
