@@ -87,7 +87,7 @@ namespace ralroto.Services.Chat
             };
             if (value.Definition.HasOptions)
                 item.Add("raw_value", value.Value);
-            if (value.Definition.Unit != Models.SolidWorks.Preferences.SolidWorksPreferenceValueUnit.None)
+            if (value.Definition.Unit != Models.SolidWorks.Preferences.SolidWorksPreferenceUnit.None)
                 item.Add("unit", GetUnitName(value.Definition.Unit));
             return item;
         }

@@ -71,7 +71,7 @@ namespace ralroto.Services.SolidWorks.Modeling
             };
 
             // Any action other than Create is treated as a delete of the named feature.
-            if (!(request.Action == ModelingFeatureAction.Create
+            if (!(request.Action == PartMirrorAction.Create
                 ? SetCreateResult(session, request, report, out error)
                 : SetDeleteResult(session, request.Name, report, out error)))
             {
@@ -409,7 +409,7 @@ namespace ralroto.Services.SolidWorks.Modeling
                 DocumentPath = session.DocumentPath
             };
 
-            if (!(request.Action == ModelingFeatureAction.Create
+            if (!(request.Action == PartFilletAction.Create
                 ? SetCreateResult(session, request, report, out selectedEdgeCount, out error)
                 : SetDeleteResult(session, request.Name, report, out error)))
             {

@@ -21,10 +21,10 @@ namespace ralroto.Services.SolidWorks.Preferences
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Toggle(
-                            key: "zeroes_remove_units_with_0_value_for_deg_min_and_deg_min_sec",
-                            groupKey: AngleDimensionsGroup,
-                            displayName: "Zeroes - Remove units with 0 value for deg/min and deg/min/sec.",
-                            preferenceToggle: swUserPreferenceToggle_e.swDetailingAngDimensionsRemoveInsignificantZeros),
+                            "zeroes_remove_units_with_0_value_for_deg_min_and_deg_min_sec",
+                            AngleDimensionsGroup,
+                            "Zeroes - Remove units with 0 value for deg/min and deg/min/sec.",
+                            swUserPreferenceToggle_e.swDetailingAngDimensionsRemoveInsignificantZeros),
                         swUserPreferenceOption_e.swDetailingAngleDimension),
                     2015));
             // The dimension and tolerance trailing-zero entries below share one option set from
@@ -34,11 +34,11 @@ namespace ralroto.Services.SolidWorks.Preferences
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "angle_dimensions_zeroes_trailing_zeroes_dimension",
-                            groupKey: AngleDimensionsGroup,
-                            displayName: "Zeroes - Trailing zeroes - Dimension.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swDetailingAngleTrailingZero,
-                            options: SolidWorksPreferenceOptionSets.GetTrailingZeroModes()),
+                            "angle_dimensions_zeroes_trailing_zeroes_dimension",
+                            AngleDimensionsGroup,
+                            "Zeroes - Trailing zeroes - Dimension.",
+                            swUserPreferenceIntegerValue_e.swDetailingAngleTrailingZero,
+                            SolidWorksPreferenceOptionSets.GetTrailingZeroModes()),
                         swUserPreferenceOption_e.swDetailingAngleDimension),
                     2018));
             // Tolerance trailing zeroes use their own integer preference but the same minimum
@@ -48,11 +48,11 @@ namespace ralroto.Services.SolidWorks.Preferences
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "angle_dimensions_zeroes_trailing_zeroes_tolerances",
-                            groupKey: AngleDimensionsGroup,
-                            displayName: "Zeroes - Trailing zeroes - Tolerances.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swDetailingAngleTrailingZeroTolerance,
-                            options: SolidWorksPreferenceOptionSets.GetTrailingZeroModes()),
+                            "angle_dimensions_zeroes_trailing_zeroes_tolerances",
+                            AngleDimensionsGroup,
+                            "Zeroes - Trailing zeroes - Tolerances.",
+                            swUserPreferenceIntegerValue_e.swDetailingAngleTrailingZeroTolerance,
+                            SolidWorksPreferenceOptionSets.GetTrailingZeroModes()),
                         swUserPreferenceOption_e.swDetailingAngleDimension),
                     2018));
         }
@@ -69,10 +69,10 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Text(
-                            key: "angle_dimensions_layer",
-                            groupKey: AngleDimensionsGroup,
-                            displayName: "Layer.",
-                            preferenceValue: swUserPreferenceStringValue_e.swDetailingLayer),
+                            "angle_dimensions_layer",
+                            AngleDimensionsGroup,
+                            "Layer.",
+                            swUserPreferenceStringValue_e.swDetailingLayer),
                         swUserPreferenceOption_e.swDetailingAngleDimension));
         }
 
@@ -87,11 +87,11 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "angle_dimensions_text_position",
-                            groupKey: AngleDimensionsGroup,
-                            displayName: "Text position.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swDetailingDimensionTextAndLeaderStyle,
-                            options: SolidWorksPreferenceOptionSets.GetDisplayDimensionLeaderTextOptions()),
+                            "angle_dimensions_text_position",
+                            AngleDimensionsGroup,
+                            "Text position.",
+                            swUserPreferenceIntegerValue_e.swDetailingDimensionTextAndLeaderStyle,
+                            SolidWorksPreferenceOptionSets.GetDisplayDimensionLeaderTextOptions()),
                         swUserPreferenceOption_e.swDetailingAngleDimension));
         }
 
@@ -106,10 +106,10 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Toggle(
-                            key: "leader_display_use_bent_leaders",
-                            groupKey: AngleDimensionsGroup,
-                            displayName: "Leader display - Use bent leaders.",
-                            preferenceToggle: swUserPreferenceToggle_e.swDetailingDimANSIBentLeader),
+                            "leader_display_use_bent_leaders",
+                            AngleDimensionsGroup,
+                            "Leader display - Use bent leaders.",
+                            swUserPreferenceToggle_e.swDetailingDimANSIBentLeader),
                         swUserPreferenceOption_e.swDetailingAngleDimension));
         }
 
@@ -148,32 +148,32 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "angular_running_dimensions_leader_dimension_line_style_leader_style",
-                            groupKey: AngularRunningDimensionsGroup,
-                            displayName: "Leader/Dimension Line Style - Leader Style.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swLineFontDimensionsStyle,
-                            options: SolidWorksPreferenceOptionSets.GetLineStylesOptions()),
+                            "angular_running_dimensions_leader_dimension_line_style_leader_style",
+                            AngularRunningDimensionsGroup,
+                            "Leader/Dimension Line Style - Leader Style.",
+                            swUserPreferenceIntegerValue_e.swLineFontDimensionsStyle,
+                            SolidWorksPreferenceOptionSets.GetLineStylesOptions()),
                         swUserPreferenceOption_e.swDetailingAngularRunningDimension));
             // Thickness is a choice from GetLineWeightsOptions. The free value for a custom weight
             // is a separate double entry below.
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "angular_running_dimensions_leader_dimension_line_style_leader_thickness",
-                            groupKey: AngularRunningDimensionsGroup,
-                            displayName: "Leader/Dimension Line Style - Leader Thickness.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swLineFontDimensionsThickness,
-                            options: SolidWorksPreferenceOptionSets.GetLineWeightsOptions()),
+                            "angular_running_dimensions_leader_dimension_line_style_leader_thickness",
+                            AngularRunningDimensionsGroup,
+                            "Leader/Dimension Line Style - Leader Thickness.",
+                            swUserPreferenceIntegerValue_e.swLineFontDimensionsThickness,
+                            SolidWorksPreferenceOptionSets.GetLineWeightsOptions()),
                         swUserPreferenceOption_e.swDetailingAngularRunningDimension));
             // Length marks the custom thickness as a double-valued length preference, not a
             // choice. It sits next to the thickness choice so both appear together.
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Length(
-                            key: "angular_running_dimensions_leader_dimension_line_style_custom_thickness",
-                            groupKey: AngularRunningDimensionsGroup,
-                            displayName: "Leader/Dimension Line Style - Custom Thickness.",
-                            preferenceDoubleValue: swUserPreferenceDoubleValue_e.swLineFontDimensionsThicknessCustom),
+                            "angular_running_dimensions_leader_dimension_line_style_custom_thickness",
+                            AngularRunningDimensionsGroup,
+                            "Leader/Dimension Line Style - Custom Thickness.",
+                            swUserPreferenceDoubleValue_e.swLineFontDimensionsThicknessCustom),
                         swUserPreferenceOption_e.swDetailingAngularRunningDimension));
         }
 
@@ -189,11 +189,11 @@ namespace ralroto.Services.SolidWorks.Preferences
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "angular_running_dimensions_extension_line_style_extension_line_style",
-                            groupKey: AngularRunningDimensionsGroup,
-                            displayName: "Extension Line Style - Extension Line Style.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swDimensionsExtensionLineStyle,
-                            options: SolidWorksPreferenceOptionSets.GetLineStylesOptions()),
+                            "angular_running_dimensions_extension_line_style_extension_line_style",
+                            AngularRunningDimensionsGroup,
+                            "Extension Line Style - Extension Line Style.",
+                            swUserPreferenceIntegerValue_e.swDimensionsExtensionLineStyle,
+                            SolidWorksPreferenceOptionSets.GetLineStylesOptions()),
                         swUserPreferenceOption_e.swDetailingAngularRunningDimension),
                     2014));
             // The thickness choice list is shared with the leader thickness entry through
@@ -202,11 +202,11 @@ namespace ralroto.Services.SolidWorks.Preferences
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "angular_running_dimensions_extension_line_style_extension_line_thickness",
-                            groupKey: AngularRunningDimensionsGroup,
-                            displayName: "Extension Line Style - Extension Line Thickness.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swDimensionsExtensionLineStyleThickness,
-                            options: SolidWorksPreferenceOptionSets.GetLineWeightsOptions()),
+                            "angular_running_dimensions_extension_line_style_extension_line_thickness",
+                            AngularRunningDimensionsGroup,
+                            "Extension Line Style - Extension Line Thickness.",
+                            swUserPreferenceIntegerValue_e.swDimensionsExtensionLineStyleThickness,
+                            SolidWorksPreferenceOptionSets.GetLineWeightsOptions()),
                         swUserPreferenceOption_e.swDetailingAngularRunningDimension),
                     2014));
             // This is the double-valued custom weight that goes with the extension line thickness
@@ -215,10 +215,10 @@ namespace ralroto.Services.SolidWorks.Preferences
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Length(
-                            key: "angular_running_dimensions_extension_line_style_custom_thickness",
-                            groupKey: AngularRunningDimensionsGroup,
-                            displayName: "Extension Line Style - Custom Thickness.",
-                            preferenceDoubleValue: swUserPreferenceDoubleValue_e.swDimensionsExtensionLineStyleThicknessCustom),
+                            "angular_running_dimensions_extension_line_style_custom_thickness",
+                            AngularRunningDimensionsGroup,
+                            "Extension Line Style - Custom Thickness.",
+                            swUserPreferenceDoubleValue_e.swDimensionsExtensionLineStyleThicknessCustom),
                         swUserPreferenceOption_e.swDetailingAngularRunningDimension),
                     2014));
         }
@@ -235,10 +235,10 @@ namespace ralroto.Services.SolidWorks.Preferences
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Toggle(
-                            key: "angular_running_dimensions_extension_line_style_same_as_leader_dimension_line_style",
-                            groupKey: AngularRunningDimensionsGroup,
-                            displayName: "Extension Line Style - Same as leader/dimension line style.",
-                            preferenceToggle: swUserPreferenceToggle_e.swDimensionsExtensionLineStyleSameAsLeader),
+                            "angular_running_dimensions_extension_line_style_same_as_leader_dimension_line_style",
+                            AngularRunningDimensionsGroup,
+                            "Extension Line Style - Same as leader/dimension line style.",
+                            swUserPreferenceToggle_e.swDimensionsExtensionLineStyleSameAsLeader),
                         swUserPreferenceOption_e.swDetailingAngularRunningDimension),
                     2014));
         }
@@ -253,22 +253,22 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "angular_running_dimensions_text_horizontal",
-                            groupKey: AngularRunningDimensionsGroup,
-                            displayName: "Text - Horizontal.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swDetailingDimensionTextAlignmentHorizontal,
-                            options: SolidWorksPreferenceOptionSets.GetTextJustificationOptions()),
+                            "angular_running_dimensions_text_horizontal",
+                            AngularRunningDimensionsGroup,
+                            "Text - Horizontal.",
+                            swUserPreferenceIntegerValue_e.swDetailingDimensionTextAlignmentHorizontal,
+                            SolidWorksPreferenceOptionSets.GetTextJustificationOptions()),
                         swUserPreferenceOption_e.swDetailingAngularRunningDimension));
             // Vertical alignment uses a different option set from horizontal, so the two choice
             // lists are not interchangeable.
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "angular_running_dimensions_text_vertical",
-                            groupKey: AngularRunningDimensionsGroup,
-                            displayName: "Text - Vertical.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swDetailingDimensionTextAlignmentVertical,
-                            options: SolidWorksPreferenceOptionSets.GetTextAlignmentVerticalOptions()),
+                            "angular_running_dimensions_text_vertical",
+                            AngularRunningDimensionsGroup,
+                            "Text - Vertical.",
+                            swUserPreferenceIntegerValue_e.swDetailingDimensionTextAlignmentVertical,
+                            SolidWorksPreferenceOptionSets.GetTextAlignmentVerticalOptions()),
                         swUserPreferenceOption_e.swDetailingAngularRunningDimension));
         }
 
@@ -283,20 +283,20 @@ namespace ralroto.Services.SolidWorks.Preferences
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Toggle(
-                            key: "type_display_as_chain_dimension",
-                            groupKey: AngularRunningDimensionsGroup,
-                            displayName: "Type - Display as chain dimension.",
-                            preferenceToggle: swUserPreferenceToggle_e.swDetailingAngularRunningDisplayAsChain),
+                            "type_display_as_chain_dimension",
+                            AngularRunningDimensionsGroup,
+                            "Type - Display as chain dimension.",
+                            swUserPreferenceToggle_e.swDetailingAngularRunningDisplayAsChain),
                         swUserPreferenceOption_e.swDetailingAngularRunningDimension),
                     2014));
             definitions.Add(
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Toggle(
-                            key: "type_extension_line_extends_from_center_of_set",
-                            groupKey: AngularRunningDimensionsGroup,
-                            displayName: "Type - Extension line extends from center of set.",
-                            preferenceToggle: swUserPreferenceToggle_e.swDetailingAngularRunningExtensionLineExtend),
+                            "type_extension_line_extends_from_center_of_set",
+                            AngularRunningDimensionsGroup,
+                            "Type - Extension line extends from center of set.",
+                            swUserPreferenceToggle_e.swDetailingAngularRunningExtensionLineExtend),
                         swUserPreferenceOption_e.swDetailingAngularRunningDimension),
                     2014));
             // Run bidirectionally is the last type toggle and is listed after the chain and
@@ -305,10 +305,10 @@ namespace ralroto.Services.SolidWorks.Preferences
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Toggle(
-                            key: "type_run_bidirectionally",
-                            groupKey: AngularRunningDimensionsGroup,
-                            displayName: "Type - Run bidirectionally.",
-                            preferenceToggle: swUserPreferenceToggle_e.swDetailingAngularRunningRunBidirectionally),
+                            "type_run_bidirectionally",
+                            AngularRunningDimensionsGroup,
+                            "Type - Run bidirectionally.",
+                            swUserPreferenceToggle_e.swDetailingAngularRunningRunBidirectionally),
                         swUserPreferenceOption_e.swDetailingAngularRunningDimension),
                     2014));
         }
@@ -323,10 +323,10 @@ namespace ralroto.Services.SolidWorks.Preferences
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Toggle(
-                            key: "automatically_jog",
-                            groupKey: AngularRunningDimensionsGroup,
-                            displayName: "Automatically jog.",
-                            preferenceToggle: swUserPreferenceToggle_e.swDetailingDimsAutoJogAngularRunning),
+                            "automatically_jog",
+                            AngularRunningDimensionsGroup,
+                            "Automatically jog.",
+                            swUserPreferenceToggle_e.swDetailingDimsAutoJogAngularRunning),
                         swUserPreferenceOption_e.swDetailingAngularRunningDimension),
                     2014));
         }
@@ -340,10 +340,10 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Text(
-                            key: "angular_running_dimensions_layer",
-                            groupKey: AngularRunningDimensionsGroup,
-                            displayName: "Layer.",
-                            preferenceValue: swUserPreferenceStringValue_e.swDetailingLayer),
+                            "angular_running_dimensions_layer",
+                            AngularRunningDimensionsGroup,
+                            "Layer.",
+                            swUserPreferenceStringValue_e.swDetailingLayer),
                         swUserPreferenceOption_e.swDetailingAngularRunningDimension));
         }
 
@@ -356,11 +356,11 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "angular_running_dimensions_text_position",
-                            groupKey: AngularRunningDimensionsGroup,
-                            displayName: "Text position.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swDetailingDimensionTextAndLeaderStyle,
-                            options: SolidWorksPreferenceOptionSets.GetDisplayDimensionLeaderTextOptions()),
+                            "angular_running_dimensions_text_position",
+                            AngularRunningDimensionsGroup,
+                            "Text position.",
+                            swUserPreferenceIntegerValue_e.swDetailingDimensionTextAndLeaderStyle,
+                            SolidWorksPreferenceOptionSets.GetDisplayDimensionLeaderTextOptions()),
                         swUserPreferenceOption_e.swDetailingAngularRunningDimension));
         }
 
@@ -376,11 +376,11 @@ namespace ralroto.Services.SolidWorks.Preferences
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "angular_running_dimensions_zeroes_trailing_zeroes_dimension",
-                            groupKey: AngularRunningDimensionsGroup,
-                            displayName: "Zeroes - Trailing zeroes - Dimension.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swDetailingAngularRunningTrailingZero,
-                            options: SolidWorksPreferenceOptionSets.GetTrailingZeroModes()),
+                            "angular_running_dimensions_zeroes_trailing_zeroes_dimension",
+                            AngularRunningDimensionsGroup,
+                            "Zeroes - Trailing zeroes - Dimension.",
+                            swUserPreferenceIntegerValue_e.swDetailingAngularRunningTrailingZero,
+                            SolidWorksPreferenceOptionSets.GetTrailingZeroModes()),
                         swUserPreferenceOption_e.swDetailingAngularRunningDimension),
                     2018));
             // The key has no group prefix and, for a tolerance entry, is singular. It must not be
@@ -389,11 +389,11 @@ namespace ralroto.Services.SolidWorks.Preferences
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "zeroes_trailing_zeroes_tolerance",
-                            groupKey: AngularRunningDimensionsGroup,
-                            displayName: "Zeroes - Trailing zeroes - Tolerance.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swDetailingAngularRunningTrailingZeroTolerance,
-                            options: SolidWorksPreferenceOptionSets.GetTrailingZeroModes()),
+                            "zeroes_trailing_zeroes_tolerance",
+                            AngularRunningDimensionsGroup,
+                            "Zeroes - Trailing zeroes - Tolerance.",
+                            swUserPreferenceIntegerValue_e.swDetailingAngularRunningTrailingZeroTolerance,
+                            SolidWorksPreferenceOptionSets.GetTrailingZeroModes()),
                         swUserPreferenceOption_e.swDetailingAngularRunningDimension),
                     2018));
         }
@@ -429,30 +429,30 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "arc_length_dimensions_leader_dimension_line_style_leader_style",
-                            groupKey: ArcLengthDimensionsGroup,
-                            displayName: "Leader/Dimension Line Style - Leader Style.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swLineFontDimensionsStyle,
-                            options: SolidWorksPreferenceOptionSets.GetLineStylesOptions()),
+                            "arc_length_dimensions_leader_dimension_line_style_leader_style",
+                            ArcLengthDimensionsGroup,
+                            "Leader/Dimension Line Style - Leader Style.",
+                            swUserPreferenceIntegerValue_e.swLineFontDimensionsStyle,
+                            SolidWorksPreferenceOptionSets.GetLineStylesOptions()),
                         swUserPreferenceOption_e.swDetailingArcLengthDimension));
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "arc_length_dimensions_leader_dimension_line_style_leader_thickness",
-                            groupKey: ArcLengthDimensionsGroup,
-                            displayName: "Leader/Dimension Line Style - Leader Thickness.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swLineFontDimensionsThickness,
-                            options: SolidWorksPreferenceOptionSets.GetLineWeightsOptions()),
+                            "arc_length_dimensions_leader_dimension_line_style_leader_thickness",
+                            ArcLengthDimensionsGroup,
+                            "Leader/Dimension Line Style - Leader Thickness.",
+                            swUserPreferenceIntegerValue_e.swLineFontDimensionsThickness,
+                            SolidWorksPreferenceOptionSets.GetLineWeightsOptions()),
                         swUserPreferenceOption_e.swDetailingArcLengthDimension));
             // The custom thickness is a double-valued length that goes with the thickness choice
             // above.
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Length(
-                            key: "arc_length_dimensions_leader_dimension_line_style_custom_thickness",
-                            groupKey: ArcLengthDimensionsGroup,
-                            displayName: "Leader/Dimension Line Style - Custom Thickness.",
-                            preferenceDoubleValue: swUserPreferenceDoubleValue_e.swLineFontDimensionsThicknessCustom),
+                            "arc_length_dimensions_leader_dimension_line_style_custom_thickness",
+                            ArcLengthDimensionsGroup,
+                            "Leader/Dimension Line Style - Custom Thickness.",
+                            swUserPreferenceDoubleValue_e.swLineFontDimensionsThicknessCustom),
                         swUserPreferenceOption_e.swDetailingArcLengthDimension));
         }
 
@@ -466,29 +466,29 @@ namespace ralroto.Services.SolidWorks.Preferences
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "arc_length_dimensions_extension_line_style_extension_line_style",
-                            groupKey: ArcLengthDimensionsGroup,
-                            displayName: "Extension Line Style - Extension Line Style.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swDimensionsExtensionLineStyle,
-                            options: SolidWorksPreferenceOptionSets.GetLineStylesOptions()),
+                            "arc_length_dimensions_extension_line_style_extension_line_style",
+                            ArcLengthDimensionsGroup,
+                            "Extension Line Style - Extension Line Style.",
+                            swUserPreferenceIntegerValue_e.swDimensionsExtensionLineStyle,
+                            SolidWorksPreferenceOptionSets.GetLineStylesOptions()),
                         swUserPreferenceOption_e.swDetailingArcLengthDimension),
                     2014));
             definitions.Add(
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.Choice(
-                        key: "arc_length_dimensions_extension_line_style_extension_line_thickness",
-                        groupKey: ArcLengthDimensionsGroup,
-                        displayName: "Extension Line Style - Extension Line Thickness.",
-                        preferenceIntegerValue: swUserPreferenceIntegerValue_e.swDimensionsExtensionLineStyleThickness,
-                        options: SolidWorksPreferenceOptionSets.GetLineWeightsOptions()),
+                        "arc_length_dimensions_extension_line_style_extension_line_thickness",
+                        ArcLengthDimensionsGroup,
+                        "Extension Line Style - Extension Line Thickness.",
+                        swUserPreferenceIntegerValue_e.swDimensionsExtensionLineStyleThickness,
+                        SolidWorksPreferenceOptionSets.GetLineWeightsOptions()),
                     2014));
             definitions.Add(
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.Length(
-                        key: "arc_length_dimensions_extension_line_style_custom_thickness",
-                        groupKey: ArcLengthDimensionsGroup,
-                        displayName: "Extension Line Style - Custom Thickness.",
-                        preferenceDoubleValue: swUserPreferenceDoubleValue_e.swDimensionsExtensionLineStyleThicknessCustom),
+                        "arc_length_dimensions_extension_line_style_custom_thickness",
+                        ArcLengthDimensionsGroup,
+                        "Extension Line Style - Custom Thickness.",
+                        swUserPreferenceDoubleValue_e.swDimensionsExtensionLineStyleThicknessCustom),
                     2014));
         }
 
@@ -501,10 +501,10 @@ namespace ralroto.Services.SolidWorks.Preferences
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Toggle(
-                            key: "arc_length_dimensions_extension_line_style_same_as_leader_dimension_line_style",
-                            groupKey: ArcLengthDimensionsGroup,
-                            displayName: "Extension Line Style - Same as leader/dimension line style.",
-                            preferenceToggle: swUserPreferenceToggle_e.swDimensionsExtensionLineStyleSameAsLeader),
+                            "arc_length_dimensions_extension_line_style_same_as_leader_dimension_line_style",
+                            ArcLengthDimensionsGroup,
+                            "Extension Line Style - Same as leader/dimension line style.",
+                            swUserPreferenceToggle_e.swDimensionsExtensionLineStyleSameAsLeader),
                         swUserPreferenceOption_e.swDetailingArcLengthDimension),
                     2014));
         }
@@ -518,20 +518,20 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "arc_length_dimensions_text_horizontal",
-                            groupKey: ArcLengthDimensionsGroup,
-                            displayName: "Text - Horizontal.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swDetailingDimensionTextAlignmentHorizontal,
-                            options: SolidWorksPreferenceOptionSets.GetTextJustificationOptions()),
+                            "arc_length_dimensions_text_horizontal",
+                            ArcLengthDimensionsGroup,
+                            "Text - Horizontal.",
+                            swUserPreferenceIntegerValue_e.swDetailingDimensionTextAlignmentHorizontal,
+                            SolidWorksPreferenceOptionSets.GetTextJustificationOptions()),
                         swUserPreferenceOption_e.swDetailingArcLengthDimension));
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "arc_length_dimensions_text_vertical",
-                            groupKey: ArcLengthDimensionsGroup,
-                            displayName: "Text - Vertical.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swDetailingDimensionTextAlignmentVertical,
-                            options: SolidWorksPreferenceOptionSets.GetTextAlignmentVerticalOptions()),
+                            "arc_length_dimensions_text_vertical",
+                            ArcLengthDimensionsGroup,
+                            "Text - Vertical.",
+                            swUserPreferenceIntegerValue_e.swDetailingDimensionTextAlignmentVertical,
+                            SolidWorksPreferenceOptionSets.GetTextAlignmentVerticalOptions()),
                         swUserPreferenceOption_e.swDetailingArcLengthDimension));
 
         }
@@ -544,10 +544,10 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Toggle(
-                            key: "arc_length_dimensions_dual_dimensions_show_units_for_dual_display",
-                            groupKey: ArcLengthDimensionsGroup,
-                            displayName: "Dual dimensions - Show units for dual display.",
-                            preferenceToggle: swUserPreferenceToggle_e.swDetailingShowDualDimensionUnits),
+                            "arc_length_dimensions_dual_dimensions_show_units_for_dual_display",
+                            ArcLengthDimensionsGroup,
+                            "Dual dimensions - Show units for dual display.",
+                            swUserPreferenceToggle_e.swDetailingShowDualDimensionUnits),
                         swUserPreferenceOption_e.swDetailingArcLengthDimension));
             // The split applies only when the text position is "Solid Leader, Aligned Text", which
             // is one of the values of the text-position entry added later on this page.
@@ -555,21 +555,21 @@ namespace ralroto.Services.SolidWorks.Preferences
                 SolidWorksPreferenceFactory.SinceVersion(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Toggle(
-                            key: "arc_length_dimensions_dual_dimensions_split_when_text_position_is_solid_leader_aligned",
-                            groupKey: ArcLengthDimensionsGroup,
-                            displayName: "Dual dimensions - Split when text position is \"Solid Leader, Aligned Text\".",
-                            preferenceToggle: swUserPreferenceToggle_e.swDetailingSplitDualDimensions),
+                            "arc_length_dimensions_dual_dimensions_split_when_text_position_is_solid_leader_aligned",
+                            ArcLengthDimensionsGroup,
+                            "Dual dimensions - Split when text position is \"Solid Leader, Aligned Text\".",
+                            swUserPreferenceToggle_e.swDetailingSplitDualDimensions),
                         swUserPreferenceOption_e.swDetailingArcLengthDimension),
                     2014));
             // The dimension position choice draws from its own dual-position option set.
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "arc_length_dimensions_dual_dimensions_dimension_position",
-                            groupKey: ArcLengthDimensionsGroup,
-                            displayName: "Dual dimensions - Dimension Position.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swDetailingDualDimPosition,
-                            options: SolidWorksPreferenceOptionSets.GetDetailingDualDimPositionOptions()),
+                            "arc_length_dimensions_dual_dimensions_dimension_position",
+                            ArcLengthDimensionsGroup,
+                            "Dual dimensions - Dimension Position.",
+                            swUserPreferenceIntegerValue_e.swDetailingDualDimPosition,
+                            SolidWorksPreferenceOptionSets.GetDetailingDualDimPositionOptions()),
                         swUserPreferenceOption_e.swDetailingArcLengthDimension));
         }
 
@@ -583,21 +583,21 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Integer(
-                            key: "arc_length_dimensions_dual_precision_unit_precision",
-                            groupKey: ArcLengthDimensionsGroup,
-                            displayName: "Dual precision - Unit Precision.",
-                            preferenceValue: swUserPreferenceIntegerValue_e.swDetailingAltLinearDimPrecision),
+                            "arc_length_dimensions_dual_precision_unit_precision",
+                            ArcLengthDimensionsGroup,
+                            "Dual precision - Unit Precision.",
+                            swUserPreferenceIntegerValue_e.swDetailingAltLinearDimPrecision),
                         swUserPreferenceOption_e.swDetailingArcLengthDimension));
             // Tolerance precision is restricted to the values from
             // GetDimensionPrecisionSettingsOptions.
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "arc_length_dimensions_dual_precision_tolerance_precision",
-                            groupKey: ArcLengthDimensionsGroup,
-                            displayName: "Dual precision - Tolerance Precision.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swDetailingAltLinearTolPrecision,
-                            options: SolidWorksPreferenceOptionSets.GetDimensionPrecisionSettingsOptions()),
+                            "arc_length_dimensions_dual_precision_tolerance_precision",
+                            ArcLengthDimensionsGroup,
+                            "Dual precision - Tolerance Precision.",
+                            swUserPreferenceIntegerValue_e.swDetailingAltLinearTolPrecision,
+                            SolidWorksPreferenceOptionSets.GetDimensionPrecisionSettingsOptions()),
                         swUserPreferenceOption_e.swDetailingArcLengthDimension));
         }
 
@@ -610,10 +610,10 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Text(
-                            key: "arc_length_dimensions_layer",
-                            groupKey: ArcLengthDimensionsGroup,
-                            displayName: "Layer.",
-                            preferenceValue: swUserPreferenceStringValue_e.swDetailingLayer),
+                            "arc_length_dimensions_layer",
+                            ArcLengthDimensionsGroup,
+                            "Layer.",
+                            swUserPreferenceStringValue_e.swDetailingLayer),
                         swUserPreferenceOption_e.swDetailingArcLengthDimension));
         }
 
@@ -626,11 +626,11 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(
                     SolidWorksPreferenceFactory.WithDetailingOption(
                         SolidWorksPreferenceFactory.Choice(
-                            key: "arc_length_dimensions_text_position",
-                            groupKey: ArcLengthDimensionsGroup,
-                            displayName: "Text position.",
-                            preferenceIntegerValue: swUserPreferenceIntegerValue_e.swDetailingDimensionTextAndLeaderStyle,
-                            options: SolidWorksPreferenceOptionSets.GetDisplayDimensionLeaderTextOptions()),
+                            "arc_length_dimensions_text_position",
+                            ArcLengthDimensionsGroup,
+                            "Text position.",
+                            swUserPreferenceIntegerValue_e.swDetailingDimensionTextAndLeaderStyle,
+                            SolidWorksPreferenceOptionSets.GetDisplayDimensionLeaderTextOptions()),
                         swUserPreferenceOption_e.swDetailingArcLengthDimension));
         }
 

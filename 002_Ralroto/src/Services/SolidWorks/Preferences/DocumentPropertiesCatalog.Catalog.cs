@@ -18,22 +18,22 @@ namespace ralroto.Services.SolidWorks.Preferences
             // three apart, so that argument must match the group and the id prefix.
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Integer(
-                    id: "linear_dimensions_dual_precision_unit_precision",
-                    group: LinearDimensionsGroup,
-                    label: "Dual precision - Unit Precision.",
-                    value: swUserPreferenceIntegerValue_e.swDetailingAltLinearDimPrecision,
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "linear_dimensions_dual_precision_unit_precision",
+                    LinearDimensionsGroup,
+                    "Dual precision - Unit Precision.",
+                    swUserPreferenceIntegerValue_e.swDetailingAltLinearDimPrecision,
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingLinearDimension));
             // Tolerance precision is a Choice limited to the dimension-precision option set. Unit
             // precision just above is a plain Integer with no option set.
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Choice(
-                    id: "linear_dimensions_dual_precision_tolerance_precision",
-                    group: LinearDimensionsGroup,
-                    label: "Dual precision - Tolerance Precision.",
-                    value: swUserPreferenceIntegerValue_e.swDetailingAltLinearTolPrecision,
-                    options: SolidWorksPreferenceOptionSets.GetDimensionPrecisionSettingsOptions(),
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "linear_dimensions_dual_precision_tolerance_precision",
+                    LinearDimensionsGroup,
+                    "Dual precision - Tolerance Precision.",
+                    swUserPreferenceIntegerValue_e.swDetailingAltLinearTolPrecision,
+                    SolidWorksPreferenceOptionSets.GetDimensionPrecisionSettingsOptions(),
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingLinearDimension));
         }
         private static void AddLinearDimensionsForeshortenedDefinitions(List<SolidWorksPreferenceDefinition> definitions)
@@ -45,22 +45,22 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(SolidWorksPreferenceFactory.SinceVersion(
                 SolidWorksPreferenceFactory.WithDetailingOption(
                     SolidWorksPreferenceFactory.Toggle(
-                        id: "linear_dimensions_foreshortened_automatic",
-                        group: LinearDimensionsGroup,
-                        label: "Foreshortened - Automatic.",
-                        value: swUserPreferenceToggle_e.swDetailingLinearForeshortenedAutomatic,
-                        documentTypes: SolidWorksDocumentKinds.All),
+                        "linear_dimensions_foreshortened_automatic",
+                        LinearDimensionsGroup,
+                        "Foreshortened - Automatic.",
+                        swUserPreferenceToggle_e.swDetailingLinearForeshortenedAutomatic,
+                        SolidWorksDocumentKinds.All),
                     swUserPreferenceOption_e.swDetailingLinearDimension),
                 2016));
             definitions.Add(SolidWorksPreferenceFactory.SinceVersion(
                 SolidWorksPreferenceFactory.WithDetailingOption(
                     SolidWorksPreferenceFactory.Choice(
-                        id: "foreshortened_double_arrow_zigzag_line_or_single_arrow",
-                        group: LinearDimensionsGroup,
-                        label: "Foreshortened - Double Arrow, Zigzag, Line, or Single Arrow.",
-                        value: swUserPreferenceIntegerValue_e.swDetailingLinearForeshortened,
-                        options: SolidWorksPreferenceOptionSets.GetDetailingLinearForeshortenedOptions(),
-                        documentTypes: SolidWorksDocumentKinds.All),
+                        "foreshortened_double_arrow_zigzag_line_or_single_arrow",
+                        LinearDimensionsGroup,
+                        "Foreshortened - Double Arrow, Zigzag, Line, or Single Arrow.",
+                        swUserPreferenceIntegerValue_e.swDetailingLinearForeshortened,
+                        SolidWorksPreferenceOptionSets.GetDetailingLinearForeshortenedOptions(),
+                        SolidWorksDocumentKinds.All),
                     swUserPreferenceOption_e.swDetailingLinearDimension),
                 2016));
         }
@@ -70,11 +70,11 @@ namespace ralroto.Services.SolidWorks.Preferences
             // settings. Each copy is separated only by its detailing option.
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Text(
-                    id: "linear_dimensions_layer",
-                    group: LinearDimensionsGroup,
-                    label: "Layer.",
-                    value: swUserPreferenceStringValue_e.swDetailingLayer,
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "linear_dimensions_layer",
+                    LinearDimensionsGroup,
+                    "Layer.",
+                    swUserPreferenceStringValue_e.swDetailingLayer,
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingLinearDimension));
         }
         private static void AddLinearDimensionsTextPositionDefinitions(List<SolidWorksPreferenceDefinition> definitions)
@@ -83,12 +83,12 @@ namespace ralroto.Services.SolidWorks.Preferences
             // option set are offered.
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Choice(
-                    id: "linear_dimensions_text_position",
-                    group: LinearDimensionsGroup,
-                    label: "Text position.",
-                    value: swUserPreferenceIntegerValue_e.swDetailingDimensionTextAndLeaderStyle,
-                    options: SolidWorksPreferenceOptionSets.GetDisplayDimensionLeaderTextOptions(),
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "linear_dimensions_text_position",
+                    LinearDimensionsGroup,
+                    "Text position.",
+                    swUserPreferenceIntegerValue_e.swDetailingDimensionTextAndLeaderStyle,
+                    SolidWorksPreferenceOptionSets.GetDisplayDimensionLeaderTextOptions(),
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingLinearDimension));
         }
         private static void AddLinearDimensionsChainDimensionDefinitions(List<SolidWorksPreferenceDefinition> definitions)
@@ -98,11 +98,11 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(SolidWorksPreferenceFactory.SinceVersion(
                 SolidWorksPreferenceFactory.WithDetailingOption(
                     SolidWorksPreferenceFactory.Toggle(
-                        id: "chain_dimension_add_overall_dimension_to_chain_dimensions",
-                        group: LinearDimensionsGroup,
-                        label: "Chain Dimension - Add overall dimension to chain dimensions.",
-                        value: swUserPreferenceToggle_e.swDetailingChainDimensionAddOverallDimensions,
-                        documentTypes: SolidWorksDocumentKinds.All),
+                        "chain_dimension_add_overall_dimension_to_chain_dimensions",
+                        LinearDimensionsGroup,
+                        "Chain Dimension - Add overall dimension to chain dimensions.",
+                        swUserPreferenceToggle_e.swDetailingChainDimensionAddOverallDimensions,
+                        SolidWorksDocumentKinds.All),
                     swUserPreferenceOption_e.swDetailingLinearDimension),
                 2020));
             // This is a sub-option of the toggle above. The label repeats the parent label, and
@@ -110,11 +110,11 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(SolidWorksPreferenceFactory.SinceVersion(
                 SolidWorksPreferenceFactory.WithDetailingOption(
                     SolidWorksPreferenceFactory.Toggle(
-                        id: "chain_dimension_add_overall_dimension_to_chain_dimensions_add_last_reference_dimension",
-                        group: LinearDimensionsGroup,
-                        label: "Chain Dimension - Add overall dimension to chain dimensions - Add last reference dimension.",
-                        value: swUserPreferenceToggle_e.swDetailingChainDimensionAddLastReferenceDimension,
-                        documentTypes: SolidWorksDocumentKinds.All),
+                        "chain_dimension_add_overall_dimension_to_chain_dimensions_add_last_reference_dimension",
+                        LinearDimensionsGroup,
+                        "Chain Dimension - Add overall dimension to chain dimensions - Add last reference dimension.",
+                        swUserPreferenceToggle_e.swDetailingChainDimensionAddLastReferenceDimension,
+                        SolidWorksDocumentKinds.All),
                     swUserPreferenceOption_e.swDetailingLinearDimension),
                 2020));
             // The collinearity settings start in 2024, later than the two 2020 overall-dimension
@@ -122,11 +122,11 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(SolidWorksPreferenceFactory.SinceVersion(
                 SolidWorksPreferenceFactory.WithDetailingOption(
                     SolidWorksPreferenceFactory.Toggle(
-                        id: "chain_dimension_collinearity_options_offset_text_automatically_when_space_is_limited",
-                        group: LinearDimensionsGroup,
-                        label: "Chain Dimension - Collinearity Options - Offset text automatically when space is limited.",
-                        value: swUserPreferenceToggle_e.swCollinearChainDimensionOffsetText,
-                        documentTypes: SolidWorksDocumentKinds.All),
+                        "chain_dimension_collinearity_options_offset_text_automatically_when_space_is_limited",
+                        LinearDimensionsGroup,
+                        "Chain Dimension - Collinearity Options - Offset text automatically when space is limited.",
+                        swUserPreferenceToggle_e.swCollinearChainDimensionOffsetText,
+                        SolidWorksDocumentKinds.All),
                     swUserPreferenceOption_e.swDetailingLinearDimension),
                 2024));
         }
@@ -140,11 +140,11 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(SolidWorksPreferenceFactory.SinceVersion(
                 SolidWorksPreferenceFactory.WithDetailingOption(
                     SolidWorksPreferenceFactory.Toggle(
-                        id: "chain_dimension_collinearity_options_when_arrowhead_overlaps_substitute_arrowhead",
-                        group: LinearDimensionsGroup,
-                        label: "Chain Dimension - Collinearity Options - When arrowhead overlaps substitute arrowhead termination automatically with:",
-                        value: swUserPreferenceToggle_e.swCollinearChainDimensionArrowHeadTermination,
-                        documentTypes: SolidWorksDocumentKinds.All),
+                        "chain_dimension_collinearity_options_when_arrowhead_overlaps_substitute_arrowhead",
+                        LinearDimensionsGroup,
+                        "Chain Dimension - Collinearity Options - When arrowhead overlaps substitute arrowhead termination automatically with:",
+                        swUserPreferenceToggle_e.swCollinearChainDimensionArrowHeadTermination,
+                        SolidWorksDocumentKinds.All),
                     swUserPreferenceOption_e.swDetailingLinearDimension),
                 2024));
             // This choice picks the substitute termination style that the arrowhead-overlap toggle
@@ -152,12 +152,12 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(SolidWorksPreferenceFactory.SinceVersion(
                 SolidWorksPreferenceFactory.WithDetailingOption(
                     SolidWorksPreferenceFactory.Choice(
-                        id: "chain_dimension_collinearity_options_points_or_oblique_strokes",
-                        group: LinearDimensionsGroup,
-                        label: "Chain Dimension - Collinearity Options - Points or Oblique Strokes.",
-                        value: swUserPreferenceIntegerValue_e.swCollinearChainDimensionArrowHeadTerminationStyle,
-                        options: SolidWorksPreferenceOptionSets.GetCollinearChainDimArrowHeadStyleOptions(),
-                        documentTypes: SolidWorksDocumentKinds.All),
+                        "chain_dimension_collinearity_options_points_or_oblique_strokes",
+                        LinearDimensionsGroup,
+                        "Chain Dimension - Collinearity Options - Points or Oblique Strokes.",
+                        swUserPreferenceIntegerValue_e.swCollinearChainDimensionArrowHeadTerminationStyle,
+                        SolidWorksPreferenceOptionSets.GetCollinearChainDimArrowHeadStyleOptions(),
+                        SolidWorksDocumentKinds.All),
                     swUserPreferenceOption_e.swDetailingLinearDimension),
                 2024));
         }
@@ -188,31 +188,31 @@ namespace ralroto.Services.SolidWorks.Preferences
             // separate.
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Choice(
-                    id: "ordinate_dimensions_leader_dimension_line_style_leader_style",
-                    group: OrdinateDimensionsGroup,
-                    label: "Leader/Dimension Line Style - Leader Style.",
-                    value: swUserPreferenceIntegerValue_e.swLineFontDimensionsStyle,
-                    options: SolidWorksPreferenceOptionSets.GetLineStylesOptions(),
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "ordinate_dimensions_leader_dimension_line_style_leader_style",
+                    OrdinateDimensionsGroup,
+                    "Leader/Dimension Line Style - Leader Style.",
+                    swUserPreferenceIntegerValue_e.swLineFontDimensionsStyle,
+                    SolidWorksPreferenceOptionSets.GetLineStylesOptions(),
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingOrdinateDimension));
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Choice(
-                    id: "ordinate_dimensions_leader_dimension_line_style_leader_thickness",
-                    group: OrdinateDimensionsGroup,
-                    label: "Leader/Dimension Line Style - Leader Thickness.",
-                    value: swUserPreferenceIntegerValue_e.swLineFontDimensionsThickness,
-                    options: SolidWorksPreferenceOptionSets.GetLineWeightsOptions(),
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "ordinate_dimensions_leader_dimension_line_style_leader_thickness",
+                    OrdinateDimensionsGroup,
+                    "Leader/Dimension Line Style - Leader Thickness.",
+                    swUserPreferenceIntegerValue_e.swLineFontDimensionsThickness,
+                    SolidWorksPreferenceOptionSets.GetLineWeightsOptions(),
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingOrdinateDimension));
             // Custom thickness is a Length over a double value. It sits next to the thickness
             // Choice, which offers the standard line weights.
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Length(
-                    id: "ordinate_dimensions_leader_dimension_line_style_custom_thickness",
-                    group: OrdinateDimensionsGroup,
-                    label: "Leader/Dimension Line Style - Custom Thickness.",
-                    value: swUserPreferenceDoubleValue_e.swLineFontDimensionsThicknessCustom,
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "ordinate_dimensions_leader_dimension_line_style_custom_thickness",
+                    OrdinateDimensionsGroup,
+                    "Leader/Dimension Line Style - Custom Thickness.",
+                    swUserPreferenceDoubleValue_e.swLineFontDimensionsThicknessCustom,
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingOrdinateDimension));
         }
         private static void AddOrdinateDimensionsExtensionLineStyleDefinitions(List<SolidWorksPreferenceDefinition> definitions)
@@ -222,33 +222,33 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(SolidWorksPreferenceFactory.SinceVersion(
                 SolidWorksPreferenceFactory.WithDetailingOption(
                     SolidWorksPreferenceFactory.Choice(
-                        id: "ordinate_dimensions_extension_line_style_extension_line_style",
-                        group: OrdinateDimensionsGroup,
-                        label: "Extension Line Style - Extension Line Style.",
-                        value: swUserPreferenceIntegerValue_e.swDimensionsExtensionLineStyle,
-                        options: SolidWorksPreferenceOptionSets.GetLineStylesOptions(),
-                        documentTypes: SolidWorksDocumentKinds.All),
+                        "ordinate_dimensions_extension_line_style_extension_line_style",
+                        OrdinateDimensionsGroup,
+                        "Extension Line Style - Extension Line Style.",
+                        swUserPreferenceIntegerValue_e.swDimensionsExtensionLineStyle,
+                        SolidWorksPreferenceOptionSets.GetLineStylesOptions(),
+                        SolidWorksDocumentKinds.All),
                     swUserPreferenceOption_e.swDetailingOrdinateDimension),
                 2014));
             definitions.Add(SolidWorksPreferenceFactory.SinceVersion(
                 SolidWorksPreferenceFactory.WithDetailingOption(
                     SolidWorksPreferenceFactory.Choice(
-                        id: "ordinate_dimensions_extension_line_style_extension_line_thickness",
-                        group: OrdinateDimensionsGroup,
-                        label: "Extension Line Style - Extension Line Thickness.",
-                        value: swUserPreferenceIntegerValue_e.swDimensionsExtensionLineStyleThickness,
-                        options: SolidWorksPreferenceOptionSets.GetLineWeightsOptions(),
-                        documentTypes: SolidWorksDocumentKinds.All),
+                        "ordinate_dimensions_extension_line_style_extension_line_thickness",
+                        OrdinateDimensionsGroup,
+                        "Extension Line Style - Extension Line Thickness.",
+                        swUserPreferenceIntegerValue_e.swDimensionsExtensionLineStyleThickness,
+                        SolidWorksPreferenceOptionSets.GetLineWeightsOptions(),
+                        SolidWorksDocumentKinds.All),
                     swUserPreferenceOption_e.swDetailingOrdinateDimension),
                 2014));
             definitions.Add(SolidWorksPreferenceFactory.SinceVersion(
                 SolidWorksPreferenceFactory.WithDetailingOption(
                     SolidWorksPreferenceFactory.Length(
-                        id: "ordinate_dimensions_extension_line_style_custom_thickness",
-                        group: OrdinateDimensionsGroup,
-                        label: "Extension Line Style - Custom Thickness.",
-                        value: swUserPreferenceDoubleValue_e.swDimensionsExtensionLineStyleThicknessCustom,
-                        documentTypes: SolidWorksDocumentKinds.All),
+                        "ordinate_dimensions_extension_line_style_custom_thickness",
+                        OrdinateDimensionsGroup,
+                        "Extension Line Style - Custom Thickness.",
+                        swUserPreferenceDoubleValue_e.swDimensionsExtensionLineStyleThicknessCustom,
+                        SolidWorksDocumentKinds.All),
                     swUserPreferenceOption_e.swDetailingOrdinateDimension),
                 2014));
         }
@@ -257,11 +257,11 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(SolidWorksPreferenceFactory.SinceVersion(
                 SolidWorksPreferenceFactory.WithDetailingOption(
                     SolidWorksPreferenceFactory.Toggle(
-                        id: "ordinate_dimensions_extension_line_style_same_as_leader_dimension_line_style",
-                        group: OrdinateDimensionsGroup,
-                        label: "Extension Line Style - Same as leader/dimension line style.",
-                        value: swUserPreferenceToggle_e.swDimensionsExtensionLineStyleSameAsLeader,
-                        documentTypes: SolidWorksDocumentKinds.All),
+                        "ordinate_dimensions_extension_line_style_same_as_leader_dimension_line_style",
+                        OrdinateDimensionsGroup,
+                        "Extension Line Style - Same as leader/dimension line style.",
+                        swUserPreferenceToggle_e.swDimensionsExtensionLineStyleSameAsLeader,
+                        SolidWorksDocumentKinds.All),
                     swUserPreferenceOption_e.swDetailingOrdinateDimension),
                 2014));
         }
@@ -271,21 +271,21 @@ namespace ralroto.Services.SolidWorks.Preferences
             // horizontal and vertical alignment for vertical.
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Choice(
-                    id: "ordinate_dimensions_text_horizontal",
-                    group: OrdinateDimensionsGroup,
-                    label: "Text - Horizontal.",
-                    value: swUserPreferenceIntegerValue_e.swDetailingDimensionTextAlignmentHorizontal,
-                    options: SolidWorksPreferenceOptionSets.GetTextJustificationOptions(),
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "ordinate_dimensions_text_horizontal",
+                    OrdinateDimensionsGroup,
+                    "Text - Horizontal.",
+                    swUserPreferenceIntegerValue_e.swDetailingDimensionTextAlignmentHorizontal,
+                    SolidWorksPreferenceOptionSets.GetTextJustificationOptions(),
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingOrdinateDimension));
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Choice(
-                    id: "ordinate_dimensions_text_vertical",
-                    group: OrdinateDimensionsGroup,
-                    label: "Text - Vertical.",
-                    value: swUserPreferenceIntegerValue_e.swDetailingDimensionTextAlignmentVertical,
-                    options: SolidWorksPreferenceOptionSets.GetTextAlignmentVerticalOptions(),
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "ordinate_dimensions_text_vertical",
+                    OrdinateDimensionsGroup,
+                    "Text - Vertical.",
+                    swUserPreferenceIntegerValue_e.swDetailingDimensionTextAlignmentVertical,
+                    SolidWorksPreferenceOptionSets.GetTextAlignmentVerticalOptions(),
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingOrdinateDimension));
         }
         private static void AddOrdinateDimensionsDualDimensionsDefinitions(List<SolidWorksPreferenceDefinition> definitions)
@@ -294,40 +294,40 @@ namespace ralroto.Services.SolidWorks.Preferences
             // registers the same two settings, plus a split toggle.
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Toggle(
-                    id: "ordinate_dimensions_dual_dimensions_show_units_for_dual_display",
-                    group: OrdinateDimensionsGroup,
-                    label: "Dual dimensions - Show units for dual display.",
-                    value: swUserPreferenceToggle_e.swDetailingShowDualDimensionUnits,
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "ordinate_dimensions_dual_dimensions_show_units_for_dual_display",
+                    OrdinateDimensionsGroup,
+                    "Dual dimensions - Show units for dual display.",
+                    swUserPreferenceToggle_e.swDetailingShowDualDimensionUnits,
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingOrdinateDimension));
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Choice(
-                    id: "ordinate_dimensions_dual_dimensions_dimension_position",
-                    group: OrdinateDimensionsGroup,
-                    label: "Dual dimensions - Dimension position.",
-                    value: swUserPreferenceIntegerValue_e.swDetailingDualDimPosition,
-                    options: SolidWorksPreferenceOptionSets.GetDetailingDualDimPositionOptions(),
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "ordinate_dimensions_dual_dimensions_dimension_position",
+                    OrdinateDimensionsGroup,
+                    "Dual dimensions - Dimension position.",
+                    swUserPreferenceIntegerValue_e.swDetailingDualDimPosition,
+                    SolidWorksPreferenceOptionSets.GetDetailingDualDimPositionOptions(),
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingOrdinateDimension));
         }
         private static void AddOrdinateDimensionsDualPrecisionDefinitions(List<SolidWorksPreferenceDefinition> definitions)
         {
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Integer(
-                    id: "ordinate_dimensions_dual_precision_unit_precision",
-                    group: OrdinateDimensionsGroup,
-                    label: "Dual precision - Unit Precision.",
-                    value: swUserPreferenceIntegerValue_e.swDetailingAltLinearDimPrecision,
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "ordinate_dimensions_dual_precision_unit_precision",
+                    OrdinateDimensionsGroup,
+                    "Dual precision - Unit Precision.",
+                    swUserPreferenceIntegerValue_e.swDetailingAltLinearDimPrecision,
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingOrdinateDimension));
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Choice(
-                    id: "ordinate_dimensions_dual_precision_tolerance_precision",
-                    group: OrdinateDimensionsGroup,
-                    label: "Dual precision - Tolerance Precision.",
-                    value: swUserPreferenceIntegerValue_e.swDetailingAltLinearTolPrecision,
-                    options: SolidWorksPreferenceOptionSets.GetDimensionPrecisionSettingsOptions(),
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "ordinate_dimensions_dual_precision_tolerance_precision",
+                    OrdinateDimensionsGroup,
+                    "Dual precision - Tolerance Precision.",
+                    swUserPreferenceIntegerValue_e.swDetailingAltLinearTolPrecision,
+                    SolidWorksPreferenceOptionSets.GetDimensionPrecisionSettingsOptions(),
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingOrdinateDimension));
         }
         private static void AddOrdinateDimensionsDisplayAsChainDimensionDefinitions(List<SolidWorksPreferenceDefinition> definitions)
@@ -336,22 +336,22 @@ namespace ralroto.Services.SolidWorks.Preferences
             // unlike the other ordinate entries. They are registered with no detailing-option
             // scope.
             definitions.Add(SolidWorksPreferenceFactory.Toggle(
-                id: "display_as_chain_dimension",
-                group: OrdinateDimensionsGroup,
-                label: "Display as chain dimension.",
-                value: swUserPreferenceToggle_e.swDetailingOrdinateDisplayAsChain,
-                documentTypes: SolidWorksDocumentKinds.All));
+                "display_as_chain_dimension",
+                OrdinateDimensionsGroup,
+                "Display as chain dimension.",
+                swUserPreferenceToggle_e.swDetailingOrdinateDisplayAsChain,
+                SolidWorksDocumentKinds.All));
         }
         private static void AddOrdinateDimensionsAutomaticallyJogOrdinatesDefinitions(List<SolidWorksPreferenceDefinition> definitions)
         {
             // Like the chain-display toggle above, this definition has no detailing option. Its id
             // has no group prefix either.
             definitions.Add(SolidWorksPreferenceFactory.Toggle(
-                id: "automatically_jog_ordinates",
-                group: OrdinateDimensionsGroup,
-                label: "Automatically jog ordinates.",
-                value: swUserPreferenceToggle_e.swDetailingDimsAutoJogOrdinates,
-                documentTypes: SolidWorksDocumentKinds.All));
+                "automatically_jog_ordinates",
+                OrdinateDimensionsGroup,
+                "Automatically jog ordinates.",
+                swUserPreferenceToggle_e.swDetailingDimsAutoJogOrdinates,
+                SolidWorksDocumentKinds.All));
         }
         private static void AddOrdinateDimensionsSizeDefinitions(List<SolidWorksPreferenceDefinition> definitions)
         {
@@ -359,11 +359,11 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(SolidWorksPreferenceFactory.SinceVersion(
                 SolidWorksPreferenceFactory.WithDetailingOption(
                     SolidWorksPreferenceFactory.Length(
-                        id: "size",
-                        group: OrdinateDimensionsGroup,
-                        label: "Size.",
-                        value: swUserPreferenceDoubleValue_e.swDetailingOrdinateSize,
-                        documentTypes: SolidWorksDocumentKinds.All),
+                        "size",
+                        OrdinateDimensionsGroup,
+                        "Size.",
+                        swUserPreferenceDoubleValue_e.swDetailingOrdinateSize,
+                        SolidWorksDocumentKinds.All),
                     swUserPreferenceOption_e.swDetailingOrdinateDimension),
                 2017));
         }
@@ -373,11 +373,11 @@ namespace ralroto.Services.SolidWorks.Preferences
             // AddOrdinateDimensionsPageDefinitions.
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Text(
-                    id: "ordinate_dimensions_layer",
-                    group: OrdinateDimensionsGroup,
-                    label: "Layer.",
-                    value: swUserPreferenceStringValue_e.swDetailingLayer,
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "ordinate_dimensions_layer",
+                    OrdinateDimensionsGroup,
+                    "Layer.",
+                    swUserPreferenceStringValue_e.swDetailingLayer,
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingOrdinateDimension));
         }
         /// <summary>
@@ -406,61 +406,61 @@ namespace ralroto.Services.SolidWorks.Preferences
         {
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Choice(
-                    id: "radius_dimensions_leader_dimension_line_style_leader_style",
-                    group: RadiusDimensionsGroup,
-                    label: "Leader/Dimension Line Style - Leader Style.",
-                    value: swUserPreferenceIntegerValue_e.swLineFontDimensionsStyle,
-                    options: SolidWorksPreferenceOptionSets.GetLineStylesOptions(),
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "radius_dimensions_leader_dimension_line_style_leader_style",
+                    RadiusDimensionsGroup,
+                    "Leader/Dimension Line Style - Leader Style.",
+                    swUserPreferenceIntegerValue_e.swLineFontDimensionsStyle,
+                    SolidWorksPreferenceOptionSets.GetLineStylesOptions(),
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingRadiusDimension));
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Choice(
-                    id: "radius_dimensions_leader_dimension_line_style_leader_thickness",
-                    group: RadiusDimensionsGroup,
-                    label: "Leader/Dimension Line Style - Leader Thickness.",
-                    value: swUserPreferenceIntegerValue_e.swLineFontDimensionsThickness,
-                    options: SolidWorksPreferenceOptionSets.GetLineWeightsOptions(),
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "radius_dimensions_leader_dimension_line_style_leader_thickness",
+                    RadiusDimensionsGroup,
+                    "Leader/Dimension Line Style - Leader Thickness.",
+                    swUserPreferenceIntegerValue_e.swLineFontDimensionsThickness,
+                    SolidWorksPreferenceOptionSets.GetLineWeightsOptions(),
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingRadiusDimension));
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Length(
-                    id: "radius_dimensions_leader_dimension_line_style_custom_thickness",
-                    group: RadiusDimensionsGroup,
-                    label: "Leader/Dimension Line Style - Custom Thickness.",
-                    value: swUserPreferenceDoubleValue_e.swLineFontDimensionsThicknessCustom,
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "radius_dimensions_leader_dimension_line_style_custom_thickness",
+                    RadiusDimensionsGroup,
+                    "Leader/Dimension Line Style - Custom Thickness.",
+                    swUserPreferenceDoubleValue_e.swLineFontDimensionsThicknessCustom,
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingRadiusDimension));
         }
         private static void AddRadiusDimensionsTextDefinitions(List<SolidWorksPreferenceDefinition> definitions)
         {
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Choice(
-                    id: "radius_dimensions_text_horizontal",
-                    group: RadiusDimensionsGroup,
-                    label: "Text - Horizontal.",
-                    value: swUserPreferenceIntegerValue_e.swDetailingDimensionTextAlignmentHorizontal,
-                    options: SolidWorksPreferenceOptionSets.GetTextJustificationOptions(),
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "radius_dimensions_text_horizontal",
+                    RadiusDimensionsGroup,
+                    "Text - Horizontal.",
+                    swUserPreferenceIntegerValue_e.swDetailingDimensionTextAlignmentHorizontal,
+                    SolidWorksPreferenceOptionSets.GetTextJustificationOptions(),
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingRadiusDimension));
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Choice(
-                    id: "radius_dimensions_text_vertical",
-                    group: RadiusDimensionsGroup,
-                    label: "Text - Vertical.",
-                    value: swUserPreferenceIntegerValue_e.swDetailingDimensionTextAlignmentVertical,
-                    options: SolidWorksPreferenceOptionSets.GetTextAlignmentVerticalOptions(),
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "radius_dimensions_text_vertical",
+                    RadiusDimensionsGroup,
+                    "Text - Vertical.",
+                    swUserPreferenceIntegerValue_e.swDetailingDimensionTextAlignmentVertical,
+                    SolidWorksPreferenceOptionSets.GetTextAlignmentVerticalOptions(),
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingRadiusDimension));
         }
         private static void AddRadiusDimensionsDualDimensionsDefinitions(List<SolidWorksPreferenceDefinition> definitions)
         {
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Toggle(
-                    id: "radius_dimensions_dual_dimensions_show_units_for_dual_display",
-                    group: RadiusDimensionsGroup,
-                    label: "Dual dimensions - Show units for dual display.",
-                    value: swUserPreferenceToggle_e.swDetailingShowDualDimensionUnits,
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "radius_dimensions_dual_dimensions_show_units_for_dual_display",
+                    RadiusDimensionsGroup,
+                    "Dual dimensions - Show units for dual display.",
+                    swUserPreferenceToggle_e.swDetailingShowDualDimensionUnits,
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingRadiusDimension));
             // Only this split toggle in the radius dual-dimension entries carries a 2014 limit.
             // The toggle before it and the position choice after it apply to every release. The
@@ -468,23 +468,23 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(SolidWorksPreferenceFactory.SinceVersion(
                 SolidWorksPreferenceFactory.WithDetailingOption(
                     SolidWorksPreferenceFactory.Toggle(
-                        id: "radius_dimensions_dual_dimensions_split_when_text_position_is_solid_leader_aligned_text",
-                        group: RadiusDimensionsGroup,
-                        label: "Dual dimensions - Split when text position is \"Solid Leader, Aligned Text\".",
-                        value: swUserPreferenceToggle_e.swDetailingSplitWhenTextIsSolidLeaderAligned,
-                        documentTypes: SolidWorksDocumentKinds.All),
+                        "radius_dimensions_dual_dimensions_split_when_text_position_is_solid_leader_aligned_text",
+                        RadiusDimensionsGroup,
+                        "Dual dimensions - Split when text position is \"Solid Leader, Aligned Text\".",
+                        swUserPreferenceToggle_e.swDetailingSplitWhenTextIsSolidLeaderAligned,
+                        SolidWorksDocumentKinds.All),
                     swUserPreferenceOption_e.swDetailingRadiusDimension),
                 2014));
             // This entry comes after the 2014 split toggle, so it is added to the list after that
             // toggle.
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Choice(
-                    id: "radius_dimensions_dual_dimensions_dimension_position",
-                    group: RadiusDimensionsGroup,
-                    label: "Dual dimensions - Dimension position.",
-                    value: swUserPreferenceIntegerValue_e.swDetailingDualDimPosition,
-                    options: SolidWorksPreferenceOptionSets.GetDetailingDualDimPositionOptions(),
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "radius_dimensions_dual_dimensions_dimension_position",
+                    RadiusDimensionsGroup,
+                    "Dual dimensions - Dimension position.",
+                    swUserPreferenceIntegerValue_e.swDetailingDualDimPosition,
+                    SolidWorksPreferenceOptionSets.GetDetailingDualDimPositionOptions(),
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingRadiusDimension));
         }
         private static void AddRadiusDimensionsDualPrecisionDefinitions(List<SolidWorksPreferenceDefinition> definitions)
@@ -493,20 +493,20 @@ namespace ralroto.Services.SolidWorks.Preferences
             // Choice, the same pattern as in the linear and ordinate groups.
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Integer(
-                    id: "radius_dimensions_dual_precision_unit_precision",
-                    group: RadiusDimensionsGroup,
-                    label: "Dual precision - Unit Precision.",
-                    value: swUserPreferenceIntegerValue_e.swDetailingAltLinearDimPrecision,
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "radius_dimensions_dual_precision_unit_precision",
+                    RadiusDimensionsGroup,
+                    "Dual precision - Unit Precision.",
+                    swUserPreferenceIntegerValue_e.swDetailingAltLinearDimPrecision,
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingRadiusDimension));
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Choice(
-                    id: "radius_dimensions_dual_precision_tolerance_precision",
-                    group: RadiusDimensionsGroup,
-                    label: "Dual precision - Tolerance Precision.",
-                    value: swUserPreferenceIntegerValue_e.swDetailingAltLinearTolPrecision,
-                    options: SolidWorksPreferenceOptionSets.GetDimensionPrecisionSettingsOptions(),
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "radius_dimensions_dual_precision_tolerance_precision",
+                    RadiusDimensionsGroup,
+                    "Dual precision - Tolerance Precision.",
+                    swUserPreferenceIntegerValue_e.swDetailingAltLinearTolPrecision,
+                    SolidWorksPreferenceOptionSets.GetDimensionPrecisionSettingsOptions(),
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingRadiusDimension));
         }
         private static void AddRadiusDimensionsArrowPlacementDefinitions(List<SolidWorksPreferenceDefinition> definitions)
@@ -517,12 +517,12 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(SolidWorksPreferenceFactory.SinceVersion(
                 SolidWorksPreferenceFactory.WithDetailingOption(
                     SolidWorksPreferenceFactory.Choice(
-                        id: "arrow_placement",
-                        group: RadiusDimensionsGroup,
-                        label: "Arrow placement.",
-                        value: swUserPreferenceIntegerValue_e.swDetailingRadialDimsArrowPlacement,
-                        options: SolidWorksPreferenceOptionSets.GetArrowPlacementOptions(),
-                        documentTypes: SolidWorksDocumentKinds.All),
+                        "arrow_placement",
+                        RadiusDimensionsGroup,
+                        "Arrow placement.",
+                        swUserPreferenceIntegerValue_e.swDetailingRadialDimsArrowPlacement,
+                        SolidWorksPreferenceOptionSets.GetArrowPlacementOptions(),
+                        SolidWorksDocumentKinds.All),
                     swUserPreferenceOption_e.swDetailingRadiusDimension),
                 SheetMetalBendNotesFontReleaseYear));
         }
@@ -532,11 +532,11 @@ namespace ralroto.Services.SolidWorks.Preferences
             definitions.Add(SolidWorksPreferenceFactory.SinceVersion(
                 SolidWorksPreferenceFactory.WithDetailingOption(
                     SolidWorksPreferenceFactory.Toggle(
-                        id: "radius_dimensions_display_with_solid_leader",
-                        group: RadiusDimensionsGroup,
-                        label: "Display with solid leader.",
-                        value: swUserPreferenceToggle_e.swDetailingRadialDimsDisplayWithSolidLeader,
-                        documentTypes: SolidWorksDocumentKinds.All),
+                        "radius_dimensions_display_with_solid_leader",
+                        RadiusDimensionsGroup,
+                        "Display with solid leader.",
+                        swUserPreferenceToggle_e.swDetailingRadialDimsDisplayWithSolidLeader,
+                        SolidWorksDocumentKinds.All),
                     swUserPreferenceOption_e.swDetailingRadiusDimension),
                 SheetMetalBendNotesFontReleaseYear));
         }
@@ -546,11 +546,11 @@ namespace ralroto.Services.SolidWorks.Preferences
             // radius dimensions.
             definitions.Add(SolidWorksPreferenceFactory.WithDetailingOption(
                 SolidWorksPreferenceFactory.Text(
-                    id: "radius_dimensions_layer",
-                    group: RadiusDimensionsGroup,
-                    label: "Layer.",
-                    value: swUserPreferenceStringValue_e.swDetailingLayer,
-                    documentTypes: SolidWorksDocumentKinds.All),
+                    "radius_dimensions_layer",
+                    RadiusDimensionsGroup,
+                    "Layer.",
+                    swUserPreferenceStringValue_e.swDetailingLayer,
+                    SolidWorksDocumentKinds.All),
                 swUserPreferenceOption_e.swDetailingRadiusDimension));
         }
     }
