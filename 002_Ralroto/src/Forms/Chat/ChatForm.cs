@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using ralroto.Forms.Chat.Models;
 using System;
 using System.Runtime.InteropServices;
 using System.IO;
@@ -21,7 +20,6 @@ using System.Windows.Threading;
 using ralroto.Services;
 using ralroto.Services.Localization;
 using ralroto.Services.Access;
-using ralroto.Models.Account;
 using ralroto.Services.Account;
 using ralroto.Models.Chat;
 using ralroto.Services.Chat;

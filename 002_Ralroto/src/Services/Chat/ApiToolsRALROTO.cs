@@ -15,6 +15,10 @@ using ralroto.Services.Drawings;
 using ralroto.Services.Materials;
 using ralroto.Services.SolidWorks;
 using SolidWorks.Interop.sldworks;
+using CellUpdate = ralroto.Models.CellUpdate;
+using ColumnVisibilityUpdate = ralroto.Models.ColumnVisibilityUpdate;
+using TableSnapshot = ralroto.Models.TableSnapshot;
+using TableWriteResult = ralroto.Models.TableWriteResult;
 
 namespace ralroto.Services.Chat
 {

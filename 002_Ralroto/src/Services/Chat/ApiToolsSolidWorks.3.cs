@@ -5,7 +5,6 @@ using global::SolidWorks.Interop.sldworks;
 using global::SolidWorks.Interop.swconst;
 using ralroto.Models.Chat;
 using ralroto.Models.Drawings;
-using ralroto.Models.Planning;
 using ralroto.Services.SolidWorks;
 using ralroto.Services.SolidWorks.Templates;
 
