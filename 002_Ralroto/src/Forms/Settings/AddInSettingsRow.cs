@@ -138,7 +138,7 @@ namespace ralroto.Forms.Settings
                     ? GetNotConnectedText()
                     : AppendError(GetFailedText(), Record.LastError);
             }
-            if (runtime.State == AddInRuntimeState.Loaded)
+            if (runtime.State == AddInRuntimeState.Connected)
             {
                 return getText("AddInStatusConnected", "Connected");
             }

@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Security;
 using System.Windows;
 using System.Windows.Threading;
-using ralroto.Facade;
 using ralroto.Forms.Main;
 using ralroto.Models.AddIns;
 

@@ -169,6 +169,29 @@ namespace ralroto.Services.AddIns
             return true;
         }
 
+        /// <summary>
+        /// Switches a connected add-in off for this session; Connect starts it again. A throwing
+        /// Disconnect counts as a failure like any other call.
+        /// </summary>
+        internal void Disconnect()
+        {
+            if (State != AddInRuntimeState.Connected)
+            {
+                return;
+            }
+
+            RunGuarded(DisconnectOperation, delegate { Instance.Disconnect(); }, false);
+            // A failure that reached the threshold has already disabled the add-in and released
+            // its resources.
+            if (State == AddInRuntimeState.Failed)
+            {
+                return;
+            }
+
+            ReleaseHostResources();
+            State = AddInRuntimeState.Disconnected;
+        }
+
         private void ReleaseHostResources()
         {
             Commands.Clear();
