@@ -48,6 +48,26 @@ namespace Ralroto.Tests.AddIn004
         }
 
         [Fact]
+        public void ThreadProfileToSweepIsOneClosedContourAndTheThreadIsValid()
+        {
+            ThreadSize size = ThreadCatalog.GetSizes(ThreadStandardKind.Metric).First(item => item.MajorDiameter == 10.0);
+            ThreadProfileGeometry profile = ThreadProfileGeometryFactory.Create(size.Profile, size.Pitch, false);
+            var parameters = new ThreadParameters(size.Profile, profile, size.Designation, 10.0, 20.0, 0.5,
+                false, true, false, false, 0.0, size);
+
+            Assert.True(parameters.IsValid(out ThreadValidationError error), error.ToString());
+            List<ThreadContourSegment> contour = parameters.CreateSweptContour();
+            Assert.True(contour.Count >= 3);
+            for (int index = 0; index < contour.Count; index++)
+            {
+                ThreadProfilePoint end = contour[index].End;
+                ThreadProfilePoint next = contour[(index + 1) % contour.Count].Start;
+                Assert.Equal(end.AlongAxis, next.AlongAxis, 9);
+                Assert.Equal(end.Depth, next.Depth, 9);
+            }
+        }
+
+        [Fact]
         public void TreeOrderKeepsFoldersAndPutsStandardProductsApart()
         {
             // One name per group, so the natural-name comparer (a Windows library) is not reached.
