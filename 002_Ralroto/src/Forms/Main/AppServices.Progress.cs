@@ -9,7 +9,14 @@ namespace ralroto.Forms.Main
 {
     internal static partial class AppServices
     {
-        private static LoadForm progressDialog;
+        /// <summary>
+        /// The open progress dialog. It is held apart from AppServices' own fields, so AppServices
+        /// loads where WPF does not (Mono).
+        /// </summary>
+        private static class ProgressWindow
+        {
+            internal static LoadForm Dialog;
+        }
 
         // Progress of long jobs: the dialog shows load_process and sets cancel.
 
@@ -21,12 +28,12 @@ namespace ralroto.Forms.Main
             load_process.load_form_is_run = true;
             bar?.Start(load_process.maximum);
             if (Application.Current?.MainWindow == null) return;
-            if (progressDialog == null || progressDialog.IsClosed)
+            if (ProgressWindow.Dialog == null || ProgressWindow.Dialog.IsClosed)
             {
-                progressDialog = new LoadForm();
-                WpfWindowService.Show(progressDialog, owner as Window ?? Application.Current.MainWindow);
+                ProgressWindow.Dialog = new LoadForm();
+                WpfWindowService.Show(ProgressWindow.Dialog, owner as Window ?? Application.Current.MainWindow);
             }
-            progressDialog.Configure(load_process.maximum);
+            ProgressWindow.Dialog.Configure(load_process.maximum);
         }
 
         /// <summary>Moves one step on (or to value); false once the user cancelled.</summary>
@@ -57,12 +64,12 @@ namespace ralroto.Forms.Main
         {
             load_process.maximum = Math.Max(1, maximum);
             load_process.value = value;
-            progressDialog?.UpdateProgress(value, maximum);
+            ProgressWindow.Dialog?.UpdateProgress(value, maximum);
         }
 
         internal static void SetProgressMessage(string message)
         {
-            progressDialog?.UpdateMessage(message);
+            ProgressWindow.Dialog?.UpdateMessage(message);
         }
 
         internal static void UpdateProgressMessage(string message)
@@ -73,12 +80,12 @@ namespace ralroto.Forms.Main
 
         internal static void AddProgressError(string message)
         {
-            progressDialog?.AddError(message);
+            ProgressWindow.Dialog?.AddError(message);
         }
 
         internal static bool IsLegacyProgressDialogActive()
         {
-            return progressDialog != null && !progressDialog.IsClosed;
+            return ProgressWindow.Dialog != null && !ProgressWindow.Dialog.IsClosed;
         }
 
         internal static bool IsLegacyProgressComplete()
@@ -88,8 +95,8 @@ namespace ralroto.Forms.Main
 
         internal static void CloseLegacyProgressDialog()
         {
-            LoadForm dialog = progressDialog;
-            progressDialog = null;
+            LoadForm dialog = ProgressWindow.Dialog;
+            ProgressWindow.Dialog = null;
             dialog?.CloseProgress();
         }
 
