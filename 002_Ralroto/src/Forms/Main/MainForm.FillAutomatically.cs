@@ -22,13 +22,6 @@ namespace ralroto.Forms.Main
 {
     public partial class MainForm : DesktopWindow
     {
-        enum CellFormulaScope
-        {
-            Cancel,
-            SelectedItems,
-            Column
-        }
-
         IEnumerable<TableCell> GetColumnAutomaticFillTargetCells(int columnIndex)
         {
             // Repeated rows and the new-row placeholder are left out, so a rule never writes into
