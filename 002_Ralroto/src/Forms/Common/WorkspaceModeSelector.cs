@@ -5,7 +5,7 @@ using ralroto.Services.Localization;
 
 namespace ralroto.Forms.Common
 {
-    internal sealed class WorkspaceModeRequestedEventArgs : RoutedEventArgs
+    public sealed class WorkspaceModeRequestedEventArgs : RoutedEventArgs
     {
         public WorkspaceModeRequestedEventArgs(RoutedEvent routedEvent, object source, WorkspaceMode mode)
             : base(routedEvent, source)
@@ -23,9 +23,9 @@ namespace ralroto.Forms.Common
     /// </summary>
     public class WorkspaceModeSelector : UserControl
     {
-        internal delegate void WorkspaceModeRequestedEventHandler(object sender, WorkspaceModeRequestedEventArgs e);
+        public delegate void WorkspaceModeRequestedEventHandler(object sender, WorkspaceModeRequestedEventArgs e);
 
-        internal static readonly RoutedEvent ModeRequestedEvent = EventManager.RegisterRoutedEvent(
+        public static readonly RoutedEvent ModeRequestedEvent = EventManager.RegisterRoutedEvent(
             "ModeRequested", RoutingStrategy.Bubble, typeof(WorkspaceModeRequestedEventHandler), typeof(WorkspaceModeSelector));
 
         private readonly StackPanel panel = new StackPanel { Orientation = Orientation.Horizontal };
@@ -46,7 +46,7 @@ namespace ralroto.Forms.Common
         public event RoutedEventHandler BackClick;
         public event RoutedEventHandler DrawingModeClick;
 
-        internal event WorkspaceModeRequestedEventHandler ModeRequested
+        public event WorkspaceModeRequestedEventHandler ModeRequested
         {
             add { AddHandler(ModeRequestedEvent, value); }
             remove { RemoveHandler(ModeRequestedEvent, value); }

@@ -76,7 +76,7 @@ namespace ralroto.Forms.Main
     /// A ribbon command: icon and text, a hint, an optional check state, and sub-commands that
     /// open as a drop-down list. A click runs Action and raises Click.
     /// </summary>
-    public class MainMenuCommand : Button
+    public class MainMenuCommand : Button, System.Windows.Input.ICommand
     {
         private readonly Image image = new Image { Width = 32, Height = 32, Stretch = Stretch.Uniform };
         private readonly TextBlock label = new TextBlock { TextAlignment = TextAlignment.Center, TextWrapping = TextWrapping.Wrap, MaxWidth = 90 };
@@ -135,6 +135,17 @@ namespace ralroto.Forms.Main
             get { return showText; }
             set { showText = value; UpdateLook(); }
         }
+
+        event EventHandler System.Windows.Input.ICommand.CanExecuteChanged
+        {
+            add { IsEnabledChanged += (sender, e) => value(this, EventArgs.Empty); }
+            remove { }
+        }
+
+        /// <summary>The classic menu runs the command through ICommand.</summary>
+        bool System.Windows.Input.ICommand.CanExecute(object parameter) => IsEnabled;
+
+        void System.Windows.Input.ICommand.Execute(object parameter) => Execute();
 
         /// <summary>Runs the command as a click would.</summary>
         internal void Execute()
