@@ -19,8 +19,11 @@ namespace ralroto.Services
         /// <summary>A null value keeps the stored one; an empty string clears it.</summary>
         public static ResponsiblePersonsSettings SetResponsiblePersons(string author, string checker, string approver)
         {
-            ResponsiblePersonsSettings current = GetResponsiblePersons();
-            ResponsiblePersonsService.SetDefaults(author ?? current.Author, checker ?? current.Checker, approver ?? current.Approver);
+            Settings settings = Settings.Default;
+            settings.default_autor = author ?? settings.default_autor;
+            settings.default_checker = checker ?? settings.default_checker;
+            settings.default_approver = approver ?? settings.default_approver;
+            settings.Save();
             return GetResponsiblePersons();
         }
 
