@@ -616,7 +616,7 @@ namespace ralroto.Forms.StandardProducts
 
         private void ShowGenerationResult(StandardProductModelGenerationResult result)
         {
-            if (result.Status == StandardProductModelGenerationStatus.Success)
+            if (result.Status == StandardProductModelGenerationStatus.Created)
             {
                 SetStatus(GetText("StatusCreated", "Spring part created."));
                 return;

@@ -43,7 +43,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             // The configurations must exist before SetHeight, because SetSystemValue3 names them
             // and applies the value only in those configurations.
             ModelConfigurationBuilder.CreateConfigurations(
-                model, FreeConfigurationName, FlattenedConfigurationName);
+                model, new[] { FreeConfigurationName, FlattenedConfigurationName });
             Dimension height = GetHeightDimension(model, section);
             SetHeight(height, geometry.FreeHeight, FreeConfigurationName);
             SetHeight(height, geometry.FlattenedHeight, FlattenedConfigurationName);

@@ -261,7 +261,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             // A round wire uses a construction circle of diameter AxialSize. Any other section
             // uses a width centerline (b) and a thickness centerline (h). ConstrainSectionGeometry
             // tells the two cases apart by whether SectionCircle is null.
-            if (geometry.Section == WireSectionType.Round)
+            if (geometry.Section == SpringSectionShape.Round)
             {
                 sketch.SectionCircle = SketchPrimitiveBuilder.CreateCircle(
                     sketchManager,

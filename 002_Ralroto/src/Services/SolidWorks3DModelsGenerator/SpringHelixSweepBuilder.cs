@@ -327,7 +327,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             // axis by the mean radius.
             SpringControlSketchBuilder.OpenSketchOnAxisPlane(model);
 
-            if (geometry.Section == SpringWireSection.Round)
+            if (geometry.Section == SpringSectionShape.Round)
             {
                 CreateRoundSection(application, model, geometry, segment, controlSketch, dimensions);
             }
@@ -509,7 +509,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             SpringEquationLinker.SetFeatureName(model, sectionSketch, sketchFeatureName);
             // The symbol order must match the order the dimensions were added in: width "b", then
             // height "h".
-            string[] symbols = geometry.Section == SpringWireSection.Round ? new[] { "d" } : new[] { "b", "h" };
+            string[] symbols = geometry.Section == SpringSectionShape.Round ? new[] { "d" } : new[] { "b", "h" };
 
             if (dimensions.Count != symbols.Length)
             {

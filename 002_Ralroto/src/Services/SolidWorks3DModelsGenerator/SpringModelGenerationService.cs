@@ -130,7 +130,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
         private static string GetDefaultFileName(SpringModelOptions options)
         {
             string type = options.Type == SpringType.Extension ? "extension" : "compression";
-            string section = options.Section == SpringWireSection.Round
+            string section = options.Section == SpringSectionShape.Round
                 ? "d" + FormatSize(options.WireDiameter)
                 : FormatSize(options.SectionWidth) + "x" + FormatSize(options.SectionThickness);
 
