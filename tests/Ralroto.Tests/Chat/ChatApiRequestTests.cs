@@ -11,11 +11,13 @@ using Xunit;
 
 namespace Ralroto.Tests.Chat
 {
+    // One at a time: each points chat_api_base_url at its own listener.
+    [Collection("Chat server")]
     public sealed class ChatApiRequestTests
     {
         // Stands in for the account server on this machine for one request: it checks what
         // arrives and answers with the given status and body.
-        private static async Task<Tuple<ChatApiResult, HttpListenerRequest>> Exchange(int status, string body, Func<ChatApiClient, Task<ChatApiResult>> send)
+        internal static async Task<Tuple<ChatApiResult, HttpListenerRequest>> Exchange(int status, string body, Func<ChatApiClient, Task<ChatApiResult>> send)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
