@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ralroto.Forms.Common;
 using ralroto.Resources;
-using ralroto.Resources.Controls;
 using ralroto.Services;
 using ralroto.Services.Localization;
 using ralroto.Services.Windows;
