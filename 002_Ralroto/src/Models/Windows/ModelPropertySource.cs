@@ -2,51 +2,55 @@ using System.Collections.Generic;
 using System.Linq;
 using ralroto.Models.Drawings;
 
-namespace ralroto.Models.Windows
+namespace ralroto.Models.Windows;
+
+/// <summary>
+/// Where property names were read: a model's custom properties, or the property links in the
+/// title block of the active drawing or of a sheet format.
+/// </summary>
+internal sealed class ModelPropertySource
 {
-    /// <summary>
-    /// Where property names for the main table settings come from: a model's custom properties, or
-    /// the property links of a drawing title block or sheet format.
-    /// </summary>
-    internal sealed class ModelPropertySource
+    public ModelPropertySource(string filePath, string documentTitle, IEnumerable<string> propertyNames)
+        : this(ModelPropertySourceKind.Model, filePath, documentTitle, propertyNames, new DrawingTitleBlockLink[0])
     {
-        public ModelPropertySource(string filePath, string documentTitle, IEnumerable<string> propertyNames)
-            : this(ModelPropertySourceKind.Model, filePath, documentTitle, propertyNames, new DrawingTitleBlockLink[0])
-        {
-        }
+    }
 
-        private ModelPropertySource(ModelPropertySourceKind kind, string filePath, string documentTitle,
-            IEnumerable<string> propertyNames, IEnumerable<DrawingTitleBlockLink> links)
-        {
-            Kind = kind;
-            FilePath = filePath ?? "";
-            DocumentTitle = documentTitle ?? "";
-            PropertyNames = (propertyNames ?? new string[0]).ToList();
-            TitleBlockLinks = (links ?? new DrawingTitleBlockLink[0]).Where(link => link != null).ToList();
-        }
+    private ModelPropertySource(ModelPropertySourceKind kind, string filePath, string documentTitle,
+        IEnumerable<string> propertyNames, IReadOnlyList<DrawingTitleBlockLink> titleBlockLinks)
+    {
+        Kind = kind;
+        FilePath = filePath ?? "";
+        DocumentTitle = documentTitle ?? "";
+        PropertyNames = (propertyNames ?? Enumerable.Empty<string>()).ToList();
+        TitleBlockLinks = titleBlockLinks ?? new DrawingTitleBlockLink[0];
+    }
 
-        public static ModelPropertySource CreateFromTitleBlockLinks(ModelPropertySourceKind kind, string filePath,
-            string documentTitle, IEnumerable<DrawingTitleBlockLink> links)
-        {
-            List<DrawingTitleBlockLink> items = (links ?? new DrawingTitleBlockLink[0]).Where(link => link != null).ToList();
-            return new ModelPropertySource(kind, filePath, documentTitle, items.Select(link => link.Name), items);
-        }
+    /// <summary>Model properties are the links to the model; drawing properties are the $PRP links.</summary>
+    public static ModelPropertySource CreateFromTitleBlockLinks(ModelPropertySourceKind kind, string filePath,
+        string documentTitle, IEnumerable<DrawingTitleBlockLink> links)
+    {
+        List<DrawingTitleBlockLink> items = (links ?? Enumerable.Empty<DrawingTitleBlockLink>()).ToList();
+        return new ModelPropertySource(kind, filePath, documentTitle,
+            items.Where(link => !link.IsDrawingProperty).Select(link => link.Name), items);
+    }
 
-        public ModelPropertySourceKind Kind { get; }
-        public string FilePath { get; }
-        public string DocumentTitle { get; }
-        public IReadOnlyList<string> PropertyNames { get; }
-        public IReadOnlyList<DrawingTitleBlockLink> TitleBlockLinks { get; }
+    public ModelPropertySourceKind Kind { get; private set; }
 
-        public bool IsTitleBlock
-        {
-            get { return Kind != ModelPropertySourceKind.Model; }
-        }
+    public string FilePath { get; private set; }
 
-        // Names the title block takes from the drawing document itself ($PRP links).
-        public IEnumerable<string> DrawingPropertyNames
-        {
-            get { return TitleBlockLinks.Where(link => link.IsDrawingProperty).Select(link => link.Name).Distinct(System.StringComparer.OrdinalIgnoreCase); }
-        }
+    public string DocumentTitle { get; private set; }
+
+    public List<string> PropertyNames { get; private set; }
+
+    public IReadOnlyList<DrawingTitleBlockLink> TitleBlockLinks { get; private set; }
+
+    public List<string> DrawingPropertyNames
+    {
+        get { return TitleBlockLinks.Where(link => link.IsDrawingProperty).Select(link => link.Name).ToList(); }
+    }
+
+    public bool IsTitleBlock
+    {
+        get { return Kind != ModelPropertySourceKind.Model; }
     }
 }

@@ -21,7 +21,8 @@ namespace ralroto.Services.Windows
             List<AdditionalPropertyDefinition> existing = (properties ?? new AdditionalPropertyDefinition[0]).ToList();
             HashSet<string> drawingNames = new HashSet<string>(source == null ? new string[0] : source.DrawingPropertyNames,
                 StringComparer.OrdinalIgnoreCase);
-            return (source == null ? new string[0] : source.PropertyNames)
+            // A title block also names the drawing's own properties; they are offered marked as such.
+            return (source == null ? new string[0] : source.PropertyNames.Concat(source.DrawingPropertyNames))
                 .Where(name => !string.IsNullOrWhiteSpace(name))
                 .Select(name => name.Trim())
                 .Distinct(StringComparer.OrdinalIgnoreCase)
