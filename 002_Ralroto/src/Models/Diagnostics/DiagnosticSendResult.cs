@@ -26,12 +26,12 @@ namespace ralroto.Models.Diagnostics
         /// A failure always has IsSuccessful false and a non-null ErrorCode; null becomes an empty
         /// string.
         /// </summary>
-        public static DiagnosticSendResult Failure(string errorCode, bool isRetryable)
+        public static DiagnosticSendResult Failure(string errorCode, bool retryable)
         {
             return new DiagnosticSendResult
             {
                 ErrorCode = errorCode ?? "",
-                IsRetryable = isRetryable
+                IsRetryable = retryable
             };
         }
     }

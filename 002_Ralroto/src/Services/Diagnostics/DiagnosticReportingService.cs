@@ -96,7 +96,7 @@ namespace ralroto.Services.Diagnostics
             Exception exception,
             string eventType,
             string origin,
-            bool isTerminating)
+            bool isTerminating = false)
         {
             TryCreateAndReportException(exception, eventType, origin, isTerminating, true);
         }
