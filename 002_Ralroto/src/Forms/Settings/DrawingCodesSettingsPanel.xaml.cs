@@ -85,7 +85,7 @@ namespace ralroto.Forms.Settings
                 SetPropertyChoices(Enumerable.Empty<string>());
                 LoadPreviewDrawings();
             }
-            catch (FormatException exception)
+            catch (System.FormatException exception)
             {
                 // Blocks adding, editing, removing and saving until a later load succeeds.
                 _loadFailed = true;
