@@ -23,11 +23,11 @@ internal FileGraphChildAlignment ChildAlignment { get; private set; }
 readonly Dictionary<string, FileGraphCard> _cardsByPath = new Dictionary<string, FileGraphCard>(StringComparer.OrdinalIgnoreCase);
 readonly Dictionary<string, FileGraphCard> _collapsedFolderCards = new Dictionary<string, FileGraphCard>(StringComparer.OrdinalIgnoreCase);
 internal void SetChildAlignment(FileGraphChildAlignment alignment) {
-    // Undefined values fall back to ParentAligned. A real change drops stored card positions,
+    // Undefined values fall back to ByLevel. A real change drops stored card positions,
     // since they were set against the old arrangement.
     alignment = Enum.IsDefined(typeof(FileGraphChildAlignment), alignment)
         ? alignment
-        : FileGraphChildAlignment.ParentAligned;
+        : FileGraphChildAlignment.ByLevel;
     if(ChildAlignment == alignment) {
         return;
     }
@@ -197,7 +197,7 @@ static Rect GetOccupiedBounds(FileGraphCard card) {
   return bounds;
 }
 void ArrangeFolderCards() {
-  if(ChildAlignment != FileGraphChildAlignment.ParentAligned) {
+  if(ChildAlignment != FileGraphChildAlignment.ByLevel) {
     AlignChildBranches();
   }
   var occupied = new List<Rect>();
