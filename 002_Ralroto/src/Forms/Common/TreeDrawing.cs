@@ -80,6 +80,8 @@ namespace ralroto.Forms.Common
     internal sealed class TreePresenter : FrameworkElement
     {
         private const double ToggleHalfSize = 6.0; // The clickable area is 12x12 centered on the toggle center (coordinate-based determination)
+        private readonly Func<object, TreeRowLayout> getTreeRow;
+        private readonly Action<object> toggleCollapsed;
 
         public TreePresenter(Func<object, TreeRowLayout> getTreeRow, Action<object> toggleCollapsed)
         {

@@ -823,7 +823,7 @@ namespace ralroto.Forms.Main
         }
         private Rect GetFillPreviewBounds(Rect viewport)
         {
-            var request = fillBlock.WithTarget(fillTargetRow, replaceSeries: false);
+            var request = fillBlock.WithTarget(fillTargetRow, isAlternateMode: false);
             var leftCell = GetCellContainer(fillTargetRow, GetEdgeColumn(fillBlock.Columns, isLast: false));
             var rightCell = GetCellContainer(fillTargetRow, GetEdgeColumn(fillBlock.Columns, isLast: true));
             if (request.IsEmpty || rightCell == null)
