@@ -19,6 +19,8 @@ using CellUpdate = ralroto.Models.CellUpdate;
 using ColumnVisibilityUpdate = ralroto.Models.ColumnVisibilityUpdate;
 using TableSnapshot = ralroto.Models.TableSnapshot;
 using TableWriteResult = ralroto.Models.TableWriteResult;
+using CellWriteIssue = ralroto.Models.CellWriteIssue;
+using TableColumnInfo = ralroto.Models.TableColumnInfo;
 
 namespace ralroto.Services.Chat
 {
