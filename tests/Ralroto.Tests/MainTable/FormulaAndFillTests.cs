@@ -100,6 +100,22 @@ namespace Ralroto.Tests.MainTable
         }
 
         [Fact]
+        public void PositionFillNumbersTheSelectedRows()
+        {
+            table.AddModel("a.SLDPRT");
+            table.AddModel("b.SLDPRT");
+            table.AddModel("c.SLDPRT");
+            AppServices.SelectMainTableRows(MainTableSelectionMode.Rows, new[] { 0, 2 }, false);
+
+            MainTableFillResult result = AppServices.FillMainTablePositions();
+
+            Assert.True(result.IsApplied);
+            Assert.Equal(2, result.UpdatedCells);
+            Assert.Equal(new[] { "0001", "", "0002" }, new[] { 0, 1, 2 }.Select(row => table.Value(row, "Position")));
+            Assert.False(AppServices.FillMainTableDate().IsApplied);
+        }
+
+        [Fact]
         public void ReadOnlyColumnsAreNotWritten()
         {
             table.AddModel("a.SLDPRT");

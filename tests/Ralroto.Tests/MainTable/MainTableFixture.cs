@@ -25,7 +25,11 @@ namespace Ralroto.Tests.MainTable
         public MainTableFixture(params string[] properties)
         {
             Settings.Default.main_table_cell_formulas = "";
-            AdditionalPropertySettingsService.SaveAdditionalPropertyRows(properties.Select(name => new AdditionalPropertyDefinition(name, true)));
+            // A property named after a built-in field carries its key, as the rows of older settings do.
+            AdditionalPropertySettingsService.SaveAdditionalPropertyRows(properties.Select(name => new AdditionalPropertyDefinition(name, true)
+            {
+                LegacyKey = name == "Position" ? "position" : ""
+            }));
             // MainForm: SetMainTableColumnIndexes, CreateMainTableColumns, the Editing hooks.
             var columns = AppServices.columns;
             columns.path = 0; columns.file_name = 1; columns.name_config = 2; columns.file_name_first_load = 3;
