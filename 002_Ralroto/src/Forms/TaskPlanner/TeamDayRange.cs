@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using ralroto.Properties;
 using ralroto.Services.TaskPlanner;
 
 namespace ralroto.Forms.TaskPlanner
@@ -18,19 +17,19 @@ namespace ralroto.Forms.TaskPlanner
 
         public static int GetSavedDayCount()
         {
-            return Clamp(Settings.Default.task_planner_team_day_count, MinDayCount, MaxDayCount);
+            return Clamp(Properties.Settings.Default.task_planner_team_day_count, MinDayCount, MaxDayCount);
         }
 
         public static int GetSavedDaysInPast()
         {
-            return Clamp(Settings.Default.task_planner_team_days_in_past, 0, MaxDaysInPast);
+            return Clamp(Properties.Settings.Default.task_planner_team_days_in_past, 0, MaxDaysInPast);
         }
 
         public static void SetSaved(int dayCount, int daysInPast)
         {
-            Settings.Default.task_planner_team_day_count = Clamp(dayCount, MinDayCount, MaxDayCount);
-            Settings.Default.task_planner_team_days_in_past = Clamp(daysInPast, 0, MaxDaysInPast);
-            Settings.Default.Save();
+            Properties.Settings.Default.task_planner_team_day_count = Clamp(dayCount, MinDayCount, MaxDayCount);
+            Properties.Settings.Default.task_planner_team_days_in_past = Clamp(daysInPast, 0, MaxDaysInPast);
+            Properties.Settings.Default.Save();
         }
 
         public static List<DateTime> GetDays(DateTime anchor, int dayCount, int daysInPast)
