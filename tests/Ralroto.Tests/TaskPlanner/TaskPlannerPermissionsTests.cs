@@ -54,5 +54,23 @@ namespace Ralroto.Tests.TaskPlanner
             Assert.True(TaskPlannerPermissions.CanChangeAssignee(others, 2, TaskPlannerCodes.RoleManager, TaskPlannerCodes.PolicySelfOnly));
             Assert.False(TaskPlannerPermissions.CanChangeAssignee(locked, 2, TaskPlannerCodes.RoleManager, TaskPlannerCodes.PolicyEveryone));
         }
+
+        [Fact]
+        public void PastEditWindowBoundsManualEntries()
+        {
+            var window = new TaskPlannerPastEdit
+            {
+                Policy = TaskPlannerCodes.PastEditLastDays,
+                AppliesToMe = true,
+                ManualLogAllowedFrom = new DateTime(2026, 3, 3)
+            };
+            var managersWindow = new TaskPlannerPastEdit { Policy = TaskPlannerCodes.PastEditLastDays, AppliesToMe = false, ManualLogAllowedFrom = new DateTime(2026, 3, 3) };
+
+            Assert.True(TaskPlannerPermissions.IsManualLogDateAllowed(window, new DateTime(2026, 3, 3, 18, 0, 0)));
+            Assert.False(TaskPlannerPermissions.IsManualLogDateAllowed(window, new DateTime(2026, 3, 2)));
+            Assert.True(TaskPlannerPermissions.IsManualLogDateAllowed(managersWindow, new DateTime(2026, 1, 1)));
+            Assert.NotEqual("", TaskPlannerPermissions.GetEditWindowHint(window));
+            Assert.Equal("", TaskPlannerPermissions.GetEditWindowHint(managersWindow));
+        }
     }
 }
