@@ -78,3 +78,50 @@ namespace Ralroto.Tests.SolidWorks
         }
     }
 }
+
+namespace Ralroto.Tests.SolidWorks
+{
+    public sealed class StandardProductCatalogTests
+    {
+        private static System.Collections.Generic.Dictionary<string, object> Json(string text)
+        {
+            return ralroto.Services.Chat.JsonObjectReader.ToObject(new System.Web.Script.Serialization.JavaScriptSerializer().DeserializeObject(text));
+        }
+
+        [Fact]
+        public void CatalogueProductParametersBuildASetScrew()
+        {
+            StandardProductItem product = new ralroto.Services.StandardProducts.StandardProductApiParser().ParseProduct(Json(
+                "{\"product\":{\"id\":7,\"parameters\":{\"unit\":\"mm\",\"point_type\":\"flat\",\"thread_diameter\":6,\"thread_pitch\":1," +
+                "\"screw_length\":12,\"socket_size\":3,\"socket_depth\":2.5,\"point_diameter\":4}}}"));
+
+            SetScrewPointType type;
+            Assert.True(SetScrewModelGenerator.TryParsePointType(product.Parameters.GetValue("point_type"), out type));
+            var flat = (FlatPointSetScrewGeometry)SetScrewModelGenerator.CreateGeometry(type, product.Parameters);
+
+            Assert.Equal(0.012, flat.ScrewLength, 9);
+            Assert.Equal(0.011, flat.PointStartX, 9);
+        }
+
+        [Fact]
+        public void WebMaterialsAreSearchedByStandardAndPurpose()
+        {
+            ralroto.Models.Materials.SolidWorksMaterialCatalog catalog = new ralroto.Services.Materials.SolidWorksMaterialApiParser().ParseCatalog(Json(
+                "{\"materials\":[" +
+                "{\"id\":1,\"code\":\"c45\",\"designation\":\"C45\",\"standards\":[\"EN 10083-2\"],\"purposes\":[{\"code\":\"shafts\",\"name\":\"Shafts\"}]," +
+                "\"group\":{\"name\":\"Carbon steels\"},\"properties\":{\"mass_density\":{\"value\":7850,\"unit\":\"kg/m3\"}}}," +
+                "{\"id\":2,\"code\":\"x\",\"designation\":\"No standard\",\"standards\":[]}]," +
+                "\"purposes\":[{\"code\":\"shafts\",\"name\":\"Shafts\"}],\"pagination\":{\"current_page\":1,\"last_page\":1}}"));
+            var search = new ralroto.Services.Materials.MaterialSearchService(new ralroto.Services.Materials.MaterialLibraryService(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ralroto-none.sldmat")));
+
+            var items = search.GetWebItems(catalog, "web");
+
+            var item = Assert.Single(items);
+            Assert.Equal("C45 EN 10083-2", item.Material.Name);
+            Assert.Single(search.Search(items, "10083 carbon"));
+            Assert.Equal("Shafts", Assert.Single(search.GetPurposes(items)).DisplayName);
+            Assert.True(search.IsPurposeMatching(item, " SHAFTS "));
+            Assert.False(search.IsPurposeMatching(item, "springs"));
+        }
+    }
+}
