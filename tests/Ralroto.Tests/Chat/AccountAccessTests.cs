@@ -9,7 +9,6 @@ using Xunit;
 
 namespace Ralroto.Tests.Chat
 {
-    [Collection("Chat server")]
     public sealed class AccountAccessTests
     {
         private static readonly string[] Models = { "/m/a.sldprt", "/m/b.sldprt", "/m/c.sldprt", "/m/d.sldprt" };

@@ -11,8 +11,6 @@ using Xunit;
 
 namespace Ralroto.Tests.Chat
 {
-    // One at a time: each points chat_api_base_url at its own listener.
-    [Collection("Chat server")]
     public sealed class ChatApiRequestTests
     {
         // Stands in for the account server on this machine for one request: it checks what
@@ -75,6 +73,22 @@ namespace Ralroto.Tests.Chat
             Assert.Equal(401, exchange.Item1.StatusCode);
             Assert.Equal("UNAUTHENTICATED", exchange.Item1.ErrorCode);
             Assert.Equal("Sign in again.", exchange.Item1.Message);
+        }
+
+        [Fact]
+        public void SentInvitationsAreReadWithTheirExpiry()
+        {
+            var data = (System.Collections.Generic.Dictionary<string, object>)ChatJsonSerializer.Create().DeserializeObject(
+                "{\"business_accounts\":[{\"role\":\"owner\",\"business_account\":{\"id\":4,\"name\":\"Shop\",\"invitations\":[" +
+                "{\"id\":1,\"email\":\"a@example.com\",\"role\":\"member\",\"invite_url\":\"http://127.0.0.1/i/1\",\"expires_at\":\"2000-01-01T00:00:00Z\"}," +
+                "{\"id\":2,\"email\":\"b@example.com\",\"expires_at\":\"2999-01-01T00:00:00Z\",\"invited_by\":{\"name\":\"Ann\"}},{\"email\":\"no-id@example.com\"}]}}]}");
+
+            var account = Assert.Single(ChatBusinessAccountOverview.FromDictionary(data).BusinessAccounts);
+            Assert.True(account.CanManageMembers);
+            Assert.Equal(2, account.SentInvitations.Count);
+            Assert.True(account.SentInvitations[0].IsExpired);
+            Assert.False(account.SentInvitations[1].IsExpired);
+            Assert.Equal("Ann", account.SentInvitations[1].InvitedByName);
         }
 
         [Fact]
