@@ -203,7 +203,10 @@ namespace ralroto.Services.Chat
             {
                 string error;
                 if (!fileSystemScope.ApplyAccessPlan(plan, out error)) return CreateFailed(request, error);
-                selection = ChatFileSystemRootSelection.Select(plan.Folders.Count > 0 ? plan.Folders[0] : GetText(request.Arguments, "path"));
+                // A folder the chat already covers is reported as reused.
+                selection = plan.Folders.Count > 0
+                    ? ChatFileSystemRootSelection.Select(plan.Folders[0])
+                    : fileSystemScope.SetRoot(GetText(request.Arguments, "path"));
             }
             if (selection.ErrorMessage.Length > 0) return CreateFailed(request, selection.ErrorMessage);
 
