@@ -16,7 +16,9 @@ using ralroto.Services.Materials;
 using ralroto.Services.SolidWorks;
 using SolidWorks.Interop.sldworks;
 using CellUpdate = ralroto.Models.CellUpdate;
+using CellWriteIssue = ralroto.Models.CellWriteIssue;
 using ColumnVisibilityUpdate = ralroto.Models.ColumnVisibilityUpdate;
+using TableColumnInfo = ralroto.Models.TableColumnInfo;
 using TableSnapshot = ralroto.Models.TableSnapshot;
 using TableWriteResult = ralroto.Models.TableWriteResult;
 
