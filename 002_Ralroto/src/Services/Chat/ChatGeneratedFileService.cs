@@ -29,7 +29,7 @@ namespace ralroto.Services.Chat
 
         public static string GetSafeFileName(ChatFileAttachment file)
         {
-            string name = Path.GetFileName((file?.Name ?? "").Replace('/', '\\').Split('\\').Last()).Trim();
+            string name = (file?.Name ?? "").Replace('/', '\\').Split('\\').Last().Trim();
             foreach (char invalid in Path.GetInvalidFileNameChars()) name = name.Replace(invalid, '_');
             return name.Trim('.', ' ').Length == 0 ? "file" : name;
         }
