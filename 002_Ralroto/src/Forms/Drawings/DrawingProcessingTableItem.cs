@@ -78,6 +78,9 @@ namespace ralroto.Forms.Drawings
         public bool IsRepeated => !ReferenceEquals(Primary, this);
         public DrawingTreeRow TreeRow { get; private set; }
         public int TreeRowNumber { get; private set; }
+        public string RepeatHint { get; private set; } = "";
+        /// <summary>The row number of the model this row repeats.</summary>
+        public int RepeatedFromRow => Primary.TreeRowNumber;
 
         /// <summary>Model rows show the model, drawing-sheet rows the drawing.</summary>
         public string SourcePath => CanCreateDrawing ? ModelPath : DrawingPath;
@@ -107,7 +110,11 @@ namespace ralroto.Forms.Drawings
         public IReadOnlyList<string> SheetNames => SheetName.Length > 0 ? new[] { SheetName } : _drawingSheetNames;
         public string SheetText => SheetName.Length > 0 ? SheetName : string.Join(", ", _drawingSheetNames);
 
-        public IReadOnlyList<DrawingSheetTemplateDefinition> SheetTemplates => _sheetTemplates;
+        public IReadOnlyList<DrawingSheetTemplateDefinition> AvailableSheetTemplates => _sheetTemplates;
+        /// <summary>A drawing still to be made, with the template it will be made from.</summary>
+        public bool IsPlannedSheetTemplate => CanCreateDrawing && !DrawingExists && _selectedSheetTemplate != null;
+        public bool IsPlannedSheetTemplateUnavailable => IsPlannedSheetTemplate && !_selectedSheetTemplate.IsAvailable;
+        public bool HasSheetTemplateDetails => SheetTemplateText.Length > 0;
 
         public DrawingSheetTemplateDefinition SelectedSheetTemplate
         {
@@ -296,7 +303,7 @@ namespace ralroto.Forms.Drawings
         public void SetSheetTemplates(IReadOnlyList<DrawingSheetTemplateDefinition> templates, DrawingSheetTemplateDefinition preferred)
         {
             _sheetTemplates = templates ?? new DrawingSheetTemplateDefinition[0];
-            Notify(nameof(SheetTemplates));
+            Notify(nameof(AvailableSheetTemplates));
             if (_selectedSheetTemplate == null || !_sheetTemplates.Contains(_selectedSheetTemplate))
             {
                 SelectedSheetTemplate = preferred;
@@ -372,6 +379,13 @@ namespace ralroto.Forms.Drawings
         public void ClearTreeRow()
         {
             SetTreeRow(null, 0);
+            SetRepeatHint("");
+        }
+
+        public void SetRepeatHint(string hint)
+        {
+            RepeatHint = hint ?? "";
+            Notify(nameof(RepeatHint));
         }
 
         private void OnCellEdited(DrawingPropertyCell cell, string oldValue, string newValue)

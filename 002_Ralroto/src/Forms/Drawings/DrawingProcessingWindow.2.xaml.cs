@@ -18,17 +18,12 @@ using ralroto.Models;
 using ralroto.Services.Drawings;
 using ralroto.Models.Drawings;
 using ralroto.Services.SolidWorks;
-using ralroto.Services.File;
 using ralroto.Forms.Common;
 using ralroto.Services;
-using ralroto.Services.Metadata;
 using ralroto.Forms.Main;
 using ralroto.Resources;
 using ralroto.Services.Localization;
-using ralroto.Services.WpfMessages;
 using ralroto.Services.Chat;
-using ralroto.Services.ComponentMetadata;
-using ralroto.Services.Preview;
 using ralroto.Services.Excel;
 
 namespace ralroto.Forms.Drawings

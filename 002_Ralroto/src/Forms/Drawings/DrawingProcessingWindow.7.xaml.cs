@@ -9,21 +9,12 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using ralroto.Forms.Main;
 using ralroto.Models.ComponentNumbers;
-using ralroto.Models.Forms.DrawingsForm;
-using ralroto.Models.Info;
 using ralroto.Models.Tables;
-using ralroto.Models.TechnicalFiles;
 using ralroto.Services.ComponentNumbers;
 using ralroto.Services.Drawings;
 using ralroto.Services.Localization;
-using ralroto.Services.Properties;
 using ralroto.Services.SolidWorks;
 using ralroto.Services.Tables;
-using ralroto.Services.Tables.ComponentTables;
-using ralroto.Services.Tables.StampTables;
-using ralroto.Services.Tables.SystemTables;
-using ralroto.Services.Utils.Services;
-using ralroto.Services.WindowsService.DrawingProcessing;
 using MessageBox = System.Windows.MessageBox;
 
 // ReSharper disable SetItemCalledOnItemLoad

@@ -14,9 +14,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using Ralroto.AddIn;
 using ralroto.Forms.Common;
-using ralroto.Forms.Launcher;
 using ralroto.Forms.Main;
-using ralroto.Forms.Quality;
 using ralroto.Forms.Settings;
 using ralroto.Models;
 using ralroto.Models.Drawings;
@@ -25,7 +23,6 @@ using ralroto.Services;
 using ralroto.Services.Drawings;
 using ralroto.Services.Localization;
 using ralroto.Services.SolidWorks;
-using ralroto.Services.SolidWorks.MainTable;
 using ralroto.Services.SolidWorks.RegularElements;
 
 namespace ralroto.Forms.Drawings;

@@ -47,8 +47,8 @@ namespace ralroto.Services.SolidWorks
             var previous = GetPictures(sketch, code.Id);
             if (imagePath == null)
             {
-                foreach (var feature in previous)
-                    Delete(document, feature);
+                foreach (var old in previous)
+                    Delete(document, old);
                 return;
             }
             // Construction lines present before the insert are recorded; any new ones come from

@@ -17,7 +17,7 @@ namespace ralroto.Services.SolidWorks
         {
             // Model-dimension strategy uses only the main view; the other strategies
             // auto-dimension every orthographic view.
-            if (strategy == DrawingDimensionStrategy.ModelDimensions)
+            if (strategy == DrawingDimensionStrategy.ModelItems)
                 return InsertModelDimensions(drawingModel, drawing, views.Main);
 
             var errors = new List<string>();
