@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
-using Ralroto.AddIn;
-using ralroto.Services.AddIns;
 using ralroto.Services.Windows;
 
 namespace ralroto.Forms.Main
@@ -76,7 +72,7 @@ namespace ralroto.Forms.Main
     /// A ribbon command: icon and text, a hint, an optional check state, and sub-commands that
     /// open as a drop-down list. A click runs Action and raises Click.
     /// </summary>
-    public class MainMenuCommand : Button
+    public class MainMenuCommand : Button, System.Windows.Input.ICommand
     {
         private readonly Image image = new Image { Width = 32, Height = 32, Stretch = Stretch.Uniform };
         private readonly TextBlock label = new TextBlock { TextAlignment = TextAlignment.Center, TextWrapping = TextWrapping.Wrap, MaxWidth = 90 };
@@ -135,6 +131,17 @@ namespace ralroto.Forms.Main
             get { return showText; }
             set { showText = value; UpdateLook(); }
         }
+
+        event EventHandler System.Windows.Input.ICommand.CanExecuteChanged
+        {
+            add { IsEnabledChanged += (sender, e) => value(this, EventArgs.Empty); }
+            remove { }
+        }
+
+        /// <summary>The classic menu runs the command through ICommand.</summary>
+        bool System.Windows.Input.ICommand.CanExecute(object parameter) => IsEnabled;
+
+        void System.Windows.Input.ICommand.Execute(object parameter) => Execute();
 
         /// <summary>Runs the command as a click would.</summary>
         internal void Execute()
@@ -253,66 +260,6 @@ namespace ralroto.Forms.Main
             };
             button.Click += (sender, e) => command.Execute();
             return button;
-        }
-    }
-
-    /// <summary>Turns the commands add-ins registered for a window into ribbon groups, one per add-in.</summary>
-    internal static class AddInCommandMenuBuilder
-    {
-        internal static IReadOnlyList<MainMenuGroup> CreateGroups(AddInCommandCatalog catalog, CommandPlacement placement, FrameworkElement owner)
-        {
-            List<MainMenuGroup> groups = new List<MainMenuGroup>();
-            foreach (var addIn in catalog.GetCommands(placement).GroupBy(entry => entry.AddInId))
-            {
-                MainMenuGroup group = new MainMenuGroup { TextLine1 = addIn.First().AddInName };
-                foreach (AddInCommandEntry entry in addIn)
-                    group.Items.Add(CreateCommand(catalog, entry, owner));
-                groups.Add(group);
-            }
-            return groups;
-        }
-
-        private static MainMenuCommand CreateCommand(AddInCommandCatalog catalog, AddInCommandEntry entry, FrameworkElement owner)
-        {
-            AddInCommand source = entry.Command;
-            MainMenuCommand command = new MainMenuCommand
-            {
-                Id = "addin." + entry.AddInId + "." + source.Id,
-                IsCheckable = source.IsCheckable,
-                Action = (sender, e) => catalog.Execute(entry)
-            };
-            Action update = () =>
-            {
-                command.Text = source.Text;
-                command.Hint = source.Hint;
-                command.Icon = CreateIcon(source.IconPng);
-                command.Enabled = source.IsEnabled;
-                command.Checked = source.IsChecked;
-                command.ShowText = Properties.Settings.Default.show_ribbon_button_text || command.Icon == null;
-            };
-            update();
-            // An add-in may change its command from any thread; the button follows on the UI thread.
-            source.Changed += (sender, e) => owner.Dispatcher.BeginInvoke(update);
-            return command;
-        }
-
-        private static ImageSource CreateIcon(byte[] png)
-        {
-            if (png == null || png.Length == 0) return null;
-            try
-            {
-                BitmapImage image = new BitmapImage();
-                image.BeginInit();
-                image.CacheOption = BitmapCacheOption.OnLoad;
-                image.StreamSource = new MemoryStream(png);
-                image.EndInit();
-                image.Freeze();
-                return image;
-            }
-            catch (NotSupportedException)
-            {
-                return null;
-            }
         }
     }
 }
