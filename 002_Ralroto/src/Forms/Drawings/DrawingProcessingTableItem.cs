@@ -36,7 +36,7 @@ namespace ralroto.Forms.Drawings
         private bool _isBusy;
         private bool _isHidden;
         private bool _isRelatedToSelection;
-        private double? _rowHeight;
+        private int? _rowHeight;
         private BitmapSource _modelPreview;
         private BitmapSource _drawingPreview;
         private BitmapSource _modelPreviewLarge;
@@ -158,7 +158,7 @@ namespace ralroto.Forms.Drawings
             set { Set(ref _isRelatedToSelection, value); }
         }
 
-        public double? RowHeight
+        public int? RowHeight
         {
             get { return _rowHeight; }
             set
@@ -191,6 +191,13 @@ namespace ralroto.Forms.Drawings
         {
             get { return _drawingPreviewLarge; }
             set { SetImage(ref _drawingPreviewLarge, value); }
+        }
+
+        /// <summary>Frees the large previews; they are loaded again when next shown.</summary>
+        public void ClearLargePreviews()
+        {
+            ModelPreviewLarge = null;
+            DrawingPreviewLarge = null;
         }
 
         public bool IsModelPreviewLoaded { get; set; }

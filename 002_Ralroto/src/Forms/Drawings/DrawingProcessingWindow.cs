@@ -691,7 +691,7 @@ namespace ralroto.Forms.Drawings
             try
             {
                 return AddInCommandMenuBuilder.CreateGroups(
-                    AddInHostService.Current.Commands, Ralroto.AddIn.CommandPlacement.Drawings, this);
+                    AddInHostService.Current.Commands, Ralroto.AddIn.CommandPlacement.DrawingsMode, this);
             }
             catch (Exception exception)
             {

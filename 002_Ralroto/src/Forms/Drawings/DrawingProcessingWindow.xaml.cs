@@ -260,7 +260,7 @@ public partial class DrawingProcessingWindow
         var codes = DrawingCodeSettingsService.Load()
             .Where(code => id == null || code.Id == id.Value)
             .ToList();
-        var options = CreateCommandOptions();
+        var options = CreateCommandOptions(DrawingsTableCommand.ApplyCodes, null);
         options.Title = ApplyCodesMenuItem.Text;
         var result = await _service.ApplyCodesAsync(selected, codes, options);
         ShowCommandResult(DrawingsTableCommand.ApplyCodes, result);
@@ -415,7 +415,7 @@ public partial class DrawingProcessingWindow
     private int _fillLastRow;
     private DispatcherTimer? _fillScrollTimer;
     private bool _isFillDragging;
-    private DrawingSearchCell? _lastFoundCell;
+    private DrawingSearchCell _lastFoundCell;
     private bool _searchRefreshPending;
 
     // Anchor of the last row click, so a Shift+click can select
@@ -448,7 +448,6 @@ public partial class DrawingProcessingWindow
         LoadTableLayout();
         // Previews are not refreshed on the initial load, so opening the work area does not start
         // rendering for every row.
-        await LoadModelsFromMainTableAsync(
-            refreshPreviewsOnStart: false);
+        await LoadModelsFromMainTableAsync();
     }
 }
