@@ -83,6 +83,14 @@ namespace SolidWorks.Interop.sldworks
         public int GetRunningCommandInfo(out int CommandId, out string Title, out bool Active) => throw new NotImplementedException();
         public string GetUserPreferenceStringValue(int UserPreference) => throw new NotImplementedException();
         public bool GetUserPreferenceToggle(int UserPreference) => throw new NotImplementedException();
+        public int GetUserPreferenceIntegerValue(int UserPreference) => throw new NotImplementedException();
+        public bool SetUserPreferenceIntegerValue(int UserPreference, int Value) => throw new NotImplementedException();
+        public double GetUserPreferenceDoubleValue(int UserPreference) => throw new NotImplementedException();
+        public bool SetUserPreferenceDoubleValue(int UserPreference, double Value) => throw new NotImplementedException();
+        public bool SetUserPreferenceStringValue(int UserPreference, string Value) => throw new NotImplementedException();
+        public TextFormat GetUserPreferenceTextFormat(int UserPreference) => throw new NotImplementedException();
+        public bool SetUserPreferenceTextFormat(int UserPreference, TextFormat Value) => throw new NotImplementedException();
+        public bool RunMacro2(string FilePathName, string ModuleName, string ProcedureName, int Options, out int Error) => throw new NotImplementedException();
         public int IsSame(object Object1, object Object2) => throw new NotImplementedException();
         public int LoadAddIn(string FileName) => throw new NotImplementedException();
         public ModelDoc2 LoadFile4(string FileName, string ArgString, object ImportData, ref int Errors) => throw new NotImplementedException();

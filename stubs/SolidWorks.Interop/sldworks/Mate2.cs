@@ -6,6 +6,8 @@ namespace SolidWorks.Interop.sldworks
         int Type { get; }
         int Alignment { get; }
         bool Flipped { get; }
+        double MinimumVariation { get; }
+        double MaximumVariation { get; }
         int GetMateEntityCount();
         MateEntity2 MateEntity(int index);
     }

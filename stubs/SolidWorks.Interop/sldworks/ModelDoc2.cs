@@ -3,6 +3,7 @@ namespace SolidWorks.Interop.sldworks
 {
     public interface ModelDoc2 : IModelDoc2
     {
+        bool SaveBMP(string FileNameIn, int WidthIn, int HeightIn);
         object ActiveView { get; }
         object AddConfiguration3(string Name, string Comment, string AlternateName, int Options);
         bool AddCustomInfo2(string FieldName, int FieldType, string FieldValue);

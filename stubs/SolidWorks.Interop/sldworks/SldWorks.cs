@@ -30,6 +30,14 @@ namespace SolidWorks.Interop.sldworks
         int GetRunningCommandInfo(out int CommandId, out string Title, out bool Active);
         string GetUserPreferenceStringValue(int UserPreference);
         bool GetUserPreferenceToggle(int UserPreference);
+        int GetUserPreferenceIntegerValue(int UserPreference);
+        bool SetUserPreferenceIntegerValue(int UserPreference, int Value);
+        double GetUserPreferenceDoubleValue(int UserPreference);
+        bool SetUserPreferenceDoubleValue(int UserPreference, double Value);
+        bool SetUserPreferenceStringValue(int UserPreference, string Value);
+        TextFormat GetUserPreferenceTextFormat(int UserPreference);
+        bool SetUserPreferenceTextFormat(int UserPreference, TextFormat Value);
+        bool RunMacro2(string FilePathName, string ModuleName, string ProcedureName, int Options, out int Error);
         ModelDoc2 IActiveDoc2 { get; }
         int IsSame(object Object1, object Object2);
         int LoadAddIn(string FileName);

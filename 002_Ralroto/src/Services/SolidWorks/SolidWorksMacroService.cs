@@ -49,7 +49,7 @@ namespace ralroto.Services.SolidWorks
             if (preparation == null || !preparation.IsSuccessful)
                 return SolidWorksMacroExecutionResult.Failure(0, "[SWMACRO-009] The macro was not prepared.");
             int error = 0;
-            bool ran = ((dynamic)application).RunMacro2(preparation.MacroPath, preparation.ModuleName,
+            bool ran = application.RunMacro2(preparation.MacroPath, preparation.ModuleName,
                 preparation.ProcedureName, UnloadAfterRun, out error);
             return ran
                 ? SolidWorksMacroExecutionResult.Success(error)

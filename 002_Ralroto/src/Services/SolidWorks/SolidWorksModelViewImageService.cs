@@ -108,7 +108,7 @@ namespace ralroto.Services
             string path = Path.Combine(Path.GetTempPath(), "ralroto-view-" + Guid.NewGuid().ToString("N") + ".bmp");
             try
             {
-                if (!((dynamic)document).SaveBMP(path, ViewSize * 2, ViewSize * 2) || !File.Exists(path))
+                if (!document.SaveBMP(path, ViewSize * 2, ViewSize * 2) || !File.Exists(path))
                     return null;
                 using (Image saved = Image.FromFile(path))
                     return new Bitmap(saved);

@@ -46,8 +46,7 @@ namespace ralroto.Services.StandardProducts
         /// <summary>A limit mate has a range between its minimum and maximum.</summary>
         public static bool IsLimitMate(Mate2 mate)
         {
-            dynamic limits = mate;
-            return Math.Abs((double)limits.MaximumVariation - (double)limits.MinimumVariation) > 1e-12;
+            return Math.Abs(mate.MaximumVariation - mate.MinimumVariation) > 1e-12;
         }
 
         /// <summary>Distance and angle mates keep their driving value; a concentric mate keeps its rotation lock.</summary>

@@ -243,7 +243,7 @@ namespace ralroto.Services.SolidWorks.Preferences
         /// <summary>System options live on the application; the detailing option does not apply to them.</summary>
         private sealed class ApplicationTarget : ISolidWorksPreferenceTarget
         {
-            private readonly dynamic application;
+            private readonly SldWorks application;
 
             public ApplicationTarget(SldWorks application)
             {
