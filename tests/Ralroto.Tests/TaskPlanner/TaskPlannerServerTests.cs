@@ -20,22 +20,23 @@ namespace Ralroto.Tests.TaskPlanner
     /// The planner's requests and replies against an account server on this machine.
     /// </summary>
     [Collection("Account server")]
-    public sealed class TaskPlannerServerTests : IDisposable
+    public sealed class TaskPlannerServerTests : IAsyncLifetime
     {
         private readonly LocalAccountServer server = new LocalAccountServer();
         private readonly TaskPlannerApiClient api = new TaskPlannerApiClient();
 
-        public TaskPlannerServerTests()
+        public async Task InitializeAsync()
         {
             server.Reply("POST", "/api/auth/login", 200, "{\"data\":{\"token\":\"tok-1\",\"token_type\":\"Bearer\",\"expires_at\":\"2099-01-01T00:00:00Z\",\"user\":{\"email\":\"a@example.test\"}}}");
-            var login = AccountSessionService.Current.LoginAsync("a@example.test", "secret", false, CancellationToken.None).Result;
+            var login = await AccountSessionService.Current.LoginAsync("a@example.test", "secret", false, CancellationToken.None);
             Assert.True(login.IsSuccessful, login.ErrorMessage);
         }
 
-        public void Dispose()
+        public Task DisposeAsync()
         {
             AccountSessionService.Current.ClearSession();
             server.Dispose();
+            return Task.CompletedTask;
         }
 
         [Fact]
