@@ -106,6 +106,8 @@ namespace ralroto.Services.TaskPlanner
         {
             lock (syncRoot)
             {
+                // Staying signed out is no change.
+                if (value == null && status == null) { return; }
                 status = value;
                 if (value != null && value.ServerTime.HasValue)
                 {
