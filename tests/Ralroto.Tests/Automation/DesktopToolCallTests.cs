@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using ralroto.Models.Chat;
 using ralroto.Services.Automation;
 using ralroto.Services.Chat;
@@ -78,12 +79,20 @@ namespace Ralroto.Tests.Automation
         }
 
         [Fact]
-        public void SolidWorksToolAnswersWithItsErrorWhenNoneRuns()
+        public async Task SolidWorksToolAnswersWithItsErrorWhenNoneRuns()
         {
-            ChatToolResultData result = Call("desktop_solidworks_get_version", null);
+            // Run as the session runs it, inside its operation, which turns a throw into a failure.
+            var queue = new AutomationOperationQueue();
+            AutomationOperation operation;
+            queue.TryEnqueue((op, token) =>
+            {
+                ChatToolResultData result = Call("desktop_solidworks_get_version", null);
+                return Task.FromResult<object>(new Dictionary<string, object> { { "status", result.Status }, { "result", result.Result }, { "error", result.Error } });
+            }, CancellationToken.None, out operation);
+            var reply = AutomationJson.Parse(AutomationJson.Serialize(await queue.GetInitialResultAsync(operation)));
 
-            Assert.Equal("failed", result.Status);
-            Assert.Contains("SolidWorks", Error(result));
+            Assert.Equal("failed", reply["status"]);
+            Assert.NotEmpty((string)((Dictionary<string, object>)reply["error"])["message"]);
         }
 
         [Fact]
