@@ -21,8 +21,6 @@ using ColumnVisibilityUpdate = ralroto.Models.ColumnVisibilityUpdate;
 using TableColumnInfo = ralroto.Models.TableColumnInfo;
 using TableSnapshot = ralroto.Models.TableSnapshot;
 using TableWriteResult = ralroto.Models.TableWriteResult;
-using CellWriteIssue = ralroto.Models.CellWriteIssue;
-using TableColumnInfo = ralroto.Models.TableColumnInfo;
 
 namespace ralroto.Services.Chat
 {
