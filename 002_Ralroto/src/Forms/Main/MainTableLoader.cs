@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using ralroto.Forms.Dialogs;
 using ralroto.Models;
+using ralroto.Models.Tables;
 using ralroto.Resources;
 using ralroto.Services;
 using ralroto.Services.Access;
@@ -17,6 +18,11 @@ using SolidWorks.Interop.swconst;
 
 namespace ralroto.Forms.Main
 {
+    internal static partial class AppServices
+    {
+        internal static readonly MainTableLoader load = new MainTableLoader();
+    }
+
     /// <summary>
     /// Loads SolidWorks models into the main table: a list of files, or the components of an
     /// assembly. Each file gives one row of its document properties; the table is replaced.
@@ -48,9 +54,9 @@ namespace ralroto.Forms.Main
         {
             bool fast = fast_load;
             fast_load = false;
-            if (!fast && AppServices.main_form != null)
+            if (!fast && Application.Current?.MainWindow != null)
             {
-                if (WpfWindowService.ShowDialog(new LoadFromAssemblyDialog(), AppServices.main_form) != true) return;
+                if (WpfWindowService.ShowDialog(new LoadFromAssemblyDialog(), Application.Current.MainWindow) != true) return;
             }
             SldWorks application = AppServices.solid_connect();
             if (application == null) return;
@@ -217,8 +223,8 @@ namespace ralroto.Forms.Main
 
         private static void ShowError(string message)
         {
-            if (AppServices.main_form != null)
-                MessageBox.Show(AppServices.main_form, message, "RALROTO", MessageBoxButton.OK, MessageBoxImage.Warning);
+            if (Application.Current?.MainWindow != null)
+                MessageBox.Show(Application.Current.MainWindow, message, "RALROTO", MessageBoxButton.OK, MessageBoxImage.Warning);
         }
     }
 }
