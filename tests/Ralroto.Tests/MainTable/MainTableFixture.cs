@@ -82,6 +82,7 @@ namespace Ralroto.Tests.MainTable
             Settings.Default.additional_properties_table = savedProperties;
             Settings.Default.main_table_cell_formulas = savedFormulas;
             Settings.Default.columns_visibility = savedVisibility;
+            Settings.Default.Save();
             AppServices.my_dataGridView_main = null;
         }
     }
