@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using ralroto.Properties;
 using ralroto.Services.Chat;
 using Xunit;
 
@@ -9,8 +11,10 @@ namespace Ralroto.Tests.Desktop
         [Fact]
         public void DefaultSettingsKeepServersOnThisMachineAndAskBeforeAssistantTools()
         {
-            Assert.True(ChatApiClient.BuildUri("/models").IsLoopback);
-            Assert.Equal("/api/v1/models", ChatApiClient.BuildUri("/models").AbsolutePath);
+            // The declared defaults: what a test saved before (Mono writes unread values empty) does not count.
+            var chatServer = new Uri((string)Settings.Default.Properties["chat_api_base_url"].DefaultValue);
+            Assert.True(chatServer.IsLoopback);
+            Assert.Equal("/api/v1/models", new Uri(chatServer + "/models").AbsolutePath);
             Assert.False(AssistantAccessPolicy.HasFullAccess);
         }
 
