@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using ralroto.Models;
 using ralroto.Models.Materials;
@@ -94,7 +93,7 @@ namespace ralroto.Forms.Main
                 }
                 MaterialAssignmentResult assignment = assignments.ApplyToFile(application, new MaterialAssignmentRequest
                 {
-                    FilePath = Path.Combine(model.path ?? "", model.file_name_first_load ?? ""),
+                    FilePath = MainTablePreviewService.GetModelPath(model),
                     LibraryPath = libraryPath,
                     MaterialName = materialName,
                     UserVisibleMaterialName = userVisibleMaterialName,
