@@ -23,7 +23,7 @@ namespace ralroto.Services
 
             // Removing from the highest index down keeps the lower indexes valid while the list
             // shrinks.
-            foreach (int rowIndex in indexesToRemove.Reverse())
+            foreach (int rowIndex in Enumerable.Reverse(indexesToRemove))
             {
                 store.RemoveAt(rowIndex);
             }

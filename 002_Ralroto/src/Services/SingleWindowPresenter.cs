@@ -12,6 +12,8 @@ namespace ralroto.Services
     {
         private Window window;
 
+        public bool IsOpen => window != null;
+
         public void Show(Func<Window> create, Window owner)
         {
             if (ActivateOpenWindow()) return;

@@ -105,7 +105,7 @@ namespace ralroto.Forms.Dialogs
         {
             var validation = new SolidWorksFileSelectionService();
             // Reference files are not accepted; any error text is replaced by one general warning.
-            if (validation.GetSelectedFileError(filePath, allowReferenceFiles: false) == null) return true;
+            if (validation.GetSelectedFileError(filePath, false) == null) return true;
 
             MessageBox.Show(
                 this,

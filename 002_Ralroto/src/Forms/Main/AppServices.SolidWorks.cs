@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows;
 using ralroto.Forms.Dialogs;
 using ralroto.Models;
+using ralroto.Models.Drawings;
 using ralroto.Models.SolidWorks;
 using ralroto.Models.Tables;
 using ralroto.Models.Windows;
@@ -297,11 +298,14 @@ namespace ralroto.Forms.Main
             return result;
         }
 
-        /// <summary>The models of the selected rows that have a drawing, each once.</summary>
-        internal static List<SWModelsData> GetSelectedDrawingModels()
+        /// <summary>The parts of the selected rows, sorted for drawings as an assembly's components are.</summary>
+        internal static DrawingCandidateReport GetSelectedDrawingModels()
         {
-            return GetSelectedRowIndexes().Select(row => models_store.GetByIndex(row))
-                .Where(model => model != null && File.Exists(model.GetDrawingPath())).Distinct().ToList();
+            var report = new DrawingCandidateReport();
+            var known = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            foreach (SWModelsData model in GetSelectedRowIndexes().Select(row => models_store.GetByIndex(row)).Where(model => model != null))
+                PreliminaryDrawingCandidateService.AddModel(Path.Combine(model.path ?? "", model.file_name_first_load ?? ""), known, report);
+            return report;
         }
 
     }

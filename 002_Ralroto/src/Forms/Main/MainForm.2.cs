@@ -13,6 +13,7 @@ using ralroto.Models.Updates;
 using ralroto.Properties;
 using ralroto.Services;
 using ralroto.Services.Localization;
+using ralroto.Services.TaskPlanner;
 using ralroto.Services.Tables;
 using ralroto.Services.Updates;
 using ralroto.Services.Windows;

@@ -763,7 +763,7 @@ namespace ralroto.Forms.Main
 				Globalization.ContinueQuestion;
 
 			DialogResult confirm_task = MessageBox.Show(this, confirm_text, Globalization.ContinueQuestion, MessageBoxButtons.YesNo);
-			return confirm_task == DialogResult.Yes;
+			return confirm_task == System.Windows.Forms.DialogResult.Yes;
 		}
 
 		private void measurementUnitsToolStripMenuItem_Click(object sender, EventArgs e)
@@ -793,7 +793,7 @@ namespace ralroto.Forms.Main
 				GetMenuText("measurementUnitsConfirmText"), selectedCount);
 
 			DialogResult confirm_task = MessageBox.Show(this, confirm_text, GetMenuText("measurementUnitsToolStripMenuItem"), MessageBoxButtons.YesNo);
-			return confirm_task == DialogResult.Yes;
+			return confirm_task == System.Windows.Forms.DialogResult.Yes;
 		}
 
 		private void ApplyMeasurementUnitsToSelectedRows(SldWorks sw_app)

@@ -126,7 +126,7 @@ namespace ralroto.Forms.Main
         /// </summary>
         private void ExitWithHiddenMainWindow()
         {
-            DesktopWindowLayoutService.SetFormOpenState(typeof(ChatForm), wasOpen: true);
+            DesktopWindowLayoutService.SetFormOpenState(typeof(ChatForm), isOpen: true);
             BeginInvoke(new System.Windows.Forms.MethodInvoker(Close));
         }
 

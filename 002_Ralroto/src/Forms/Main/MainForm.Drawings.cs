@@ -101,9 +101,9 @@ namespace ralroto.Forms.Main
             // Without a running SolidWorks there is nothing to warn about, so the operation goes
             // ahead without asking.
             if (!SolidWorksConnectionService.IsApplicationRunning()) return true;
-            DialogResult answer = WinFormsMessageBox.Show(this, Resources.Globalization.SolidWorksAddInRunningWarning,
-                Resources.Globalization.SolidWorksAddInTitle, WinFormsMessageBoxButtons.YesNo, WinFormsMessageBoxIcon.Warning);
-            return answer == DialogResult.Yes;
+            DialogResult answer = WinFormsMessageBox.Show(this, ralroto.Resources.Globalization.SolidWorksAddInRunningWarning,
+                ralroto.Resources.Globalization.SolidWorksAddInTitle, WinFormsMessageBoxButtons.YesNo, WinFormsMessageBoxIcon.Warning);
+            return answer == System.Windows.Forms.DialogResult.Yes;
         }
 
         private void ShowAddInOperationResult(Models.SolidWorks.SolidWorksAddInOperationResult result)
@@ -111,7 +111,7 @@ namespace ralroto.Forms.Main
             string message = GetAddInOperationMessage(result.Status);
             // Failures go to the error-details dialog instead of a plain message box.
             if (!result.IsSuccessful) { ShowAddInFailure(message); return; }
-            WinFormsMessageBox.Show(this, message, Resources.Globalization.SolidWorksAddInTitle,
+            WinFormsMessageBox.Show(this, message, ralroto.Resources.Globalization.SolidWorksAddInTitle,
                 WinFormsMessageBoxButtons.OK, WinFormsMessageBoxIcon.Information);
         }
 
@@ -139,14 +139,14 @@ namespace ralroto.Forms.Main
         {
             switch (status)
             {
-                case Models.SolidWorks.SolidWorksAddInOperationStatus.Installed: return Resources.Globalization.SolidWorksAddInInstalled;
-                case Models.SolidWorks.SolidWorksAddInOperationStatus.InstalledAndLoaded: return Resources.Globalization.SolidWorksAddInInstalledAndLoaded;
-                case Models.SolidWorks.SolidWorksAddInOperationStatus.Uninstalled: return Resources.Globalization.SolidWorksAddInUninstalled;
-                case Models.SolidWorks.SolidWorksAddInOperationStatus.PayloadMissing: return Resources.Globalization.SolidWorksAddInPayloadMissing;
-                case Models.SolidWorks.SolidWorksAddInOperationStatus.MachineRegistrationFailed: return Resources.Globalization.SolidWorksAddInMachineRegistrationFailed;
-                case Models.SolidWorks.SolidWorksAddInOperationStatus.LoadFailed: return Resources.Globalization.SolidWorksAddInLoadFailed;
-                case Models.SolidWorks.SolidWorksAddInOperationStatus.UnloadFailed: return Resources.Globalization.SolidWorksAddInUnloadFailed;
-                default: return Resources.Globalization.SolidWorksAddInOperationFailed;
+                case Models.SolidWorks.SolidWorksAddInOperationStatus.Installed: return ralroto.Resources.Globalization.SolidWorksAddInInstalled;
+                case Models.SolidWorks.SolidWorksAddInOperationStatus.InstalledAndLoaded: return ralroto.Resources.Globalization.SolidWorksAddInInstalledAndLoaded;
+                case Models.SolidWorks.SolidWorksAddInOperationStatus.Uninstalled: return ralroto.Resources.Globalization.SolidWorksAddInUninstalled;
+                case Models.SolidWorks.SolidWorksAddInOperationStatus.PayloadMissing: return ralroto.Resources.Globalization.SolidWorksAddInPayloadMissing;
+                case Models.SolidWorks.SolidWorksAddInOperationStatus.MachineRegistrationFailed: return ralroto.Resources.Globalization.SolidWorksAddInMachineRegistrationFailed;
+                case Models.SolidWorks.SolidWorksAddInOperationStatus.LoadFailed: return ralroto.Resources.Globalization.SolidWorksAddInLoadFailed;
+                case Models.SolidWorks.SolidWorksAddInOperationStatus.UnloadFailed: return ralroto.Resources.Globalization.SolidWorksAddInUnloadFailed;
+                default: return ralroto.Resources.Globalization.SolidWorksAddInOperationFailed;
             }
         }
 

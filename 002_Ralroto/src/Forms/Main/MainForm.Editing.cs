@@ -11,6 +11,7 @@ using ralroto.Resources;
 using ralroto.Services;
 using ralroto.Services.Files;
 using ralroto.Services.Tables;
+using ralroto.Services.Windows;
 
 namespace ralroto.Forms.Main
 {

@@ -266,7 +266,7 @@ namespace ralroto.Forms.Main
             fileDialog.Multiselect = true;
             fileDialog.Filter = Globalization.FolderSettingsTypeFilePartAssembly;
 
-            if (fileDialog.ShowDialog(this) == DialogResult.Cancel)
+            if (fileDialog.ShowDialog(this) == System.Windows.Forms.DialogResult.Cancel)
             {
                 return;
             }
@@ -301,7 +301,7 @@ namespace ralroto.Forms.Main
             folderBrowserDialog1.SelectedPath = Settings.Default.selected_folder;
             folderBrowserDialog1.Description = Globalization.FolderSettingsChooseFolderContainsSoldWorksFilesSubfolderInclude;
 
-            if (folderBrowserDialog1.ShowDialog(this) == DialogResult.Cancel)
+            if (folderBrowserDialog1.ShowDialog(this) == System.Windows.Forms.DialogResult.Cancel)
             {
                 return;
             }
@@ -314,7 +314,7 @@ namespace ralroto.Forms.Main
             // Answering Yes restricts the search to the chosen folder; any other answer keeps the
             // recursive search set above.
             if (MessageBox.Show(this, Globalization.TopLevelOrSubfolderInclude, Globalization.TopLevelOnly,
-                MessageBoxButtons.YesNo) == DialogResult.Yes)
+                MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
             {
                 searchOption = SearchOption.TopDirectoryOnly;
             }

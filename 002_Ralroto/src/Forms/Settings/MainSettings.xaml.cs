@@ -1519,7 +1519,7 @@ namespace ralroto.Forms.Settings
         {
             using (RecentSolidWorksFilesDialog dialog = new RecentSolidWorksFilesDialog(
                 ModelPropertyNameService.GetRecentModelFiles(application),
-                allowBrowse: true))
+                allowFileBrowse: true))
             {
                 if (WpfWindowService.ShowDialog(dialog, owner ?? this) != true)
                     return null;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 
 namespace ralroto.Models.Export
 {
@@ -30,6 +31,8 @@ namespace ralroto.Models.Export
         public int FirstReleaseYear { get; private set; }
         public int LastReleaseYear { get; private set; }
         public IReadOnlyDictionary<int, bool> ExportToggles => exportToggles;
+        /// <summary>The document types that have an extension in this format.</summary>
+        public ExportFileType FileType => extensions.Where(pair => pair.Value.Length > 0).Aggregate((ExportFileType)0, (types, pair) => types | pair.Key);
 
         public ExportFormatDefinition SetExtensions(string partExtension, string assemblyExtension, string drawingExtension)
         {

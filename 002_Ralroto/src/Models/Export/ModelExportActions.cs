@@ -1,10 +1,11 @@
 namespace ralroto.Models.Export;
 
+[System.Flags]
 internal enum ExportFileType
 {
-    Assembly,
-    Part,
-    Drawing
+    Assembly = 1,
+    Part = 2,
+    Drawing = 4
 }
 
 /// <summary>
@@ -14,7 +15,8 @@ internal enum ExportSheetScope
 {
     All,
     Current,
-    Named
+    Named,
+    NotApplicable
 }
 
 internal enum TableExportFormat

@@ -31,7 +31,7 @@ namespace ralroto.Models.Files
         /// <summary>The name the file gets: the typed one for a selected row, else the one it has.</summary>
         public string TargetFileName => IsSelected ? NewName + Extension : OriginalFileName;
         public string TargetPath => System.IO.Path.Combine(Path, TargetFileName);
-        public bool IsChanged => IsSelected && !string.Equals(TargetFileName, OriginalFileName, StringComparison.Ordinal);
+        public bool IsNameChanged => IsSelected && !string.Equals(TargetFileName, OriginalFileName, StringComparison.Ordinal);
     }
 
     /// <summary>A broken rename rule on a row, and the other row of a clash.</summary>

@@ -212,7 +212,7 @@ namespace ralroto.Services.AddIns
                 case "Specification":
                     return Ralroto.AddIn.SheetFormatDocumentKind.Specification;
                 default:
-                    return Ralroto.AddIn.SheetFormatDocumentKind.Drawing;
+                    return Ralroto.AddIn.SheetFormatDocumentKind.Any;
             }
         }
 

@@ -663,7 +663,7 @@ namespace ralroto.Services.Chat
                 HasConfirmationDecision = true,
                 IsConfirmationRequired = accessPlan.IsSuccessful,
                 ConfirmationMessage = promptsForAccess
-                    ? this.GetFolderAccessMessage(accessPlan, confirmationMessage)
+                    ? GetFolderAccessMessage(accessPlan, confirmationMessage)
                     : confirmationMessage
             };
         }

@@ -819,7 +819,7 @@ namespace ralroto.Services.Chat
 
         private static string GetValueTypeName(SolidWorksPreferenceDefinition definition)
         {
-            if (definition.ValueKind == SolidWorksPreferenceValueKind.Boolean)
+            if (definition.ValueKind == SolidWorksPreferenceValueKind.Toggle)
                 return "boolean";
             if (definition.ValueKind == SolidWorksPreferenceValueKind.Double)
                 return "number";

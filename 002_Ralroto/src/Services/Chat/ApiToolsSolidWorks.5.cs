@@ -461,7 +461,7 @@ namespace ralroto.Services.Chat
             // single-argument Generate overload is used instead of passing an empty options
             // object.
             var result = generationOptions == null ? modelGenerationService.Generate(item) : modelGenerationService.Generate(item, generationOptions);
-            if (result.Status != Models.SolidWorks3DModels.StandardProductModelGenerationStatus.Created)
+            if (result.Status != StandardProductModelGenerationStatus.Created)
                 return CreateFailedResult(request, GetGenerationError(result));
             return CreateCompletedGenerationResult(request, result);
         }

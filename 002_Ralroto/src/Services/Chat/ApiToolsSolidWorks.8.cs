@@ -377,7 +377,7 @@ namespace ralroto.Services.Chat
             // The edge count is reported only for a create, since other actions leave it without
             // meaning.
             Dictionary<string, object> extraValues = null;
-            if (filletRequest.Action == PartFeatureAction.Create)
+            if (filletRequest.Action == PartFilletAction.Create)
             {
                 extraValues = new Dictionary<string, object>
                 {

@@ -66,7 +66,7 @@ namespace ralroto.Services.SolidWorks
             }
         }
 
-        private static void AddModel(
+        internal static void AddModel(
             string modelPath,
             ISet<string> known,
             DrawingCandidateReport result)

@@ -578,7 +578,7 @@ namespace ralroto.Services.SolidWorks.Modeling
             // Only targets[0] is checked for line, radius and diameter. Extra targets are not
             // validated here. A later failing check overwrites the requirement from an earlier
             // one.
-            if (type == PartSketchDimensionType.LineLength && !targets[0].IsLine)
+            if (type == PartSketchDimensionType.Length && !targets[0].IsLine)
                 requirement = "a line";
             if ((type == PartSketchDimensionType.Radius || type == PartSketchDimensionType.Diameter) && !targets[0].IsArc)
                 requirement = "an arc or a circle";
