@@ -6,6 +6,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
     internal enum RolledSteelProfileKind
     {
         Channel,
-        IBeam
+        IBeam,
+        Angle
     }
 }

@@ -126,9 +126,9 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
                     "",
                     "",
                     StandardProductBuildTarget.Unknown,
-                    createdModel: false,
-                    savePromptOpened: false,
-                    savedToLibrary: false, createdFromProfile: false);
+                    isNewPart: false,
+                    saveDialogOpened: false,
+                    isExtruded: false, isProfile: false);
             }
 
             // Null options fall back to the new-part defaults, so later steps may read options
@@ -203,9 +203,9 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
                     "",
                     "",
                     StandardProductBuildTarget.Unknown,
-                    createdModel: false,
-                    savePromptOpened: false,
-                    savedToLibrary: false, createdFromProfile: false);
+                    isNewPart: false,
+                    saveDialogOpened: false,
+                    isExtruded: false, isProfile: false);
             }
 
             SolidWorksConnectionService.ShowAndActivate(application);
@@ -230,10 +230,10 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
                 suggestedFileName,
                 model.GetPathName(),
                 StandardProductBuildTarget.NewPart,
-                createdModel: true,
-                savePromptOpened: true,
-                savedToLibrary: true,
-                createdFromProfile: false);
+                isNewPart: true,
+                saveDialogOpened: true,
+                isExtruded: true,
+                isProfile: false);
         }
 
         /// <summary>
@@ -271,9 +271,9 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
                     "",
                     "",
                     StandardProductBuildTarget.Unknown,
-                    createdModel: false,
-                    savePromptOpened: false,
-                    savedToLibrary: false, createdFromProfile: false);
+                    isNewPart: false,
+                    saveDialogOpened: false,
+                    isExtruded: false, isProfile: false);
             }
 
             SolidWorksConnectionService.ShowAndActivate(application);
@@ -701,9 +701,9 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
                 "",
                 "",
                 StandardProductBuildTarget.Unknown,
-                createdModel: false,
-                savePromptOpened: false,
-                savedToLibrary: false, createdFromProfile: false);
+                isNewPart: false,
+                saveDialogOpened: false,
+                isExtruded: false, isProfile: false);
         }
     }
 

@@ -1,0 +1,15 @@
+using SolidWorks.Interop.sldworks;
+using ralroto.Models.StandardProducts;
+
+namespace ralroto.Services.SolidWorks3DModelsGenerator
+{
+    /// <summary>Builds a hexagon socket head cap screw: cylindrical head, socket and threaded shank.</summary>
+    internal sealed class SocketHeadCapScrewModelGenerator
+    {
+        public ModelDoc2 GenerateSocketHeadCapScrew(SldWorks application, StandardProductParameters parameters)
+        {
+            // The geometry is checked in full before a document is created.
+            return SocketScrewPartBuilder.Build(application, SocketScrewGeometry.Create(parameters, SocketScrewHead.Cylindrical));
+        }
+    }
+}
