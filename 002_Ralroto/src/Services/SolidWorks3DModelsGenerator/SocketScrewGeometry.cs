@@ -125,7 +125,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
                 throw new ArgumentException("[SOCKETGEOM-015] Hexagon socket is wider than the screw head.");
             if (SocketDepth >= TotalLength)
                 throw new ArgumentException("[SOCKETGEOM-016] Hexagon socket is deeper than the screw.");
-            if (Head != SocketScrewHead.Shoulder && ThreadLength > TotalLength - HeadHeight)
+            if (Head != SocketScrewHead.Shoulder && ThreadLength > ScrewLength)
                 throw new ArgumentException("[SOCKETGEOM-017] Thread length is greater than the screw length.");
             if (CosmeticThreadLength <= PointChamfer)
                 throw new ArgumentException("[SOCKETGEOM-018] Screw length does not leave a threaded cylinder.");
