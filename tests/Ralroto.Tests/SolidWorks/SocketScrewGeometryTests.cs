@@ -30,10 +30,17 @@ namespace Ralroto.Tests.SolidWorks
             Assert.Equal(0.020, countersunk.TotalLength, 9);
             Assert.Equal(0.0156, countersunk.CosmeticThreadLength, 9);
             Assert.Equal(0.041, shoulder.TotalLength, 9);
-            // The outline closes: it ends on the axis where it began, at the head top.
-            var outline = shoulder.GetOutline();
-            Assert.Equal(0d, outline[outline.Count - 1].EndX, 9);
-            Assert.Equal(outline[0].StartY, outline[outline.Count - 1].EndY, 9);
+            // Each outline closes: every piece starts where the one before it ends, the last back at the origin.
+            foreach (SocketScrewHead head in new[] { SocketScrewHead.Button, SocketScrewHead.Shoulder })
+            {
+                var outline = SocketScrewGeometry.Create(M8("head_diameter", "16", "head_height", "4.4", "thread_length", "13"), head).GetOutline();
+                for (int index = 0; index < outline.Count; index++)
+                {
+                    var next = outline[(index + 1) % outline.Count];
+                    Assert.Equal(next.StartX, outline[index].EndX, 9);
+                    Assert.Equal(next.StartY, outline[index].EndY, 9);
+                }
+            }
             Assert.StartsWith("[SOCKETGEOM-015]", Assert.Throws<ArgumentException>(
                 () => SocketScrewGeometry.Create(M8("socket_size", "12"), SocketScrewHead.Cylindrical)).Message);
         }

@@ -24,7 +24,11 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             SketchPrimitiveBuilder.BuildGeometry(model.SketchManager, () =>
                 axis = InternalThreadPinSketchTools.CreateRevolutionAxis(model.SketchManager, geometry.HeadRadius));
             NailSketchConstraints.ConnectContour(model, contour);
-            InternalThreadPinSketchTools.AnchorToOrigin(model, axis, SketchConstraintBuilder.GetSegmentPoint(contour[0], true));
+            // A cup head's top is recessed, so only the other profiles start at the origin.
+            if (GetProfileShape(geometry) != NailHeadProfileShape.Cup)
+                SketchConstraintBuilder.AddOriginRelation(model, SketchConstraintBuilder.GetSegmentPoint(contour[0], true));
+            SketchConstraintBuilder.AddOriginRelation(model, SketchConstraintBuilder.GetSegmentPoint(axis, false));
+            SketchConstraintBuilder.AddSegmentRelation(model, axis, "sgHORIZONTAL2D");
             InternalThreadPinSketchTools.Revolve(model, InternalThreadPinSketchTools.CloseSketch(model, sketchName, axis), false, "HeadRevolve");
         }
 

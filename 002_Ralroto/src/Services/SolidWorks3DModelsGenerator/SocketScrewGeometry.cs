@@ -132,47 +132,50 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
         }
 
         /// <summary>
-        /// The closed half section revolved into the body, from the head top at the origin round
-        /// to the end face and back along the axis.
+        /// The closed half section revolved into the body: from the head top at the origin along
+        /// the axis to the end face, then back along the shank and round the head to the origin.
         /// </summary>
         public IList<ScrewOutlineSegment> GetOutline()
         {
-            var outline = new List<ScrewOutlineSegment>();
             double length = TotalLength;
-            switch (Head)
+            double shoulderRadius = ShoulderDiameter / 2;
+            var outline = new List<ScrewOutlineSegment>
             {
-                case SocketScrewHead.Countersunk:
-                    outline.Add(Line(0, 0, 0, HeadRadius, ScrewOutlineRole.TopFace));
-                    outline.Add(Line(0, HeadRadius, HeadHeight, ShankRadius, ScrewOutlineRole.HeadCone));
-                    break;
-                case SocketScrewHead.Button:
-                    // The dome is a sphere cap through the axis at the origin and the head rim, so
-                    // its centre lies on the axis at (k² + r²) / 2k.
-                    double center = (HeadHeight * HeadHeight + HeadRadius * HeadRadius) / (2 * HeadHeight);
-                    outline.Add(ScrewOutlineSegment.CreateArc(0, 0, HeadHeight, HeadRadius, center, 0, -1, ScrewOutlineRole.HeadDome));
-                    outline.Add(Line(HeadHeight, HeadRadius, HeadHeight, ShankRadius, ScrewOutlineRole.Underside));
-                    break;
-                default:
-                    outline.Add(Line(0, 0, 0, HeadRadius, ScrewOutlineRole.TopFace));
-                    outline.Add(Line(0, HeadRadius, HeadHeight, HeadRadius, ScrewOutlineRole.HeadRim));
-                    outline.Add(Line(HeadHeight, HeadRadius, HeadHeight, ShoulderDiameter / 2, ScrewOutlineRole.Underside));
-                    break;
-            }
-
+                Line(0, 0, length, 0, ScrewOutlineRole.Axis),
+                Line(length, 0, length, ShankRadius, ScrewOutlineRole.TipFace)
+            };
             if (Head == SocketScrewHead.Shoulder)
             {
                 double shoulderEnd = HeadHeight + ScrewLength;
-                outline.Add(Line(HeadHeight, ShoulderDiameter / 2, shoulderEnd, ShoulderDiameter / 2, ScrewOutlineRole.Neck));
-                outline.Add(Line(shoulderEnd, ShoulderDiameter / 2, shoulderEnd, ShankRadius, ScrewOutlineRole.Underside));
-                outline.Add(Line(shoulderEnd, ShankRadius, length, ShankRadius, ScrewOutlineRole.Shank));
+                outline.Add(Line(length, ShankRadius, shoulderEnd, ShankRadius, ScrewOutlineRole.Shank));
+                outline.Add(Line(shoulderEnd, ShankRadius, shoulderEnd, shoulderRadius, ScrewOutlineRole.Underside));
+                outline.Add(Line(shoulderEnd, shoulderRadius, HeadHeight, shoulderRadius, ScrewOutlineRole.Neck));
             }
             else
             {
-                outline.Add(Line(HeadHeight, ShankRadius, length, ShankRadius, ScrewOutlineRole.Shank));
+                outline.Add(Line(length, ShankRadius, HeadHeight, ShankRadius, ScrewOutlineRole.Shank));
             }
 
-            outline.Add(Line(length, ShankRadius, length, 0, ScrewOutlineRole.TipFace));
-            outline.Add(Line(length, 0, 0, 0, ScrewOutlineRole.Axis));
+            switch (Head)
+            {
+                case SocketScrewHead.Countersunk:
+                    outline.Add(Line(HeadHeight, ShankRadius, 0, HeadRadius, ScrewOutlineRole.HeadCone));
+                    outline.Add(Line(0, HeadRadius, 0, 0, ScrewOutlineRole.TopFace));
+                    break;
+                case SocketScrewHead.Button:
+                    // The dome is a sphere cap from the head rim to the axis at the origin, so its
+                    // centre lies on the axis at (k² + r²) / 2k and it turns counterclockwise.
+                    double center = (HeadHeight * HeadHeight + HeadRadius * HeadRadius) / (2 * HeadHeight);
+                    outline.Add(Line(HeadHeight, ShankRadius, HeadHeight, HeadRadius, ScrewOutlineRole.Underside));
+                    outline.Add(ScrewOutlineSegment.CreateArc(HeadHeight, HeadRadius, 0, 0, center, 0, 1, ScrewOutlineRole.HeadDome));
+                    break;
+                default:
+                    outline.Add(Line(HeadHeight, shoulderRadius, HeadHeight, HeadRadius, ScrewOutlineRole.Underside));
+                    outline.Add(Line(HeadHeight, HeadRadius, 0, HeadRadius, ScrewOutlineRole.HeadRim));
+                    outline.Add(Line(0, HeadRadius, 0, 0, ScrewOutlineRole.TopFace));
+                    break;
+            }
+
             return outline;
         }
 
