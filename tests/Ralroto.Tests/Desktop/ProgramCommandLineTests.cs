@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Web.Script.Serialization;
+using Xunit;
+
+namespace Ralroto.Tests.Desktop
+{
+    // RALROTO.exe --export-desktop-tool-names <file>, through Program.Main.
+    public sealed class ProgramCommandLineTests
+    {
+        private static int RunProgram(params string[] arguments)
+        {
+            MethodInfo main = typeof(ralroto.Properties.Settings).Assembly.GetType("ralroto.Program")
+                .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+            return (int)main.Invoke(null, new object[] { arguments });
+        }
+
+        [Fact]
+        public void ToolNamesExportHoldsEveryToolOfTheCatalog()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ralroto-tools-" + Guid.NewGuid().ToString("N") + ".json");
+            try
+            {
+                Assert.Equal(0, RunProgram("--export-desktop-tool-names", file));
+
+                var serializer = new JavaScriptSerializer();
+                string[] exported = serializer.Deserialize<string[]>(File.ReadAllText(file));
+                Assert.Contains("desktop_windows_get_full_screen_screenshot", exported);
+                Assert.Contains("desktop_libreoffice_uno", exported);
+                using (var reader = new StreamReader(typeof(ralroto.Properties.Settings).Assembly
+                    .GetManifestResourceStream("ralroto.Automation.DesktopToolCatalog.json")))
+                {
+                    string catalog = reader.ReadToEnd();
+                    Assert.All(exported, name => Assert.Contains("\"" + name + "\"", catalog));
+                }
+                Assert.Equal(exported.OrderBy(name => name, StringComparer.Ordinal), exported);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
