@@ -2,12 +2,14 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using ralroto.Services.StandardProducts;
 using System.Web.Script.Serialization;
 using Xunit;
 
 namespace Ralroto.Tests.Desktop
 {
-    // RALROTO.exe --export-desktop-tool-names <file>, through Program.Main.
+    // RALROTO.exe --export-desktop-tool-names <file> and --replace-standard-product, through Program.Main.
     public sealed class ProgramCommandLineTests
     {
         private static int RunProgram(params string[] arguments)
@@ -40,6 +42,22 @@ namespace Ralroto.Tests.Desktop
             finally
             {
                 File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void ReplaceRequestIsHandedToTheRunningCatalog()
+        {
+            // The test holds both events, as a running catalog does.
+            using (var catalog = new EventWaitHandle(false, EventResetMode.AutoReset, StandardProductsCatalogApplication.CatalogSignalName))
+            using (var replace = new EventWaitHandle(false, EventResetMode.AutoReset, StandardProductsCatalogApplication.ReplaceSignalName))
+            {
+                Assert.Equal(0, RunProgram("--replace-standard-product"));
+
+                Assert.True(replace.WaitOne(0));
+                Assert.False(catalog.WaitOne(0));
+                int exitCode;
+                Assert.False(StandardProductsCatalogApplication.TryExecute(new[] { "--replace-standard-product", "extra" }, out exitCode));
             }
         }
     }
