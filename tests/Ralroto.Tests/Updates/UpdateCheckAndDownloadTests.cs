@@ -43,7 +43,7 @@ namespace Ralroto.Tests.Updates
         }
 
         [Fact]
-        public async Task CheckFindsTheNewVersionAndTheDownloadIsVerified()
+        public async Task CheckDownloadAndHashStartTheUpdaterBesideTheProgram()
         {
             UpdateCheckResult result = await new UpdateCheckService().CheckAsync("1.0.0", CancellationToken.None);
 
@@ -59,6 +59,27 @@ namespace Ralroto.Tests.Updates
 
             Assert.True(download.IsSuccessful, download.ErrorMessage);
             Assert.Equal(Package, File.ReadAllBytes(download.FilePath));
+
+            // The launcher runs as in RALROTO.exe: in a domain based in that program's own build
+            // output. The package is gone first, so the updater stops at its first check instead
+            // of waiting for this process to end.
+            File.Delete(download.FilePath);
+            string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RALROTO", "Updater", "updater.log");
+            File.Delete(log);
+            AppDomain domain = AppDomain.CreateDomain("RALROTO", null, new AppDomainSetup { ApplicationBase = ProgramFolder() });
+            try
+            {
+                ProgramLauncher launcher = (ProgramLauncher)domain.CreateInstanceFromAndUnwrap(typeof(ProgramLauncher).Assembly.Location, typeof(ProgramLauncher).FullName);
+                Assert.Equal("", launcher.Start(download.FilePath, result.Manifest.Sha256));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+
+            for (int i = 0; i < 300 && !(File.Exists(log) && File.ReadAllText(log).Contains("[UPDATER-013]")); i++)
+                Thread.Sleep(100);
+            Assert.Contains("[UPDATER-013] Installer file was not found.", File.ReadAllText(log));
         }
 
         [Fact]
@@ -110,6 +131,27 @@ namespace Ralroto.Tests.Updates
                     : Package;
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
+            }
+        }
+
+        /// <summary>
+        /// RALROTO.exe's build output (002_Ralroto/bin/configuration/framework).
+        /// </summary>
+        private static string ProgramFolder()
+        {
+            DirectoryInfo output = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
+            DirectoryInfo root = output;
+            while (!Directory.Exists(Path.Combine(root.FullName, "002_Ralroto")))
+                root = root.Parent;
+            return Path.Combine(root.FullName, "002_Ralroto", "bin", output.Parent.Name, output.Name);
+        }
+
+        public sealed class ProgramLauncher : MarshalByRefObject
+        {
+            public string Start(string installerPath, string sha256)
+            {
+                UpdateManifest manifest = new UpdateManifest { LatestVersion = "1.2.0", Sha256 = sha256 };
+                return new UpdateInstallService().StartInstaller(manifest, installerPath, "").ErrorMessage;
             }
         }
 
