@@ -138,14 +138,7 @@ public enum MainTableFillKind
     MaterialLink,
     MassLink,
     VolumeLink,
-    SurfaceAreaLink,
-    // The names the desktop's table adapter uses for the same fills.
-    Position = Positions,
-    ResponsiblePerson = ResponsiblePersons,
-    Material = MaterialLink,
-    Mass = MassLink,
-    Volume = VolumeLink,
-    SurfaceArea = SurfaceAreaLink
+    SurfaceAreaLink
 }
 
 public enum RowSelectionMode

@@ -193,16 +193,16 @@ namespace ralroto.Services.AddIns
         {
             switch (kind)
             {
-                case MainTableFillKind.Position: return AppServices.FillMainTablePositions();
-                case MainTableFillKind.ResponsiblePerson: return AppServices.FillMainTableResponsiblePersons();
+                case MainTableFillKind.Positions: return AppServices.FillMainTablePositions();
+                case MainTableFillKind.ResponsiblePersons: return AppServices.FillMainTableResponsiblePersons();
                 case MainTableFillKind.Date: return AppServices.FillMainTableDate();
-                case MainTableFillKind.Material:
+                case MainTableFillKind.MaterialLink:
                     return AppServices.FillMainTablePropertyLink(AppServices.link_type_e.material);
-                case MainTableFillKind.Mass:
+                case MainTableFillKind.MassLink:
                     return AppServices.FillMainTablePropertyLink(AppServices.link_type_e.mass);
-                case MainTableFillKind.Volume:
+                case MainTableFillKind.VolumeLink:
                     return AppServices.FillMainTablePropertyLink(AppServices.link_type_e.volume);
-                case MainTableFillKind.SurfaceArea:
+                case MainTableFillKind.SurfaceAreaLink:
                     return AppServices.FillMainTablePropertyLink(AppServices.link_type_e.surface);
                 default:
                     throw new AddInException("ADDINTABLE-009", "Fill kind " + kind.ToString() + " is not supported.");
