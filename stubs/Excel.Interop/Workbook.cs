@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace Microsoft.Office.Interop.Excel
 {
     [ComImport]
-    [Guid("00020819-0000-0000-C000-000000000046")]
+    [Guid("000208DA-0000-0000-C000-000000000046")]
     public interface Workbook : _Workbook
     {
     }
