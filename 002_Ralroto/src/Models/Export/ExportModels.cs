@@ -165,7 +165,7 @@ namespace ralroto.Models.Export
             string folder = string.IsNullOrWhiteSpace(OutputFolder) ? file.FilePath : OutputFolder;
             if (UseFormatFolders)
             {
-                folder = Path.Combine(folder, format.Name.ToUpperInvariant());
+                folder = Path.Combine(folder, format.Name);
             }
 
             return Path.Combine(folder,
