@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using ralroto.Services.StandardProducts;
+using Ralroto.SolidWorksAddIn;
 using System.Web.Script.Serialization;
 using Xunit;
 
@@ -49,8 +50,8 @@ namespace Ralroto.Tests.Desktop
         public void ReplaceRequestIsHandedToTheRunningCatalog()
         {
             // The test holds both events, as a running catalog does.
-            using (var catalog = new EventWaitHandle(false, EventResetMode.AutoReset, StandardProductsCatalogApplication.CatalogSignalName))
-            using (var replace = new EventWaitHandle(false, EventResetMode.AutoReset, StandardProductsCatalogApplication.ReplaceSignalName))
+            using (var catalog = new EventWaitHandle(false, EventResetMode.AutoReset, AddInHostApplication.CatalogSignalName))
+            using (var replace = new EventWaitHandle(false, EventResetMode.AutoReset, AddInHostApplication.ReplaceSignalName))
             {
                 Assert.Equal(0, RunProgram("--replace-standard-product"));
 

@@ -4,6 +4,7 @@ using System.Windows;
 using ralroto.Forms.Common;
 using ralroto.Forms.StandardProducts;
 using ralroto.Services.Localization;
+using Ralroto.SolidWorksAddIn;
 
 namespace ralroto.Services.StandardProducts
 {
@@ -15,11 +16,6 @@ namespace ralroto.Services.StandardProducts
     /// </summary>
     internal static class StandardProductsCatalogApplication
     {
-        internal const string CatalogArgument = "--standard-products";
-        internal const string ReplaceArgument = "--replace-standard-product";
-        internal const string CatalogSignalName = "Local\\RALROTO.StandardProductsCatalog";
-        internal const string ReplaceSignalName = CatalogSignalName + ".Replace";
-
         /// <summary>
         /// Returns false unless the only argument is one of the two switches.
         /// </summary>
@@ -27,13 +23,13 @@ namespace ralroto.Services.StandardProducts
         {
             exitCode = 0;
             if (arguments == null || arguments.Length != 1
-                || (arguments[0] != CatalogArgument && arguments[0] != ReplaceArgument))
+                || (arguments[0] != AddInHostApplication.CatalogLaunchArgument && arguments[0] != AddInHostApplication.ReplaceLaunchArgument))
                 return false;
 
-            bool isReplace = arguments[0] == ReplaceArgument;
+            bool isReplace = arguments[0] == AddInHostApplication.ReplaceLaunchArgument;
             bool createdNew;
-            using (var catalogSignal = new EventWaitHandle(false, EventResetMode.AutoReset, CatalogSignalName, out createdNew))
-            using (var replaceSignal = new EventWaitHandle(false, EventResetMode.AutoReset, ReplaceSignalName))
+            using (var catalogSignal = new EventWaitHandle(false, EventResetMode.AutoReset, AddInHostApplication.CatalogSignalName, out createdNew))
+            using (var replaceSignal = new EventWaitHandle(false, EventResetMode.AutoReset, AddInHostApplication.ReplaceSignalName))
             {
                 if (!createdNew)
                 {
