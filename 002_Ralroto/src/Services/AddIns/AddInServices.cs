@@ -202,7 +202,7 @@ namespace ralroto.Services.AddIns
             string documentKind)
         {
             // The match is exact and case-sensitive, and any other value, including null, maps to
-            // Drawing.
+            // Any (the SDK has no Drawing kind).
             switch (documentKind)
             {
                 case "Part":
