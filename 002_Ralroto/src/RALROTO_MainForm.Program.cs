@@ -110,6 +110,8 @@ namespace ralroto
             {
                 ShutdownMode = ShutdownMode.OnMainWindowClose
             };
+            application.Resources = (ResourceDictionary)System.Windows.Application.LoadComponent(new Uri(
+                "/RALROTO;component/src/Forms/TaskPlanner/TaskPlannerResources.xaml", UriKind.Relative));
             application.DispatcherUnhandledException +=
                 DiagnosticCrashHandler.HandleDispatcherException;
             TextFieldContextMenu.Register();

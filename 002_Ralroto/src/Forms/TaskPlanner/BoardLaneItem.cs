@@ -502,7 +502,12 @@ namespace ralroto.Forms.TaskPlanner
 
 		public int ColumnId { get; }
 		internal TaskPlannerColumn Column { get; private set; }
-		internal bool IsEditingName { get; set; }
+		bool isEditingName;
+		public bool IsEditingName
+		{
+			get { return isEditingName; }
+			set { SetValue(ref isEditingName, value); }
+		}
 
 		string name = "";
 		public string Name
@@ -571,8 +576,18 @@ namespace ralroto.Forms.TaskPlanner
 		public bool IsBusy
 		{
 			get { return isBusy; }
-			set { SetValue(ref isBusy, value); }
+			set
+			{
+				// CanEdit depends on isBusy.
+				if (SetValue(ref isBusy, value))
+				{
+					RaisePropertyChanged("CanEdit");
+				}
+			}
 		}
+
+		/// <summary>A busy row takes no other edit until its action ends.</summary>
+		public bool CanEdit { get { return !isBusy; } }
 
 		string errorText;
 		public string ErrorText

@@ -511,6 +511,9 @@ namespace ralroto.Forms.TaskPlanner
             base.ApplyLocalization();
             this.Title = TaskPlannerText.Get("Command.ManageColumns", "Manage columns");
             this.CloseButton.Content = TaskPlannerText.Get("Shell.CloseButton", "Close");
+            this.Resources["Columns.ColorTooltip"] = TaskPlannerText.Get("Columns.ColorTooltip", "Change the column colour");
+            this.Resources["Columns.DeleteButton"] = TaskPlannerText.Get("Columns.DeleteButton", "Delete");
+            this.Resources["Columns.DoneTooltip"] = TaskPlannerText.Get("Columns.DoneTooltip", "Tasks in a done column count as completed");
             this.TemplatePicker.ApplyLocalization();
             // Context is null before Attach, and RenderRows needs the workspace.
             if (this.context != null)

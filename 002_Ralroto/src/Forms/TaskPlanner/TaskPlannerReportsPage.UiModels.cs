@@ -151,6 +151,7 @@ namespace ralroto.Forms.TaskPlanner
         public string ChangesText { get; set; } = "";
         public bool CanOpen { get; set; }
         public string OpenToolTip { get; set; }
+        public System.Windows.Input.Cursor Cursor => CanOpen ? System.Windows.Input.Cursors.Hand : null;
         public Visibility ChangesVisibility =>
             string.IsNullOrEmpty(ChangesText) ? Visibility.Collapsed : Visibility.Visible;
     }
