@@ -26,8 +26,8 @@ namespace ralroto.Services
             var columns = AppServices.columns;
             yield return new KeyValuePair<string, int>("path", columns.path);
             yield return new KeyValuePair<string, int>("file_name", columns.file_name);
-            yield return new KeyValuePair<string, int>("name_config", columns.name_config);
-            yield return new KeyValuePair<string, int>("file_name_first_load", columns.file_name_first_load);
+            yield return new KeyValuePair<string, int>("configuration_name", columns.name_config);
+            yield return new KeyValuePair<string, int>("original_file_name", columns.file_name_first_load);
             yield return new KeyValuePair<string, int>("file_number", columns.file_number);
             yield return new KeyValuePair<string, int>("has_drawing", columns.has_drawing);
             yield return new KeyValuePair<string, int>("model_preview", columns.model_preview);
