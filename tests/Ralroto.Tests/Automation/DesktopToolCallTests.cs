@@ -105,6 +105,19 @@ namespace Ralroto.Tests.Automation
         }
 
         [Fact]
+        public void RalColorToolAnswersTheBundledColourAndTheErrorOfAnUnknownCode()
+        {
+            ChatToolResultData known = Call("desktop_ralroto_resolve_ral_color", Args("code", "RAL 3020"));
+            ChatToolResultData unknown = Call("desktop_ralroto_resolve_ral_color", Args("code", "RAL 3999"));
+
+            Assert.Equal("completed", known.Status);
+            Assert.Equal("Traffic red", known.Result["name"]);
+            Assert.Equal("#CC0605", known.Result["hex"]);
+            Assert.Equal("failed", unknown.Status);
+            Assert.Equal("[RALCOLOR-001] RAL 3999 is not present in the bundled ral_classic palette.", Error(unknown));
+        }
+
+        [Fact]
         public void FileToolRefusesPathsOutsideTheAllowedFolders()
         {
             ChatToolResultData result = Call("desktop_windows_file_system", Args("action", "list", "path", folder));
