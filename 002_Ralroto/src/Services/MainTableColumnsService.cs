@@ -59,8 +59,7 @@ namespace ralroto.Services
         /// <summary>Columns that only identify the row: always hidden, offered to nobody.</summary>
         internal static bool IsInternalColumn(TableColumn column)
         {
-            return column != null && (column.Index == AppServices.columns.file_name_first_load
-                || column.Index == AppServices.columns.file_number);
+            return column != null && column.Index == AppServices.columns.file_number;
         }
 
         internal static string GetClearanceColumnLabel()
