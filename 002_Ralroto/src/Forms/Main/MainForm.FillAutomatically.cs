@@ -16,7 +16,6 @@ using Ralroto.AddIn;
 using DataGridView = System.Windows.Forms.DataGridView;
 using DataGridViewCellEventArgs = System.Windows.Forms.DataGridViewCellEventArgs;
 using Point = System.Drawing.Point;
-using windows_hot_key_catcher = HotkeyCatcher.HotkeyCatcher;
 
 namespace ralroto.Forms.Main
 {
