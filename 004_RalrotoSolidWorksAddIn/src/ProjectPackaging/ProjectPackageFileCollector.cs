@@ -43,9 +43,7 @@ namespace Ralroto.SolidWorksAddIn.ProjectPackaging
             }
 
             string rootFolder = Path.GetDirectoryName(documentPath);
-            string archivePath = string.IsNullOrWhiteSpace(options.ArchivePath)
-                ? Path.Combine(rootFolder, Path.GetFileNameWithoutExtension(documentPath) + ArchiveExtension)
-                : ProjectPackagePaths.NormalizePath(options.ArchivePath);
+            string archivePath = Path.Combine(rootFolder, Path.GetFileNameWithoutExtension(documentPath) + ArchiveExtension);
             return CreatePlan(rootFolder, archivePath, models, options.Mode, notes);
         }
 

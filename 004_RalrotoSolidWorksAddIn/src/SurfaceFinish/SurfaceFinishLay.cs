@@ -2,7 +2,7 @@ namespace Ralroto.SolidWorksAddIn.SurfaceFinish
 {
     /// <summary>
     /// A direction-of-lay choice. Code is the value handed to the symbol; 0 leaves the symbol's own
-    /// lay. Name and Description are the texts shown in the window.
+    /// lay. Name is the text shown in the window.
     /// </summary>
     internal sealed class SurfaceFinishLay
     {
@@ -17,7 +17,5 @@ namespace Ralroto.SolidWorksAddIn.SurfaceFinish
         public int Code { get; }
 
         public string Name { get; set; } = string.Empty;
-
-        public string Description { get; set; } = string.Empty;
     }
 }

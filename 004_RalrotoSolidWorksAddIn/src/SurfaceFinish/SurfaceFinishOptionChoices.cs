@@ -14,7 +14,6 @@ namespace Ralroto.SolidWorksAddIn.SurfaceFinish
             {
                 var lay = new SurfaceFinishLay(SurfaceFinishCatalog.LayKeys[code], code);
                 lay.Name = texts.GetLayName(lay);
-                lay.Description = texts.GetLayDescription(lay);
                 lays.Add(lay);
             }
 
