@@ -1,8 +1,11 @@
-// Stand-in for SolidWorks' interop (SolidWorks is not on this machine): a plain application object
-// with no document open, so the add-in can start and its commands run. Command-manager and menu
-// calls are accepted and kept, and messages to the user are kept, where a caller can read them.
+// Stand-in for SolidWorks' interop (SolidWorks is not on this machine): a plain application object,
+// so the add-in can start and its commands run. Command-manager and menu calls are accepted and kept,
+// and messages to the user are kept, where a caller can read them. Parts and assemblies open as the
+// stand-in documents of StandInDocuments.cs.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 
 namespace SolidWorks.Interop.sldworks
 {
@@ -15,6 +18,10 @@ namespace SolidWorks.Interop.sldworks
             Messages = new List<string>();
         }
 
+        private readonly List<StandInModelDoc> _documents = new List<StandInModelDoc>();
+        private readonly Queue<int> _buttons = new Queue<int>();
+        private StandInModelDoc _activeDocument;
+
         public event DSldWorksEvents_ActiveDocChangeNotifyEventHandler ActiveDocChangeNotify;
         public event DSldWorksEvents_OnIdleNotifyEventHandler OnIdleNotify;
 
@@ -24,8 +31,8 @@ namespace SolidWorks.Interop.sldworks
         public List<MenuItem> MenuItems { get; }
         public List<string> Messages { get; }
 
-        public ModelDoc2 ActiveDoc => null;
-        public ModelDoc2 IActiveDoc2 => null;
+        public ModelDoc2 ActiveDoc => _activeDocument;
+        public ModelDoc2 IActiveDoc2 => _activeDocument;
         public bool Visible { get; set; }
 
         public bool SetAddinCallbackInfo2(int ModuleHandle, object AddInCallbacks, int Cookie)
@@ -52,19 +59,92 @@ namespace SolidWorks.Interop.sldworks
         }
 
         /// <summary>
-        /// Nobody answers: the message is kept and no button counts as pressed.
+        /// The message is kept; it returns the button pressed for it (swMessageBoxResult_e) with
+        /// PressButton, or 0 when none was: nobody answered.
         /// </summary>
         public int SendMsgToUser2(string Message, int Icon, int Buttons)
         {
             Messages.Add(Message);
-            return 0;
+            return _buttons.Count == 0 ? 0 : _buttons.Dequeue();
         }
 
+        /// <summary>
+        /// The user's press on the next message box.
+        /// </summary>
+        public void PressButton(int result)
+        {
+            _buttons.Enqueue(result);
+        }
+
+        /// <summary>
+        /// Opens a saved part or assembly and makes it the active document; another file opens
+        /// nothing (swFileLoadError_e 1, generic).
+        /// </summary>
+        public ModelDoc2 OpenDoc6(string FileName, int DocumentType, int Options, string Configuration, ref int Errors, ref int Warnings)
+        {
+            StandInModelDoc document = Load(FileName);
+            Errors = document == null ? 1 : 0;
+            _activeDocument = document ?? _activeDocument;
+            return document;
+        }
+
+        /// <summary>
+        /// The open document of the file, or the file opened in the background.
+        /// </summary>
+        public StandInModelDoc Load(string path)
+        {
+            StandInModelDoc document = (StandInModelDoc)GetOpenDocumentByName(Path.GetFullPath(path));
+            string extension = Path.GetExtension(path).ToUpperInvariant();
+            if (document == null && File.Exists(path) && (extension == ".SLDPRT" || extension == ".SLDASM"))
+            {
+                document = extension == ".SLDPRT" ? new StandInPartDoc(this, path) : (StandInModelDoc)new StandInAssemblyDoc(this, path);
+                _documents.Add(document);
+            }
+
+            return document;
+        }
+
+        /// <summary>
+        /// Name and path pairs of the files the document's file lists, and of the files they list
+        /// when traversed; null when it lists none.
+        /// </summary>
+        public object GetDocumentDependencies2(string Document, bool Traverse, bool Search, bool AddReadOnlyInfo)
+        {
+            var paths = new List<string>();
+            AddDependencies(Document, Traverse, paths);
+            return paths.Count == 0 ? null : paths.SelectMany(path => new object[] { Path.GetFileName(path), path }).ToArray();
+        }
+
+        private static void AddDependencies(string document, bool traverse, List<string> paths)
+        {
+            foreach (string reference in StandInModelDoc.ReadReferences(document).Where(reference => !paths.Contains(reference)))
+            {
+                paths.Add(reference);
+                if (traverse)
+                {
+                    AddDependencies(reference, true, paths);
+                }
+            }
+        }
+
+        public int IsSame(object Object1, object Object2) => ReferenceEquals(Object1, Object2) ? 1 : 0;
+
         public object Frame() => null;
-        public int GetDocumentCount() => 0;
-        public object[] GetDocuments() => new object[0];
-        public object GetOpenDocumentByName(string DocumentName) => null;
-        public bool CloseAllDocuments(bool IncludeUnsaved) => true;
+        public int GetDocumentCount() => _documents.Count;
+        public object[] GetDocuments() => _documents.ToArray<object>();
+
+        public object GetOpenDocumentByName(string DocumentName)
+        {
+            return _documents.Find(document => string.Equals(document.GetPathName(), DocumentName, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(document.GetTitle(), DocumentName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public bool CloseAllDocuments(bool IncludeUnsaved)
+        {
+            _documents.RemoveAll(document => IncludeUnsaved || !document.GetSaveFlag());
+            _activeDocument = _documents.Contains(_activeDocument) ? _activeDocument : null;
+            return true;
+        }
         public object ActivateDoc(string Name) => null;
         public object GetAddInObject(string ClassId) => null;
 
@@ -73,7 +153,6 @@ namespace SolidWorks.Interop.sldworks
         public void CloseDoc(string Name) => throw new NotImplementedException();
         public void DocumentVisible(bool Visible, int DocumentType) => throw new NotImplementedException();
         public string GetCurrentWorkingDirectory() => throw new NotImplementedException();
-        public object GetDocumentDependencies2(string Document, bool Traverse, bool Search, bool AddReadOnlyInfo) => throw new NotImplementedException();
         public string GetExecutablePath() => throw new NotImplementedException();
         public object GetExportFileData(int FileType) => throw new NotImplementedException();
         public object GetImportFileData(string FileName) => throw new NotImplementedException();
@@ -91,11 +170,9 @@ namespace SolidWorks.Interop.sldworks
         public TextFormat GetUserPreferenceTextFormat(int UserPreference) => throw new NotImplementedException();
         public bool SetUserPreferenceTextFormat(int UserPreference, TextFormat Value) => throw new NotImplementedException();
         public bool RunMacro2(string FilePathName, string ModuleName, string ProcedureName, int Options, out int Error) => throw new NotImplementedException();
-        public int IsSame(object Object1, object Object2) => throw new NotImplementedException();
         public int LoadAddIn(string FileName) => throw new NotImplementedException();
         public ModelDoc2 LoadFile4(string FileName, string ArgString, object ImportData, ref int Errors) => throw new NotImplementedException();
         public object NewDocument(string TemplateName, int PaperSize, double Width, double Height) => throw new NotImplementedException();
-        public ModelDoc2 OpenDoc6(string FileName, int DocumentType, int Options, string Configuration, ref int Errors, ref int Warnings) => throw new NotImplementedException();
         public ModelDoc2 OpenDocSilent(string FileName, int DocumentType, ref int Errors) => throw new NotImplementedException();
         public bool ReplaceReferencedDocument(string ReferencingDocument, string ReferencedDocument, string NewReference) => throw new NotImplementedException();
         public string RevisionNumber() => throw new NotImplementedException();

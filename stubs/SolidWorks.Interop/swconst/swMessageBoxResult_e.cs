@@ -3,6 +3,6 @@ namespace SolidWorks.Interop.swconst
 {
     public enum swMessageBoxResult_e
     {
-        swMbHitYes,
+        swMbHitYes = 6,
     }
 }
