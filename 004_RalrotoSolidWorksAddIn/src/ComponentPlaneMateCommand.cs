@@ -44,8 +44,9 @@ namespace Ralroto.SolidWorksAddIn
                 int count = 0;
                 for (int index = 1; index < components.Count; index++)
                 {
-                    count += PlaneMateWriter.AddMates(
-                        assembly, PlaneMateWriter.GetOriginPlanes(components[index]), basePlanes);
+                    List<Feature> planes = PlaneMateWriter.GetOriginPlanes(components[index]);
+                    count += PlaneMateWriter.AddMates(assembly, planes, basePlanes,
+                        PlaneMateWriter.GetMatedAxes(_application, components[index], planes));
                 }
 
                 ShowMessage("Mates added: " + count + ".", swMessageBoxIcon_e.swMbInformation);

@@ -44,8 +44,9 @@ namespace Ralroto.SolidWorksAddIn
                 int count = 0;
                 foreach (Component2 component in components)
                 {
+                    List<Feature> planes = PlaneMateWriter.GetOriginPlanes(component);
                     count += PlaneMateWriter.AddMates(
-                        assembly, PlaneMateWriter.GetOriginPlanes(component), originPlanes);
+                        assembly, planes, originPlanes, PlaneMateWriter.GetMatedAxes(_application, component, planes));
                 }
 
                 ShowMessage("Mates added: " + count + ".", swMessageBoxIcon_e.swMbInformation);

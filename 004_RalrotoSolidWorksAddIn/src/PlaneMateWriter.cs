@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using SolidWorks.Interop.sldworks;
@@ -45,14 +46,28 @@ namespace Ralroto.SolidWorksAddIn
         }
 
         /// <summary>
-        /// Returns the number of mates added; a pair that SOLIDWORKS refuses is logged and skipped.
+        /// The axes whose origin plane of the component already stands in one of its mates.
         /// </summary>
-        public static int AddMates(ModelDoc2 assembly, List<Feature> planes, List<Feature> targetPlanes)
+        public static MateAxisSelection GetMatedAxes(SldWorks application, Component2 component, List<Feature> planes)
+        {
+            List<object> references = ((component.GetMates() as object[]) ?? new object[0]).OfType<Mate2>()
+                .SelectMany(mate => Enumerable.Range(0, mate.GetMateEntityCount()).Select(index => mate.MateEntity(index).Reference))
+                .ToList();
+            Func<int, bool> isMated = index => index < planes.Count && planes[index] != null
+                && references.Any(reference => application.IsSame(reference, planes[index].GetSpecificFeature2()) == 1);
+            return new MateAxisSelection(isMated(2), isMated(1), isMated(0));
+        }
+
+        /// <summary>
+        /// Returns the number of mates added; a plane whose axis is already mated is skipped, and a
+        /// pair that SOLIDWORKS refuses is logged and skipped.
+        /// </summary>
+        public static int AddMates(ModelDoc2 assembly, List<Feature> planes, List<Feature> targetPlanes, MateAxisSelection matedAxes)
         {
             int count = 0;
             for (int index = 0; index < OriginPlaneCount && index < planes.Count && index < targetPlanes.Count; index++)
             {
-                if (planes[index] == null || targetPlanes[index] == null)
+                if (planes[index] == null || targetPlanes[index] == null || matedAxes.IsPlaneMated(index))
                 {
                     continue;
                 }

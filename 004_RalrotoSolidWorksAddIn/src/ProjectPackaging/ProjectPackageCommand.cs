@@ -6,8 +6,8 @@ using SolidWorks.Interop.swconst;
 namespace Ralroto.SolidWorksAddIn.ProjectPackaging
 {
     /// <summary>
-    /// Packs the active part or assembly into a ZIP beside it: the plan is prepared first, the
-    /// user confirms it (and an overwrite), then the prepared plan is written.
+    /// Packs the active part or assembly into a ZIP beside it: the user chooses what goes in, the
+    /// plan is prepared, the user confirms it (and an overwrite), then the prepared plan is written.
     /// </summary>
     internal sealed class ProjectPackageCommand
     {
@@ -39,14 +39,14 @@ namespace Ralroto.SolidWorksAddIn.ProjectPackaging
                     return;
                 }
 
-                string documentPath = document.GetPathName();
-                var options = new ProjectPackageOptions
+                ProjectPackageOptions options = ProjectPackageForm.GetOptions();
+                // null means the dialog was cancelled, so nothing is packed.
+                if (options == null)
                 {
-                    Mode = Ask("Pack the drawings and the files with the same name as the models too?" + LineBreak
-                        + "No packs the models only.")
-                        ? ProjectPackageMode.IncludeMatchingFiles
-                        : ProjectPackageMode.ModelsOnly
-                };
+                    return;
+                }
+
+                string documentPath = document.GetPathName();
                 ProjectPackagePlan plan = _service.PreparePackage(documentPath, options);
                 bool exists = File.Exists(plan.ArchivePath);
                 string question = "Pack " + plan.Files.Count + " files into " + plan.ArchivePath + "?"

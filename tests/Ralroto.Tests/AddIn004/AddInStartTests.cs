@@ -51,7 +51,7 @@ namespace Ralroto.Tests.AddIn004
         [Fact]
         public void CommandDialogsOpenAndCloseUnderXvfb()
         {
-            using (CancelDialogs())
+            using (AnswerDialogs(form => form.DialogResult = DialogResult.Cancel))
             {
                 Assert.Null(ThreadParametersForm.GetParameters(10, 20));
                 Assert.Null(ProjectOrganizeForm.GetOptions());
@@ -60,16 +60,16 @@ namespace Ralroto.Tests.AddIn004
         }
 
         /// <summary>
-        /// A timer on this thread ticks inside each modal loop and cancels the dialog it finds.
+        /// A timer on this thread ticks inside each modal loop and answers the dialog it finds.
         /// </summary>
-        private static IDisposable CancelDialogs()
+        internal static IDisposable AnswerDialogs(Action<Form> answer)
         {
             var timer = new Timer { Interval = 200 };
             timer.Tick += delegate
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().Where(form => form.Modal && form.Visible).ToArray())
                 {
-                    form.DialogResult = DialogResult.Cancel;
+                    answer(form);
                 }
             };
             timer.Start();
