@@ -50,6 +50,7 @@ namespace ralroto
             // see the final set.
             MainTableEvaluatedColumnsService.SynchronizeColumns(grid);
             UpdateColumnReferences(grid, originalColumns);
+            if (grid == AppServices.my_dataGridView_main) AppServices.columns.SetPropertyColumns();
             MainTableHeaderService.UpdateHeaders(grid);
         }
 

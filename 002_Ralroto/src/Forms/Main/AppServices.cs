@@ -73,6 +73,26 @@ namespace ralroto.Forms.Main
             internal int material_calculated = -1;
             internal int weight = -1;
             internal int weight_calculated = -1;
+
+            /// <summary>
+            /// Points each property index at the column of its property, as the column service
+            /// finds it by key, and each calculated one at that column's evaluated column.
+            /// </summary>
+            internal void SetPropertyColumns()
+            {
+                Func<string, int> find = MainTableColumnsService.GetPropertyColumnIndex;
+                description = find("description"); nomination = find("name"); project = find("project"); position = find("position");
+                thickness = find("height"); width = find("width"); length = find("length");
+                autor = find("author"); checker = find("checked_by"); approver = find("approved_by");
+                material = find("material"); weight = find("weight");
+                material_calculated = GetEvaluatedColumnIndex(material);
+                weight_calculated = GetEvaluatedColumnIndex(weight);
+            }
+
+            private static int GetEvaluatedColumnIndex(int column)
+            {
+                return column < 0 ? -1 : MainTableEvaluatedColumnsService.GetEvaluatedColumn(my_dataGridView_main.Columns[column])?.Index ?? -1;
+            }
         }
 
         /// <summary>

@@ -1,0 +1,33 @@
+using System.Drawing;
+using System.Linq;
+using ralroto.Forms.Main;
+using Xunit;
+
+namespace Ralroto.Tests.MainTable
+{
+    /// <summary>Rows as loads add them, and the property columns the table's commands look up.</summary>
+    [Collection("MainTable")]
+    public sealed class LoadAndLookupTests
+    {
+        [Fact]
+        public void FindDuplicatesOnMaterialMarksTheMaterialColumnOnly()
+        {
+            using (var table = new MainTableFixture("Material", "Mass"))
+            {
+                table.AddModel("a.SLDPRT", "Material", "Steel", "Mass", "2");
+                table.AddModel("b.SLDPRT", "Material", "Steel", "Mass", "2");
+
+                // MainForm.ClearAndFindSameCells, as Find duplicates › Material calls it.
+                AppServices.clear_colors(AppServices.columns.material, Color.LightPink.ToString());
+                AppServices.find_same_cells(AppServices.columns.material);
+
+                Assert.Equal(table.Column("Material"), AppServices.columns.material);
+                Assert.All(AppServices.models_store.GetAll(), model =>
+                {
+                    Assert.NotNull(model.GetMark(table.Column("Material")));
+                    Assert.Null(model.GetMark(table.Column("Mass")));
+                });
+            }
+        }
+    }
+}
