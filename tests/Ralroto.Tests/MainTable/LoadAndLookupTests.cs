@@ -1,6 +1,8 @@
 using System.Drawing;
 using System.Linq;
+using ralroto.Forms.Common;
 using ralroto.Forms.Main;
+using ralroto.Services.Access;
 using Xunit;
 
 namespace Ralroto.Tests.MainTable
@@ -27,6 +29,21 @@ namespace Ralroto.Tests.MainTable
                     Assert.NotNull(model.GetMark(table.Column("Material")));
                     Assert.Null(model.GetMark(table.Column("Mass")));
                 });
+            }
+        }
+
+        [Fact]
+        public void RowsAddedPastTheModelLimitAreRefused()
+        {
+            using (new MainTableFixture())
+            {
+                int limit = DesktopAccessService.Current.GetCurrentModelLimit().Value;
+
+                // Service window › Add sample rows.
+                MainTableWindowAdapter.AddModels(DiagnosticWindowService.CreateModels(limit + 5));
+
+                Assert.Equal(limit, AppServices.models_store.ModelFileCount);
+                Assert.Equal(limit, AppServices.models_store.Count);
             }
         }
     }

@@ -40,7 +40,7 @@ namespace Ralroto.Tests.MainTable
             Table.ReadValue = (row, column) => GridRenderer.GetCellValue(Table, AppServices.models_store, row, column);
             Table.WriteValue = (row, column, value) => GridRenderer.SetCellValue(Table, AppServices.models_store, row, column, value);
             AppServices.my_dataGridView_main = Table;
-            AppServices.models_store = new ModelsStore();
+            AppServices.models_store.Clear();
             AppServices.history.text_thread.Clear();
             AppServices.IsSameValueCheckEnabled = false;
             AdditionalPropertiesService.SynchronizeColumns(Table);

@@ -9,6 +9,7 @@ using ralroto.Models;
 using ralroto.Models.Tables;
 using ralroto.Resources;
 using ralroto.Services;
+using ralroto.Services.Access;
 using ralroto.Services.Tables;
 
 namespace ralroto.Forms.Main
@@ -21,7 +22,7 @@ namespace ralroto.Forms.Main
     internal static partial class AppServices
     {
         internal static TableState my_dataGridView_main;
-        internal static ModelsStore models_store = new ModelsStore();
+        internal static ModelsStore models_store = new ModelsStore(() => DesktopAccessService.Current.GetCurrentModelLimit());
         internal static string my_main_assembly_path = "";
         /// <summary>File names as first loaded, before renames; null when nothing was loaded.</summary>
         internal static string[] files_first_load;
