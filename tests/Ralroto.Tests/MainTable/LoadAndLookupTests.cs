@@ -2,7 +2,10 @@ using System.Drawing;
 using System.Linq;
 using ralroto.Forms.Common;
 using ralroto.Forms.Main;
+using ralroto.Resources;
 using ralroto.Services.Access;
+using ralroto.Services.Windows;
+using SolidWorks.Interop.sldworks;
 using Xunit;
 
 namespace Ralroto.Tests.MainTable
@@ -44,6 +47,36 @@ namespace Ralroto.Tests.MainTable
 
                 Assert.Equal(limit, AppServices.models_store.ModelFileCount);
                 Assert.Equal(limit, AppServices.models_store.Count);
+            }
+        }
+
+        [Fact]
+        public void AModelWithConfigurationsGivesARowForEachWithinTheCounts()
+        {
+            // "Don't show again" was ticked: the count settings (1 and 5 by default) decide alone.
+            ConfigurationLoadPromptService.SetPromptEnabled(false);
+            try
+            {
+                using (new MainTableFixture())
+                {
+                    var bracket = new StandInModelDoc();
+                    bracket.Configurations.AddRange(new[] { "A", "B", "C", "D", "E", "F" });
+                    var plate = new StandInModelDoc();
+                    plate.Configurations.Add("Default");
+                    var loader = new MainTableLoader();
+
+                    loader.AddRows(bracket, @"C:\models\bracket.SLDPRT", null);
+                    loader.AddRows(plate, @"C:\models\plate.SLDPRT", null);
+
+                    string outside = Globalization.OutsideConfiguration;
+                    Assert.Equal(new[] { outside, "A", "B", "C", "D", "E", outside },
+                        AppServices.models_store.GetAll().Select(model => model.name_config));
+                    Assert.Equal(new[] { 1, 1, 1, 1, 1, 1, 2 }, AppServices.models_store.GetAll().Select(model => model.file_number));
+                }
+            }
+            finally
+            {
+                ConfigurationLoadPromptService.SetPromptEnabled(true);
             }
         }
     }

@@ -13,6 +13,7 @@ using ralroto.Services.Access;
 using ralroto.Services.Localization;
 using ralroto.Services.SolidWorks;
 using ralroto.Services.Tables;
+using ralroto.Services.Windows;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 
@@ -36,6 +37,8 @@ namespace ralroto.Forms.Main
         internal int load_from_assembly_type = 3;
         /// <summary>Set for one load: the active assembly loads without the choice dialog.</summary>
         internal bool fast_load;
+        /// <summary>Whether this load gives configuration rows; null until asked.</summary>
+        private bool? include_configurations;
 
         public AssemblyStructure LoadedAssemblyStructure { get; private set; }
 
@@ -134,7 +137,8 @@ namespace ralroto.Forms.Main
         }
 
         /// <summary>
-        /// Replaces the rows with one row per file, as many as the account's model limit allows.
+        /// Replaces the rows with the rows of each file (AddRows), as many files as the account's
+        /// model limit allows.
         /// A file SolidWorks cannot open is listed in the errors and left out.
         /// </summary>
         private void LoadRows(string[] files, Dictionary<string, int> quantities, OperationProgress bar)
@@ -146,6 +150,7 @@ namespace ralroto.Forms.Main
             ModelsStore store = AppServices.models_store;
             TableState table = AppServices.my_dataGridView_main;
             List<string> errors = new List<string>();
+            include_configurations = null;
             store.Clear();
             AppServices.history.text_thread.Clear();
             AppServices.context_menu_class.all_data_from_file.Clear();
@@ -164,14 +169,8 @@ namespace ralroto.Forms.Main
                         continue;
                     }
                     int quantity;
-                    SWModelsData model = CreateModel(file, store.Count + 1, quantities.TryGetValue(file, out quantity) ? quantity : (int?)null);
-                    AdditionalPropertiesService.LoadModelValues(model, document, model.name_config);
-                    model.OriginalSnapshot = model.Clone();
-                    store.Add(model);
-                    string[] values = model.Parameters.Select(item => item.Value).Where(value => !string.IsNullOrEmpty(value)).Distinct().ToArray();
-                    AppServices.context_menu_class.all_data_from_file[model.path + "\\" + model.file_name_first_load] = values;
-                    AppServices.context_menu_class.all_data_from_file2[model.file_number] = values;
-                    AppServices.SetProgressCounter(store.Count, limit.AllowedFiles.Length);
+                    AddRows(document, file, quantities.TryGetValue(file, out quantity) ? quantity : (int?)null);
+                    AppServices.SetProgressCounter(store.ModelFileCount, limit.AllowedFiles.Length);
                 }
             }
             finally
@@ -190,6 +189,57 @@ namespace ralroto.Forms.Main
                 errors.Add(string.Format(LocalizationText.Common("ModelLimitReached", "Your account loads at most {0} models; {1} were chosen."),
                     limit.ModelLimit, limit.RequestedModelCount));
             if (errors.Count > 0) ShowError(string.Join(Environment.NewLine, errors));
+        }
+
+        /// <summary>
+        /// Adds the file's row (its properties outside any configuration) and, for a model of more
+        /// than config_count_to_load_extra_data configurations, a row for each of its first
+        /// config_count_to_model_loading configurations, with their previews when
+        /// get_image_during_model_loading asks. The rows of a file share its number and its values.
+        /// </summary>
+        internal void AddRows(ModelDoc2 document, string file, int? assemblyQuantity)
+        {
+            ModelsStore store = AppServices.models_store;
+            int fileNumber = store.ModelFileCount + 1;
+            List<string> configurations = new List<string> { Globalization.OutsideConfiguration };
+            string[] names = document.GetConfigurationNames() as string[] ?? new string[0];
+            if (names.Length > Properties.Settings.Default.config_count_to_load_extra_data && IncludeConfigurations())
+                configurations.AddRange(names.Take(Properties.Settings.Default.config_count_to_model_loading));
+            foreach (string configuration in configurations)
+            {
+                SWModelsData model = CreateModel(file, fileNumber, assemblyQuantity);
+                model.name_config = configuration;
+                AdditionalPropertiesService.LoadModelValues(model, document, model.name_config);
+                model.OriginalSnapshot = model.Clone();
+                if (!store.Add(model)) return;
+                if (Properties.Settings.Default.get_image_during_model_loading) MainTableDocumentService.LoadPreview(model);
+                string key = model.path + "\\" + model.file_name_first_load;
+                string[] earlier;
+                AppServices.context_menu_class.all_data_from_file.TryGetValue(key, out earlier);
+                string[] values = (earlier ?? new string[0]).Concat(model.Parameters.Select(item => item.Value)).Where(value => !string.IsNullOrEmpty(value)).Distinct().ToArray();
+                AppServices.context_menu_class.all_data_from_file[key] = values;
+                AppServices.context_menu_class.all_data_from_file2[model.file_number] = values;
+            }
+        }
+
+        /// <summary>
+        /// Asked once a load while the question is on ("Don't show again" turns it off); with it
+        /// off, the count settings alone decide.
+        /// </summary>
+        private bool IncludeConfigurations()
+        {
+            if (include_configurations == null)
+                include_configurations = !ConfigurationLoadPromptService.IsPromptEnabled() || AskToIncludeConfigurations();
+            return include_configurations.Value;
+        }
+
+        private static bool AskToIncludeConfigurations()
+        {
+            if (Application.Current?.MainWindow == null) return true;
+            ConfigurationLoadPromptDialog dialog = new ConfigurationLoadPromptDialog();
+            WpfWindowService.ShowDialog(dialog, Application.Current.MainWindow);
+            if (dialog.DoNotShowAgain) ConfigurationLoadPromptService.SetPromptEnabled(false);
+            return dialog.IncludeConfigurations;
         }
 
         internal static SWModelsData CreateModel(string file, int fileNumber, int? assemblyQuantity)
