@@ -38,7 +38,30 @@ namespace ralroto.Forms.Main
         internal static SldWorks solid_connect()
         {
             SolidWorksConnectionResult connection = SolidWorksConnectionService.Connect(SelectSolidWorksVersion);
+            if (!connection.IsSuccessful) ReportConnectionFailure(connection);
             return connection.IsSuccessful ? connection.Application : null;
+        }
+
+        /// <summary>
+        /// A failure the machine's state does not explain (SolidWorks not chosen, or none running)
+        /// goes to the diagnostics service; the user is told in the main window.
+        /// </summary>
+        private static void ReportConnectionFailure(SolidWorksConnectionResult connection)
+        {
+            SolidWorksConnectionDiagnosticService diagnostics = new SolidWorksConnectionDiagnosticService();
+            if (diagnostics.IsReportableFailure(connection))
+                ralroto.Services.Diagnostics.DiagnosticReportingService.Current.ReportInBackground(diagnostics.CreateEvent(connection));
+            ShowConnectionFailure(connection.FailureReason);
+        }
+
+        /// <summary>Shown on the main window's thread only; Settings opens the SolidWorks version settings.</summary>
+        private static void ShowConnectionFailure(SolidWorksConnectionFailureReason reason)
+        {
+            if (main_form == null || !main_form.Dispatcher.CheckAccess()) return;
+            string message = reason == SolidWorksConnectionFailureReason.MultipleInstances ? Globalization.ThereAreFewSolidWorksApplicationOpened
+                : reason == SolidWorksConnectionFailureReason.ExecutableNotFound ? Globalization.SelectPathToSolidWorksViaSettingsOrOpenSolidWorks
+                : Globalization.CannotConnectToSolidWorks;
+            if (SolidWorksStartFailureDialog.ShowAndAskForSettings(main_form, message)) main_form.ShowSolidWorksVersionSettings();
         }
 
         /// <summary>The running SolidWorks, or, when none runs and the user agrees, a started one.</summary>
