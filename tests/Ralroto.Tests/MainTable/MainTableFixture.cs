@@ -28,7 +28,7 @@ namespace Ralroto.Tests.MainTable
             // A property named after a built-in field carries its key, as the rows of older settings do.
             AdditionalPropertySettingsService.SaveAdditionalPropertyRows(properties.Select(name => new AdditionalPropertyDefinition(name, true)
             {
-                LegacyKey = name == "Position" ? "position" : ""
+                LegacyKey = name == "Position" || name == "Material" ? name.ToLowerInvariant() : ""
             }));
             // MainForm: SetMainTableColumnIndexes, CreateMainTableColumns, the Editing hooks.
             var columns = AppServices.columns;
@@ -40,7 +40,7 @@ namespace Ralroto.Tests.MainTable
             Table.ReadValue = (row, column) => GridRenderer.GetCellValue(Table, AppServices.models_store, row, column);
             Table.WriteValue = (row, column, value) => GridRenderer.SetCellValue(Table, AppServices.models_store, row, column, value);
             AppServices.my_dataGridView_main = Table;
-            AppServices.models_store = new ModelsStore();
+            AppServices.models_store.Clear();
             AppServices.history.text_thread.Clear();
             AppServices.IsSameValueCheckEnabled = false;
             AdditionalPropertiesService.SynchronizeColumns(Table);

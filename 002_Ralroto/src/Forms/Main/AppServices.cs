@@ -9,6 +9,7 @@ using ralroto.Models;
 using ralroto.Models.Tables;
 using ralroto.Resources;
 using ralroto.Services;
+using ralroto.Services.Access;
 using ralroto.Services.Tables;
 
 namespace ralroto.Forms.Main
@@ -21,7 +22,7 @@ namespace ralroto.Forms.Main
     internal static partial class AppServices
     {
         internal static TableState my_dataGridView_main;
-        internal static ModelsStore models_store = new ModelsStore();
+        internal static ModelsStore models_store = new ModelsStore(() => DesktopAccessService.Current.GetCurrentModelLimit());
         internal static string my_main_assembly_path = "";
         /// <summary>File names as first loaded, before renames; null when nothing was loaded.</summary>
         internal static string[] files_first_load;
@@ -73,6 +74,26 @@ namespace ralroto.Forms.Main
             internal int material_calculated = -1;
             internal int weight = -1;
             internal int weight_calculated = -1;
+
+            /// <summary>
+            /// Points each property index at the column of its property, as the column service
+            /// finds it by key, and each calculated one at that column's evaluated column.
+            /// </summary>
+            internal void SetPropertyColumns()
+            {
+                Func<string, int> find = MainTableColumnsService.GetPropertyColumnIndex;
+                description = find("description"); nomination = find("name"); project = find("project"); position = find("position");
+                thickness = find("height"); width = find("width"); length = find("length");
+                autor = find("author"); checker = find("checked_by"); approver = find("approved_by");
+                material = find("material"); weight = find("weight");
+                material_calculated = GetEvaluatedColumnIndex(material);
+                weight_calculated = GetEvaluatedColumnIndex(weight);
+            }
+
+            private static int GetEvaluatedColumnIndex(int column)
+            {
+                return column < 0 ? -1 : MainTableEvaluatedColumnsService.GetEvaluatedColumn(my_dataGridView_main.Columns[column])?.Index ?? -1;
+            }
         }
 
         /// <summary>
