@@ -36,6 +36,11 @@ namespace SolidWorks.Interop.sldworks
         public List<StandInFeature> Features { get; }
         public StandInSelectionMgr Selection { get; }
 
+        /// <summary>
+        /// The model's configuration names, in the order SolidWorks lists them.
+        /// </summary>
+        public List<string> Configurations { get; } = new List<string>();
+
         public static List<string> ReadReferences(string path)
         {
             return File.Exists(path)
@@ -84,7 +89,7 @@ namespace SolidWorks.Interop.sldworks
         public FeatureManager FeatureManager => throw new NotImplementedException();
         public bool ForceRebuild3(bool TopOnly) => throw new NotImplementedException();
         public object GetConfigurationByName(string Name) => throw new NotImplementedException();
-        public object GetConfigurationNames() => throw new NotImplementedException();
+        public object GetConfigurationNames() => Configurations.ToArray();
         public object GetCustomInfoNames() => throw new NotImplementedException();
         public object GetCustomInfoNames2(string Configuration) => throw new NotImplementedException();
         public string GetCustomInfoValue(string Configuration, string FieldName) => throw new NotImplementedException();

@@ -59,9 +59,9 @@ namespace Ralroto.Tests.MainTable
             {
                 using (new MainTableFixture())
                 {
-                    var bracket = new StandInModelDoc();
+                    var bracket = new StandInPartDoc(new StandInSldWorks(), @"C:\models\bracket.SLDPRT");
                     bracket.Configurations.AddRange(new[] { "A", "B", "C", "D", "E", "F" });
-                    var plate = new StandInModelDoc();
+                    var plate = new StandInPartDoc(new StandInSldWorks(), @"C:\models\plate.SLDPRT");
                     plate.Configurations.Add("Default");
                     var loader = new MainTableLoader();
 
