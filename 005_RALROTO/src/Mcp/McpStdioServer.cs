@@ -57,9 +57,11 @@ namespace RALROTO.Mcp
             Dictionary<string, object> message;
             try { message = AutomationJson.CreateSerializer().DeserializeObject(line)
                 as Dictionary<string, object>; }
-            // Mono's serializer throws InvalidOperationException for some malformed JSON.
+            // Mono's serializer throws InvalidOperationException from its JSON parser for some
+            // malformed JSON.
             catch (Exception error) when (error is ArgumentException ||
-                error is InvalidOperationException) { await SendErrorAsync(null, -32700,
+                error is InvalidOperationException && error.TargetSite?.DeclaringType?.FullName ==
+                "System.Web.Script.Serialization.JsonDeserializer") { await SendErrorAsync(null, -32700,
                 "Invalid JSON.").ConfigureAwait(false); return; }
             if (message == null ||
                 JsonObjectReader.GetString(message, "jsonrpc") != "2.0" ||
