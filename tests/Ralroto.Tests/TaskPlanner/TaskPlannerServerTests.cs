@@ -45,7 +45,7 @@ namespace Ralroto.Tests.TaskPlanner
             server.Reply("GET", "/api/business-accounts/7/task-planner/tasks", 200,
                 "{\"data\":{\"tasks\":[{\"id\":12,\"title\":\"Drawing\",\"assignee_user_id\":3}],\"count\":1,\"total\":1}}");
 
-            var result = await api.GetTasksAsync(7, new TaskPlannerTaskQuery { From = new DateTime(2026, 3, 10), To = new DateTime(2026, 3, 16), IncludeDone = true });
+            var result = await api.GetTasksAsync(7, new TaskPlannerTaskQuery { From = new DateTime(2026, 3, 10), To = new DateTime(2026, 3, 16), IncludeDone = true }, CancellationToken.None);
 
             Assert.True(result.IsSuccessful, result.ErrorMessage);
             Assert.Equal("Drawing", Assert.Single(result.Value.Tasks).Title);
@@ -62,10 +62,10 @@ namespace Ralroto.Tests.TaskPlanner
             server.Reply("GET", "/api/business-accounts/7/task-planner/columns", 401,
                 "{\"error\":{\"code\":\"UNAUTHENTICATED\",\"message\":\"Token expired.\"}}");
 
-            var refused = await api.DeleteColumnAsync(7, 4, null);
-            var rejected = await api.GetColumnsAsync(7);
+            var refused = await api.DeleteColumnAsync(7, 4, null, CancellationToken.None);
+            var rejected = await api.GetColumnsAsync(7, CancellationToken.None);
             int requestsBefore = server.Requests.Count;
-            var signedOut = await api.GetColumnsAsync(7);
+            var signedOut = await api.GetColumnsAsync(7, CancellationToken.None);
 
             Assert.Equal("PLANNER_COLUMN_NOT_EMPTY", refused.ErrorCode);
             Assert.Equal("The column still has tasks.", refused.ErrorMessage);

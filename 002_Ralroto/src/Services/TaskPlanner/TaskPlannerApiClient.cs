@@ -48,7 +48,7 @@ namespace ralroto.Services.TaskPlanner
             this.apiClient = apiClient ?? throw new ArgumentNullException(nameof(apiClient));
         }
 
-        public Task<ChatOperationResult<TaskPlannerStatus>> GetStatusAsync(CancellationToken ct = default)
+        public Task<ChatOperationResult<TaskPlannerStatus>> GetStatusAsync(CancellationToken ct)
         {
             return GetAsync(
                 "task-planner/status",
@@ -59,7 +59,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<TaskPlannerModuleState>> EnableModuleAsync(
             int businessAccountId,
             string timeZoneWindowsId,
-            CancellationToken ct = default)
+            CancellationToken ct)
         {
             // Blank or whitespace time zone ids are sent as JSON null rather than an empty string.
             // "time_zone" is always sent as null, so the server gets only the Windows id.
@@ -77,7 +77,7 @@ namespace ralroto.Services.TaskPlanner
 
         public Task<ChatOperationResult<TaskPlannerModuleState>> DisableModuleAsync(
             int businessAccountId,
-            CancellationToken ct = default)
+            CancellationToken ct)
         {
             // Disabling is a DELETE on the same "module" path that enabling POSTs to; both
             // responses are read through ParseModuleState.
@@ -185,7 +185,7 @@ namespace ralroto.Services.TaskPlanner
             int businessAccountId,
             DateTime fromBusinessDate,
             DateTime toBusinessDate,
-            CancellationToken ct = default)
+            CancellationToken ct)
         {
             string path = AppendQuery(
                 GetBusinessPath(businessAccountId, "work-calendar"),
@@ -199,7 +199,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<List<TaskPlannerMember>>> GetMembersAsync(
             int businessAccountId,
             DateTime localToday,
-            CancellationToken ct = default)
+            CancellationToken ct)
         {
             // Members are requested for the caller's local date, passed in by the caller rather
             // than taken from the clock here.
@@ -217,7 +217,7 @@ namespace ralroto.Services.TaskPlanner
 
         public Task<ChatOperationResult<List<TaskPlannerColumn>>> GetColumnsAsync(
             int businessAccountId,
-            CancellationToken ct = default)
+            CancellationToken ct)
         {
             return GetAsync(
                 GetBusinessPath(businessAccountId, "columns"),
@@ -345,7 +345,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<TaskPlannerTaskList>> GetTasksAsync(
             int businessAccountId,
             TaskPlannerTaskQuery query,
-            CancellationToken ct = default)
+            CancellationToken ct)
         {
             // A null query becomes a default TaskPlannerTaskQuery, so the list call works with no
             // filters.
@@ -361,7 +361,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<TaskPlannerTaskDetails>> GetTaskAsync(
             int businessAccountId,
             int taskId,
-            CancellationToken ct = default)
+            CancellationToken ct)
         {
             return GetAsync(
                 GetTaskPath(businessAccountId, taskId),
@@ -372,7 +372,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<TaskPlannerTask>> CreateTaskAsync(
             int businessAccountId,
             TaskPlannerTaskInput input,
-            CancellationToken ct = default)
+            CancellationToken ct)
         {
             if (input == null)
             {
@@ -390,7 +390,7 @@ namespace ralroto.Services.TaskPlanner
             int businessAccountId,
             int taskId,
             TaskPlannerTaskInput changes,
-            CancellationToken ct = default)
+            CancellationToken ct)
         {
             if (changes == null)
             {
@@ -410,7 +410,7 @@ namespace ralroto.Services.TaskPlanner
             int columnId,
             int? afterTaskId,
             bool withSubtasks,
-            CancellationToken ct = default)
+            CancellationToken ct)
         {
             return PostAsync(
                 GetTaskPath(businessAccountId, taskId) + "/move",
@@ -449,7 +449,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<List<int>>> DeleteTaskAsync(
             int businessAccountId,
             int taskId,
-            CancellationToken ct = default)
+            CancellationToken ct)
         {
             // The response lists every deleted task id, which can be more than the one requested.
             return DeleteAsync(
@@ -713,13 +713,13 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<TaskPlannerWorkLog>> GetCurrentWorkLogAsync(
-            CancellationToken ct = default)
+            CancellationToken ct)
         {
             return GetAsync("task-planner/work-logs/current", ct, ParseWorkLog);
         }
 
         public Task<ChatOperationResult<TaskPlannerManualLogResult>> CreateManualWorkLogAsync(
-            int businessAccountId, TaskPlannerWorkLogInput input, CancellationToken ct = default)
+            int businessAccountId, TaskPlannerWorkLogInput input, CancellationToken ct)
         {
             if (input == null) { throw new ArgumentNullException(nameof(input)); }
             return PostAsync(
@@ -729,7 +729,7 @@ namespace ralroto.Services.TaskPlanner
 
         public Task<ChatOperationResult<TaskPlannerWorkLog>> UpdateWorkLogAsync(
             int businessAccountId, int workLogId,
-            TaskPlannerWorkLogInput changes, CancellationToken ct = default)
+            TaskPlannerWorkLogInput changes, CancellationToken ct)
         {
             if (changes == null) { throw new ArgumentNullException(nameof(changes)); }
             return PatchAsync(
@@ -746,7 +746,7 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<TaskPlannerActivityList>> GetActivitiesAsync(
-            int businessAccountId, CancellationToken ct = default)
+            int businessAccountId, CancellationToken ct)
         {
             return GetAsync(
                 GetBusinessPath(businessAccountId, "activities"),
@@ -775,7 +775,7 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<TaskPlannerVacation>> CreateVacationAsync(
-            int businessAccountId, TaskPlannerVacationInput input, CancellationToken ct = default)
+            int businessAccountId, TaskPlannerVacationInput input, CancellationToken ct)
         {
             if (input == null) { throw new ArgumentNullException(nameof(input)); }
             return PostAsync(GetBusinessPath(businessAccountId, "vacations"),
@@ -784,7 +784,7 @@ namespace ralroto.Services.TaskPlanner
 
         public Task<ChatOperationResult<TaskPlannerVacation>> UpdateVacationAsync(
             int businessAccountId, int id,
-            TaskPlannerVacationInput changes, CancellationToken ct = default)
+            TaskPlannerVacationInput changes, CancellationToken ct)
         {
             if (changes == null) { throw new ArgumentNullException(nameof(changes)); }
             return PatchAsync(
@@ -793,7 +793,7 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<bool>> DeleteVacationAsync(
-            int businessAccountId, int id, CancellationToken ct = default)
+            int businessAccountId, int id, CancellationToken ct)
         {
             return DeleteAsync(
                 GetBusinessPath(businessAccountId, "vacations/" + ToText(id)),
@@ -809,7 +809,7 @@ namespace ralroto.Services.TaskPlanner
 
         public Task<ChatOperationResult<TaskPlannerHistoryPage>> GetHistoryAsync(
             int businessAccountId, TaskPlannerHistoryQuery query,
-            CancellationToken ct = default)
+            CancellationToken ct)
         {
             string path = AppendQuery(
                 GetBusinessPath(businessAccountId, "history"),
@@ -880,7 +880,7 @@ namespace ralroto.Services.TaskPlanner
         }
 
         public Task<ChatOperationResult<TaskPlannerConversation>> GetDirectConversationAsync(
-            int businessAccountId, int userId, CancellationToken ct = default)
+            int businessAccountId, int userId, CancellationToken ct)
         {
             var payload = new Dictionary<string, object> { { "user_id", userId } };
             return PostAsync(GetBusinessPath(businessAccountId, "conversations/direct"),
@@ -987,7 +987,7 @@ namespace ralroto.Services.TaskPlanner
             return GetAsync(path, ct, TaskPlannerNotificationPage.FromDictionary);
         }
 
-        public Task<ChatOperationResult<TaskPlannerUnreadCounts>> GetUnreadCountAsync(CancellationToken ct = default)
+        public Task<ChatOperationResult<TaskPlannerUnreadCounts>> GetUnreadCountAsync(CancellationToken ct)
         {
             // Counts here are read from the top level of the body, not the "unread" key that
             // ParseNestedUnread uses. Both fall back to empty counts rather than null.
@@ -1016,7 +1016,7 @@ namespace ralroto.Services.TaskPlanner
             byte[] thumbnailBytes,
             string thumbnailContentType,
             IProgress<long> progress,
-            CancellationToken ct = default)
+            CancellationToken ct)
         {
             // Only the path is checked here; file existence and reading are left to
             // MultipartFilePart and the transfer client.
@@ -1058,7 +1058,7 @@ namespace ralroto.Services.TaskPlanner
             string attachmentId,
             System.IO.Stream destination,
             IProgress<long> progress,
-            CancellationToken ct = default)
+            CancellationToken ct)
         {
             string path = GetAttachmentPath(businessAccountId, attachmentId) + "/download";
             // Download bytes go to the destination stream, and the result only reports success.
@@ -1073,7 +1073,7 @@ namespace ralroto.Services.TaskPlanner
             int businessAccountId,
             string attachmentId,
             System.IO.Stream destination,
-            CancellationToken ct = default)
+            CancellationToken ct)
         {
             string path = GetAttachmentPath(businessAccountId, attachmentId) + "/thumbnail";
             return SendTransferAsync(
@@ -1085,7 +1085,7 @@ namespace ralroto.Services.TaskPlanner
         public Task<ChatOperationResult<TaskPlannerAttachmentResult>> DeleteAttachmentAsync(
             int businessAccountId,
             string attachmentId,
-            CancellationToken ct = default)
+            CancellationToken ct)
         {
             return DeleteAsync(
                 GetAttachmentPath(businessAccountId, attachmentId),
