@@ -41,7 +41,7 @@ namespace ralroto.Forms.StandardProducts
     /// <summary>Draws SpringCharacteristicChartData; nothing is drawn until data that can be drawn is set.</summary>
     internal sealed class SpringCharacteristicChart : FrameworkElement
     {
-        private const double Margin = 28;
+        private const double ChartMargin = 28;
         private SpringCharacteristicChartData data;
 
         public void SetCharacteristic(SpringCharacteristicChartData characteristic)
@@ -59,29 +59,29 @@ namespace ralroto.Forms.StandardProducts
         protected override void OnRender(DrawingContext drawingContext)
         {
             base.OnRender(drawingContext);
-            double width = ActualWidth - 2 * Margin;
-            double height = ActualHeight - 2 * Margin;
+            double width = ActualWidth - 2 * ChartMargin;
+            double height = ActualHeight - 2 * ChartMargin;
             if (data == null || width <= 0 || height <= 0)
                 return;
 
             Pen axisPen = new Pen(Brushes.Gray, 1);
             Pen linePen = new Pen(Brushes.SteelBlue, 2);
-            Point origin = new Point(Margin, Margin + height);
-            drawingContext.DrawLine(axisPen, origin, new Point(Margin + width, origin.Y));
-            drawingContext.DrawLine(axisPen, origin, new Point(Margin, Margin));
+            Point origin = new Point(ChartMargin, ChartMargin + height);
+            drawingContext.DrawLine(axisPen, origin, new Point(ChartMargin + width, origin.Y));
+            drawingContext.DrawLine(axisPen, origin, new Point(ChartMargin, ChartMargin));
 
             Func<double, double, Point> toPoint = (deflection, force) => new Point(
-                Margin + width * deflection / data.MaximumDeflectionMillimeters,
-                Margin + height * (1 - force / data.MaximumForceNewtons));
+                ChartMargin + width * deflection / data.MaximumDeflectionMillimeters,
+                ChartMargin + height * (1 - force / data.MaximumForceNewtons));
             drawingContext.DrawLine(linePen, toPoint(0, data.InitialTensionNewtons),
                 toPoint(data.MaximumDeflectionMillimeters, data.MaximumForceNewtons));
 
             Point working = toPoint(Math.Min(data.WorkingDeflectionMillimeters, data.MaximumDeflectionMillimeters),
                 Math.Min(data.WorkingForceNewtons, data.MaximumForceNewtons));
             drawingContext.DrawEllipse(Brushes.OrangeRed, null, working, 4, 4);
-            DrawLabel(drawingContext, data.MaximumForceNewtons.ToString("0.#", CultureInfo.CurrentCulture) + " N", new Point(2, Margin - 16));
+            DrawLabel(drawingContext, data.MaximumForceNewtons.ToString("0.#", CultureInfo.CurrentCulture) + " N", new Point(2, ChartMargin - 16));
             DrawLabel(drawingContext, data.MaximumDeflectionMillimeters.ToString("0.#", CultureInfo.CurrentCulture) + " mm",
-                new Point(Margin + width - 40, origin.Y + 4));
+                new Point(ChartMargin + width - 40, origin.Y + 4));
         }
 
         private void DrawLabel(DrawingContext drawingContext, string text, Point location)
