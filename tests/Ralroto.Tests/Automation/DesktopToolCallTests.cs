@@ -1,22 +1,23 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using ralroto.Models.Chat;
+using System.Windows.Forms;
+using ralroto.Properties;
 using ralroto.Services.Automation;
-using ralroto.Services.Chat;
 using Xunit;
 
 namespace Ralroto.Tests.Automation
 {
-    // DesktopAutomationSession hands each call to the main window's dispatcher (a WPF window, not
-    // run here); what it does there is done below in the same order.
+    // Each call is the desktop automation host's "execute" request, handed to one DesktopAutomationSession,
+    // which runs it on its owner's thread: here a WinForms control on the test's thread, whose messages
+    // are pumped while a call waits (the main window is WPF, not run here). The session's confirmation
+    // dialog is WPF too: calls that ask for one run with the user's full access on.
     public sealed class DesktopToolCallTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "ralroto-tools-" + Guid.NewGuid().ToString("N"));
-        private readonly ChatDesktopToolService tools = new ChatDesktopToolService(new ChatImageAttachmentService());
+        private readonly bool requireConfirmation = Settings.Default.assistant_require_confirmation;
 
         public DesktopToolCallTests()
         {
@@ -25,31 +26,45 @@ namespace Ralroto.Tests.Automation
 
         public void Dispose()
         {
+            Settings.Default.assistant_require_confirmation = requireConfirmation;
             Directory.Delete(folder, true);
         }
 
-        private ChatToolResultData Call(string name, Dictionary<string, object> arguments, bool userConfirms = false)
+        // One session for the calls, closed afterwards, as the host keeps one per connection.
+        private static List<Dictionary<string, object>> Call(params (string Name, Dictionary<string, object> Arguments)[] calls)
         {
-            AutomationCatalog catalog = DesktopToolCatalogService.Current.GetCatalog();
-            Dictionary<string, object> definition;
-            catalog.Tools.TryGetValue(name, out definition);
-            var request = new ChatToolRequest
+            var replies = new List<Dictionary<string, object>>();
+            using (var owner = new Control())
             {
-                RequestId = "session",
-                ToolCallId = Guid.NewGuid().ToString("N"),
-                Tool = definition == null ? name : definition.GetString("name"),
-                Category = definition == null ? "windows" : definition.GetString("category"),
-                ExecutionTarget = "desktop",
-                Title = definition == null ? name : definition.GetString("title"),
-                ConfirmationPolicy = definition == null ? "never" : definition.GetString("confirmation_policy"),
-                RequiresConfirmation = definition != null && definition.GetBool("requires_confirmation"),
-                Arguments = arguments
-            };
-            ChatToolCatalog validation = ChatToolCatalog.FromApiData(catalog.Data, catalog.Data);
-            ChatToolExecutionContext context = tools.CreateExecutionContext(request);
-            // The answer of the confirmation dialog, when the context asks for one.
-            context.WasConfirmedByUser = context.WasConfirmedByUser || userConfirms;
-            return tools.ExecuteAsync(request, context, validation, CancellationToken.None).GetAwaiter().GetResult();
+                _ = owner.Handle;
+                var session = new DesktopAutomationSession(owner);
+                foreach (var call in calls)
+                {
+                    var line = AutomationJson.Serialize(new Dictionary<string, object> { { "operation", "execute" }, { "name", call.Name }, { "arguments", call.Arguments } });
+                    var reply = AutomationJson.Parse(AutomationJson.Serialize(Pump(session.StartAsync(AutomationJson.Parse(line), CancellationToken.None))));
+                    while ((string)reply["status"] == "pending")
+                    {
+                        Pump(Task.Delay(100));
+                        string id = (string)((Dictionary<string, object>)reply["operation"])["operation_id"];
+                        reply = AutomationJson.Parse(AutomationJson.Serialize(session.GetOperationResult(id, false)));
+                    }
+                    replies.Add(reply);
+                }
+                Pump(session.CloseAsync());
+            }
+            return replies;
+        }
+
+        private static void Pump(Task task)
+        {
+            while (!task.IsCompleted) Application.DoEvents();
+            task.GetAwaiter().GetResult();
+        }
+
+        private static T Pump<T>(Task<T> task)
+        {
+            Pump((Task)task);
+            return task.Result;
         }
 
         private static Dictionary<string, object> Args(params object[] pairs)
@@ -59,72 +74,56 @@ namespace Ralroto.Tests.Automation
             return result;
         }
 
-        private static string Error(ChatToolResultData result)
+        private static string Error(Dictionary<string, object> reply)
         {
-            return (string)result.Error["message"];
+            return (string)((Dictionary<string, object>)reply["error"])["message"];
         }
 
         [Fact]
-        public void WindowsFileToolListsTheFolderTheUserAllowed()
+        public void WindowsFileToolListsAndDeletesInTheFolderTheUserAllowed()
         {
-            File.WriteAllText(Path.Combine(folder, "part.txt"), "x");
+            Settings.Default.assistant_require_confirmation = false;
+            string file = Path.Combine(folder, "part.txt");
+            File.WriteAllText(file, "x");
 
-            ChatToolResultData selected = Call("desktop_windows_file_system", Args("action", "select_folder", "path", folder), userConfirms: true);
-            ChatToolResultData listed = Call("desktop_windows_file_system", Args("action", "list", "path", folder));
+            var replies = Call(("desktop_windows_file_system", Args("action", "select_folder", "path", folder)),
+                ("desktop_windows_file_system", Args("action", "list", "path", folder)),
+                ("desktop_windows_file_system", Args("action", "delete", "paths", new object[] { file }, "permanent", true)));
+            Dictionary<string, object> selected = replies[0], listed = replies[1], deleted = replies[2];
 
-            Assert.Equal("completed", selected.Status);
-            Assert.Equal("completed", listed.Status);
-            var entry = (Dictionary<string, object>)Assert.Single((object[])listed.Result["entries"]);
+            Assert.Equal("completed", selected["status"]);
+            Assert.Equal("completed", listed["status"]);
+            var entry = (Dictionary<string, object>)Assert.Single((object[])((Dictionary<string, object>)listed["result"])["entries"]);
             Assert.Equal("part.txt", entry["name"]);
+            Assert.Equal("completed", deleted["status"]);
+            Assert.False(File.Exists(file));
         }
 
         [Fact]
-        public async Task SolidWorksToolAnswersWithItsErrorWhenNoneRuns()
+        public void SolidWorksToolAnswersWithItsErrorWhenNoneRuns()
         {
-            // Run as the session runs it, inside its operation, which turns a throw into a failure.
-            var queue = new AutomationOperationQueue();
-            AutomationOperation operation;
-            queue.TryEnqueue((op, token) =>
-            {
-                ChatToolResultData result = Call("desktop_solidworks_get_version", null);
-                return Task.FromResult<object>(new Dictionary<string, object> { { "status", result.Status }, { "result", result.Result }, { "error", result.Error } });
-            }, CancellationToken.None, out operation);
-            var reply = AutomationJson.Parse(AutomationJson.Serialize(await queue.GetInitialResultAsync(operation)));
+            var reply = Call(("desktop_solidworks_get_version", null))[0];
 
             Assert.Equal("failed", reply["status"]);
-            Assert.NotEmpty((string)((Dictionary<string, object>)reply["error"])["message"]);
+            Assert.NotEmpty(Error(reply));
         }
 
         [Fact]
-        public void UnknownToolAnswersWithItsError()
+        public void ToolOutsideTheCatalogIsRefused()
         {
-            ChatToolResultData result = Call("desktop_windows_format_disk", Args("drive", "C"));
+            var reply = Call(("desktop_windows_format_disk", Args("drive", "C")))[0];
 
-            Assert.Equal("failed", result.Status);
-            Assert.Equal("Tool is not in the backend catalog.", Error(result));
+            Assert.Equal("failed", reply["status"]);
+            Assert.Equal("Tool is not supported by this desktop.", Error(reply));
         }
 
         [Fact]
         public void FileToolRefusesPathsOutsideTheAllowedFolders()
         {
-            ChatToolResultData result = Call("desktop_windows_file_system", Args("action", "list", "path", folder));
+            var reply = Call(("desktop_windows_file_system", Args("action", "list", "path", folder)))[0];
 
-            Assert.Equal("failed", result.Status);
-            Assert.Contains("select_folder", Error(result));
-        }
-
-        [Fact]
-        public void DeleteRunsOnlyAfterTheUserConfirms()
-        {
-            string file = Path.Combine(folder, "old.txt");
-            File.WriteAllText(file, "x");
-            Call("desktop_windows_file_system", Args("action", "select_folder", "path", folder), userConfirms: true);
-            var delete = Args("action", "delete", "paths", new object[] { file }, "permanent", true);
-
-            Assert.Equal("failed", Call("desktop_windows_file_system", delete).Status);
-            Assert.True(File.Exists(file));
-            Assert.Equal("completed", Call("desktop_windows_file_system", delete, userConfirms: true).Status);
-            Assert.False(File.Exists(file));
+            Assert.Equal("failed", reply["status"]);
+            Assert.Contains("select_folder", Error(reply));
         }
     }
 }

@@ -200,7 +200,7 @@ namespace ralroto.Services.Automation
                     Environment.NewLine + AutomationJson.Serialize(request.Arguments)
                 : context.ConfirmationMessage;
             operation?.SetState("awaiting_confirmation", message);
-            bool confirmed = await AssistantConfirmationDialog.ConfirmAsync(
+            bool confirmed = await ShowConfirmationAsync(
                 this.owner,
                 message,
                 token);
@@ -214,6 +214,13 @@ namespace ralroto.Services.Automation
             // request.
             context.WasConfirmedByUser = true;
             return true;
+        }
+
+        // The WPF dialog is called from its own method, so a call that needs no confirmation
+        // loads no WPF type (Mono has none).
+        private static Task<bool> ShowConfirmationAsync(IWin32Window owner, string message, CancellationToken token)
+        {
+            return AssistantConfirmationDialog.ConfirmAsync(owner, message, token);
         }
 
         private static bool IsFolderPicker(ChatToolRequest request)

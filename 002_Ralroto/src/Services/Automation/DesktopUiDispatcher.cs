@@ -10,18 +10,28 @@ namespace ralroto.Services.Automation {
     /// WinForms control needs a live handle before BeginInvoke can work.
     /// </summary>
     internal static Boolean IsAvailable(IWin32Window owner) {
-      if (owner is DesktopWindow desktopWindow) return !desktopWindow.IsClosed &&
-          !desktopWindow.Dispatcher.HasShutdownStarted;
-      return owner is Control control && !control.IsDisposed &&
+      if (owner is Control control) return !control.IsDisposed &&
           control.IsHandleCreated;
+      return IsWindowAvailable(owner);
+    }
+
+    // The WPF owner is read in methods of its own, so a WinForms owner loads no WPF type (Mono
+    // has none).
+    private static Boolean IsWindowAvailable(IWin32Window owner) {
+      return owner is DesktopWindow desktopWindow && !desktopWindow.IsClosed &&
+          !desktopWindow.Dispatcher.HasShutdownStarted;
     }
 
     internal static void BeginInvoke(IWin32Window owner, Action action) {
+      if (owner is Control control) control.BeginInvoke(action);
+      else BeginInvokeWindow(owner, action);
+    }
+
+    private static void BeginInvokeWindow(IWin32Window owner, Action action) {
       if (owner is Window window) {
         // The cast makes the call bind to the Delegate overload instead of the params overload.
         window.Dispatcher.BeginInvoke((Delegate)action);
-      } else if (owner is Control control) control.BeginInvoke(action);
-      else throw new InvalidOperationException(
+      } else throw new InvalidOperationException(
           "[UIDISPATCH-001] The application window is unavailable.");
     }
   }
