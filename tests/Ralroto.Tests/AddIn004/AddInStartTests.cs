@@ -1,6 +1,7 @@
 extern alias addin;
 
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using addin::Ralroto.SolidWorksAddIn;
@@ -51,29 +52,53 @@ namespace Ralroto.Tests.AddIn004
         [Fact]
         public void CommandDialogsOpenAndCloseUnderXvfb()
         {
-            using (CancelDialogs())
+            var shown = new List<Dictionary<string, string>>();
+            using (CancelDialogs(shown))
             {
                 Assert.Null(ThreadParametersForm.GetParameters(10, 20));
                 Assert.Null(ProjectOrganizeForm.GetOptions());
-                Assert.Null(BomPreviewOptionsForm.GetOptions(BomPreviewOptions.Default));
+                Assert.Null(BomPreviewOptionsForm.GetOptions(new BomPreviewOptions(BomPreviewStyle.Lines, BomPreviewView.Top)));
             }
+
+            Assert.Equal(new[] { "RALROTO Thread", "Organize project", "BOM images" }, shown.Select(texts => texts[""]));
+            Assert.Equal("Edge diameter: 10 mm", shown[0]["edgeLabel"]);
+            Assert.StartsWith("M10x1.5:", shown[0]["catalogHintLabel"]);
+            Assert.Equal("", shown[1]["subassemblyFolderCheckBox"]);
+            Assert.Equal("Line drawing", shown[2]["linesRadioButton"]);
+            Assert.Equal("Top", shown[2]["topRadioButton"]);
+            Assert.Equal("", shown[2]["thumbnailRadioButton"]);
         }
 
         /// <summary>
-        /// A timer on this thread ticks inside each modal loop and cancels the dialog it finds.
+        /// A timer on this thread ticks inside each modal loop, keeps what the dialog it finds shows
+        /// (its title under "", each control's text by name; a box or option not checked shows "")
+        /// and cancels it.
         /// </summary>
-        private static IDisposable CancelDialogs()
+        private static IDisposable CancelDialogs(List<Dictionary<string, string>> shown)
         {
             var timer = new Timer { Interval = 200 };
             timer.Tick += delegate
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().Where(form => form.Modal && form.Visible).ToArray())
                 {
+                    var texts = new Dictionary<string, string> { { "", form.Text } };
+                    AddTexts(form, texts);
+                    shown.Add(texts);
                     form.DialogResult = DialogResult.Cancel;
                 }
             };
             timer.Start();
             return timer;
+        }
+
+        private static void AddTexts(Control parent, Dictionary<string, string> texts)
+        {
+            foreach (Control control in parent.Controls)
+            {
+                bool notChecked = (control as CheckBox)?.Checked == false || (control as RadioButton)?.Checked == false;
+                texts[control.Name] = notChecked ? "" : control.Text;
+                AddTexts(control, texts);
+            }
         }
     }
 }

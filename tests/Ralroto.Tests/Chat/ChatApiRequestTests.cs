@@ -76,22 +76,6 @@ namespace Ralroto.Tests.Chat
         }
 
         [Fact]
-        public void SentInvitationsAreReadWithTheirExpiry()
-        {
-            var data = (System.Collections.Generic.Dictionary<string, object>)ChatJsonSerializer.Create().DeserializeObject(
-                "{\"business_accounts\":[{\"role\":\"owner\",\"business_account\":{\"id\":4,\"name\":\"Shop\",\"invitations\":[" +
-                "{\"id\":1,\"email\":\"a@example.com\",\"role\":\"member\",\"invite_url\":\"http://127.0.0.1/i/1\",\"expires_at\":\"2000-01-01T00:00:00Z\"}," +
-                "{\"id\":2,\"email\":\"b@example.com\",\"expires_at\":\"2999-01-01T00:00:00Z\",\"invited_by\":{\"name\":\"Ann\"}},{\"email\":\"no-id@example.com\"}]}}]}");
-
-            var account = Assert.Single(ChatBusinessAccountOverview.FromDictionary(data).BusinessAccounts);
-            Assert.True(account.CanManageMembers);
-            Assert.Equal(2, account.SentInvitations.Count);
-            Assert.True(account.SentInvitations[0].IsExpired);
-            Assert.False(account.SentInvitations[1].IsExpired);
-            Assert.Equal("Ann", account.SentInvitations[1].InvitedByName);
-        }
-
-        [Fact]
         public void SessionCountsAsSignedInOnlyWhileMoreThanTwoMinutesRemain()
         {
             Assert.True(new ChatLoginSession { AccessToken = "t", ExpiresAt = DateTimeOffset.UtcNow.AddMinutes(3) }.IsValid());

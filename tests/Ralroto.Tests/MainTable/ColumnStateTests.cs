@@ -44,7 +44,7 @@ namespace Ralroto.Tests.MainTable
                 MainTableColumnsService.GetColumns().Select(column => new ColumnVisibilityUpdate(column.Name, false)).ToList());
 
             Assert.False(result.IsSuccessful);
-            Assert.True(table.Table.Columns.Any(column => column.Visible));
+            Assert.Contains(table.Table.Columns, column => column.Visible);
         }
 
         [Fact]

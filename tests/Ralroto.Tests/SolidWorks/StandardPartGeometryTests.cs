@@ -77,10 +77,7 @@ namespace Ralroto.Tests.SolidWorks
             Assert.Throws<ArgumentException>(() => ParallelPinGeometry.Create(Parameters("pin_diameter", "6", "pin_length", "30", "point_chamfer_angle", "90")));
         }
     }
-}
 
-namespace Ralroto.Tests.SolidWorks
-{
     public sealed class StandardProductCatalogTests
     {
         private static System.Collections.Generic.Dictionary<string, object> Json(string text)

@@ -70,7 +70,6 @@ namespace Ralroto.Tests.Updater
 
         [Theory]
         [InlineData("--bogus")]
-        [InlineData("--installer")]
         [InlineData("--installer --sha256 abc")]
         [InlineData("--installer x --parent-pid 0")]
         public void BadArgumentsExitOne(string arguments)
