@@ -1,6 +1,7 @@
 extern alias addin;
 
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using addin::Ralroto.SolidWorksAddIn;
@@ -51,12 +52,29 @@ namespace Ralroto.Tests.AddIn004
         [Fact]
         public void CommandDialogsOpenAndCloseUnderXvfb()
         {
-            using (AnswerDialogs(form => form.DialogResult = DialogResult.Cancel))
+            var shown = new List<Dictionary<string, string>>();
+            using (AnswerDialogs(form =>
+            {
+                // What the dialog shows: its title under "", each control's text by name (a box or
+                // option not checked shows ""); then it is cancelled.
+                var texts = new Dictionary<string, string> { { "", form.Text } };
+                AddTexts(form, texts);
+                shown.Add(texts);
+                form.DialogResult = DialogResult.Cancel;
+            }))
             {
                 Assert.Null(ThreadParametersForm.GetParameters(10, 20));
                 Assert.Null(ProjectOrganizeForm.GetOptions());
-                Assert.Null(BomPreviewOptionsForm.GetOptions(BomPreviewOptions.Default));
+                Assert.Null(BomPreviewOptionsForm.GetOptions(new BomPreviewOptions(BomPreviewStyle.Lines, BomPreviewView.Top)));
             }
+
+            Assert.Equal(new[] { "RALROTO Thread", "Organize project", "BOM images" }, shown.Select(texts => texts[""]));
+            Assert.Equal("Edge diameter: 10 mm", shown[0]["edgeLabel"]);
+            Assert.StartsWith("M10x1.5:", shown[0]["catalogHintLabel"]);
+            Assert.Equal("", shown[1]["subassemblyFolderCheckBox"]);
+            Assert.Equal("Line drawing", shown[2]["linesRadioButton"]);
+            Assert.Equal("Top", shown[2]["topRadioButton"]);
+            Assert.Equal("", shown[2]["thumbnailRadioButton"]);
         }
 
         /// <summary>
@@ -74,6 +92,16 @@ namespace Ralroto.Tests.AddIn004
             };
             timer.Start();
             return timer;
+        }
+
+        private static void AddTexts(Control parent, Dictionary<string, string> texts)
+        {
+            foreach (Control control in parent.Controls)
+            {
+                bool notChecked = (control as CheckBox)?.Checked == false || (control as RadioButton)?.Checked == false;
+                texts[control.Name] = notChecked ? "" : control.Text;
+                AddTexts(control, texts);
+            }
         }
     }
 }
