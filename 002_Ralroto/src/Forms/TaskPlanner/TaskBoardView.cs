@@ -109,6 +109,7 @@ namespace ralroto.Forms.TaskPlanner
             elapsedTimer.Tick += ElapsedTimer_Tick;
 
             TemplatePicker.TemplateChosen += TemplatePicker_TemplateChosen;
+            AddHandler(TaskCard.TimerClickEvent, new RoutedEventHandler(OnCardTimerClick));
 
             Loaded += OnBoardLoaded;
             Unloaded += OnBoardUnloaded;
