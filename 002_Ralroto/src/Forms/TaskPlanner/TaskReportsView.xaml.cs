@@ -774,9 +774,8 @@ namespace ralroto.Forms.TaskPlanner
             var rows = new List<ProjectLogItem>();
             foreach (TaskReportDay day in TaskReportLayout.GroupLogsByLocalDate(logs, TimeZoneInfo.Local))
             {
-                // Day header rows set DayText, while log rows leave it null. The item template
-                // shows the day header or the log row depending on whether DayText is null, so log
-                // rows must never set DayText.
+                // Day header rows have no Log; the item template shows the day header for them
+                // and the log row for rows with a Log.
                 rows.Add(new ProjectLogItem
                 {
                     DayText = day.Date.ToString("D", CultureInfo.CurrentCulture),
