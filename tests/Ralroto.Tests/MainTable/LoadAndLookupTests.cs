@@ -14,24 +14,42 @@ namespace Ralroto.Tests.MainTable
     [Collection("MainTable")]
     public sealed class LoadAndLookupTests
     {
-        [Fact]
-        public void FindDuplicatesOnMaterialMarksTheMaterialColumnOnly()
+        [Theory]
+        [InlineData("Material")]
+        [InlineData("File_path")]
+        public void FindDuplicatesMarksTheChosenColumnOnly(string header)
         {
             using (var table = new MainTableFixture("Material", "Mass"))
             {
+                // Both rows are of one folder; Path is a read-only column.
                 table.AddModel("a.SLDPRT", "Material", "Steel", "Mass", "2");
                 table.AddModel("b.SLDPRT", "Material", "Steel", "Mass", "2");
+                int column = header == "Material" ? AppServices.columns.material : AppServices.columns.path;
 
-                // MainForm.ClearAndFindSameCells, as Find duplicates › Material calls it.
-                AppServices.clear_colors(AppServices.columns.material, Color.LightPink.ToString());
-                AppServices.find_same_cells(AppServices.columns.material);
+                // MainForm.ClearAndFindSameCells, as Find duplicates › Material or › Path calls it.
+                AppServices.clear_colors(column, Color.LightPink.ToString());
+                AppServices.find_same_cells(column);
 
-                Assert.Equal(table.Column("Material"), AppServices.columns.material);
+                Assert.Equal(table.Column(header), column);
                 Assert.All(AppServices.models_store.GetAll(), model =>
                 {
-                    Assert.NotNull(model.GetMark(table.Column("Material")));
+                    Assert.NotNull(model.GetMark(column));
                     Assert.Null(model.GetMark(table.Column("Mass")));
                 });
+            }
+        }
+
+        [Fact]
+        public void TheWeightTheUnitsCommandWritesShowsInTheEvaluatedWeightColumn()
+        {
+            using (var table = new MainTableFixture("Weight"))
+            {
+                table.AddModel("a.SLDPRT", "Weight", "2");
+
+                // MainForm.ApplyMeasurementUnitsToModel, with the weight the rebuilt model reports.
+                GridRenderer.SetValue(table.Table, AppServices.models_store, 0, AppServices.columns.weight_calculated, "2.5");
+
+                Assert.Equal("2.5", GridRenderer.GetCellValue(table.Table, AppServices.models_store, 0, AppServices.columns.weight_calculated));
             }
         }
 

@@ -28,7 +28,7 @@ namespace Ralroto.Tests.MainTable
             // A property named after a built-in field carries its key, as the rows of older settings do.
             AdditionalPropertySettingsService.SaveAdditionalPropertyRows(properties.Select(name => new AdditionalPropertyDefinition(name, true)
             {
-                LegacyKey = name == "Position" || name == "Material" ? name.ToLowerInvariant() : ""
+                LegacyKey = name == "Position" || name == "Material" || name == "Weight" ? name.ToLowerInvariant() : ""
             }));
             // MainForm: SetMainTableColumnIndexes, CreateMainTableColumns, the Editing hooks.
             var columns = AppServices.columns;

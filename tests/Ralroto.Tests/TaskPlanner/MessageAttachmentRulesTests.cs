@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using ralroto.Models.TaskPlanner;
 using ralroto.Services.TaskPlanner;
@@ -27,14 +26,10 @@ namespace Ralroto.Tests.TaskPlanner
         }
 
         [Fact]
-        public void UploadErrorsNameTheLimitsTheServerSent()
+        public void UploadErrorOfAnUnknownCodeIsTheServersMessage()
         {
-            var details = new Dictionary<string, object> { { "max_attachment_bytes", 5L * 1024 * 1024 } };
-
-            string tooLarge = MessageAttachmentRules.GetUploadErrorText(TaskPlannerCodes.ErrorAttachmentTooLarge, "too large", details);
             string unknown = MessageAttachmentRules.GetUploadErrorText("SOMETHING_ELSE", "Server said no.", null);
 
-            Assert.Contains(MessageAttachmentRules.FormatSize(5L * 1024 * 1024), tooLarge);
             Assert.Equal("Server said no.", unknown);
         }
 

@@ -122,7 +122,7 @@ namespace ralroto.Forms.Main
         }
 
         /// <summary>The evaluated value of a property the row shows; a property the row lacks is left alone.</summary>
-        private static void SetResolvedValue(SWModelsData model, string propertyName, string value)
+        internal static void SetResolvedValue(SWModelsData model, string propertyName, string value)
         {
             SolidWorksFileParameter parameter = model.Parameters.FirstOrDefault(item => string.Equals(item.Name, propertyName, StringComparison.OrdinalIgnoreCase));
             if (parameter == null || string.IsNullOrEmpty(value)) return;

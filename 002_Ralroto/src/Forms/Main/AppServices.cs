@@ -387,7 +387,7 @@ namespace ralroto.Forms.Main
         }
 
         /// <summary>
-        /// Marks the cells of editable columns (one column, or all for -1) whose non-empty value
+        /// Marks the cells of one column, or of every editable column for -1, whose non-empty value
         /// another row holds too. Repeated rows of one model are not compared.
         /// </summary>
         internal static void UpdateSameValueDuplicateMarks(int column)
@@ -406,7 +406,7 @@ namespace ralroto.Forms.Main
             List<int[]> cells = new List<int[]>();
             for (int index = 0; index < table.Columns.Count; index++)
             {
-                if ((column >= 0 && index != column) || !GridRenderer.IsEditablePropertyColumn(table, index)) continue;
+                if (column >= 0 ? index != column : !GridRenderer.IsEditablePropertyColumn(table, index)) continue;
                 int columnIndex = index;
                 var groups = Enumerable.Range(0, GetMainTableRowCount())
                     .Where(row => !models_store.IsRepeatedRow(row))

@@ -84,6 +84,10 @@ namespace ralroto.Forms.Main
             {
                 model.SetParameterValue(grid.Columns[columnIndex].HeaderText, value);
             }
+            else if (IsEvaluatedColumn(grid, columnIndex))
+            {
+                AppServices.SetResolvedValue(model, MainTableEvaluatedColumnsService.GetPropertyColumn(grid.Columns[columnIndex])?.HeaderText, value);
+            }
             else
             {
                 model.SetField(columnIndex, value);
