@@ -32,8 +32,9 @@ namespace ralroto.Forms.Chat
             // A null overview falls back to personal credits with no business accounts, so the
             // combo box always has at least one option.
             this.overview = overview ?? CreateEmptyOverview();
-            // The base constructor ran UpdateSourceOptions with the empty overview; this rebuilds
-            // the options from the real one.
+            // The base constructor ran UpdateSourceOptions with the empty overview; its pick is
+            // cleared and the options are rebuilt from the real one.
+            SourceComboBox.SelectedItem = null;
             UpdateSourceOptions();
         }
 
