@@ -525,6 +525,7 @@ namespace ralroto.Forms.Main
 
             int[] rowIndexes = GetSelectedCellRowIndexes(direction);
             int lastProcessedRow = -1;
+            int blockedRowIndex = -1;
             int lastRowIndex = dataGridView_main.Rows.Count - 1;
 
             for (int count = 0; count < rowIndexes.Length; count++)
@@ -541,10 +542,15 @@ namespace ralroto.Forms.Main
                 lastProcessedRow = rowIndex;
                 int targetRowIndex = rowIndex + direction;
                 // A row already at the top or bottom edge is left in place rather than moved out
-                // of range, so a selection touching an edge moves only its other rows.
-                if (targetRowIndex >= 0 && targetRowIndex <= lastRowIndex)
+                // of range, and so is a selected row next to one left in place, so a selection
+                // touching an edge moves only its rows that are not stacked against it.
+                if (targetRowIndex >= 0 && targetRowIndex <= lastRowIndex && targetRowIndex != blockedRowIndex)
                 {
                     AppServices.replace_cells(rowIndex, targetRowIndex);
+                }
+                else
+                {
+                    blockedRowIndex = rowIndex;
                 }
             }
 
