@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Forms;
 using SolidWorks.Interop.sldworks;
@@ -153,12 +154,11 @@ namespace ralroto.Forms.Main
             for (int i = 0; i < AppServices.preview_class.images_preview.Count; i++)
             {
                 var item = (string)AppServices.preview_class.images_preview[i];
-                // The match ignores case, but the Replace below is case-sensitive, so an entry
-                // that differs from oldPath only in case is removed and re-added unchanged.
+                // Both the match and the Replace below ignore case.
                 if (!item.ToLower().Contains(oldPath.ToLower()))
                     continue;
 
-                string newItem = item.Replace(oldPath, newPath);
+                string newItem = Regex.Replace(item, Regex.Escape(oldPath), m => newPath, RegexOptions.IgnoreCase);
                 // The rewritten entry is moved to the end of the list and i is stepped back, so
                 // the element that slid into position i is not skipped; the moved entry no longer
                 // contains oldPath, so it is not matched again.
@@ -206,26 +206,28 @@ namespace ralroto.Forms.Main
                 // "bracket-2.SLDPRT".
                 string newFirstLoadName = GetCellText(row, AppServices.columns.file_name) + Path.GetExtension(firstLoadName);
 
-                // Every row that shares the original name is updated, including unselected rows
-                // that are other configurations of the same file, so they all point at the renamed
-                // file.
+                // Every row that shares the original name and folder is updated, including
+                // unselected rows that are other configurations of the same file, so they all
+                // point at the renamed file.
+                string folder = GetCellText(row, AppServices.columns.path);
                 for (int targetRow = 0; targetRow < dataGridView_main.Rows.Count; targetRow++)
-                    if (GetCellText(targetRow, AppServices.columns.file_name_first_load) == firstLoadName)
+                    if (GetCellText(targetRow, AppServices.columns.file_name_first_load) == firstLoadName &&
+                        GetCellText(targetRow, AppServices.columns.path) == folder)
                         GridRenderer.SetValue(dataGridView_main, AppServices.models_store,
                             targetRow, AppServices.columns.file_name_first_load, newFirstLoadName);
 
                 // The stored original snapshots get the new names too; otherwise, comparing them
                 // with the grid would flag the renamed rows as unsaved changes.
-                UpdateSnapshotsForRenamedFile(firstLoadName, newFirstLoadName, GetCellText(row, AppServices.columns.file_name));
+                UpdateSnapshotsForRenamedFile(firstLoadName, newFirstLoadName, GetCellText(row, AppServices.columns.file_name), folder);
             }
         }
 
-        private void UpdateSnapshotsForRenamedFile(string oldFirstLoad, string newFirstLoad, string newFileName)
+        private void UpdateSnapshotsForRenamedFile(string oldFirstLoad, string newFirstLoad, string newFileName, string folder)
         {
             for (int modelIndex = 0; modelIndex < AppServices.models_store.Count; modelIndex++)
             {
                 SWModelsData model = AppServices.models_store.GetByIndex(modelIndex);
-                if (model != null && model.OriginalSnapshot != null &&
+                if (model != null && model.path == folder && model.OriginalSnapshot != null &&
                     model.OriginalSnapshot.file_name_first_load == oldFirstLoad)
                 {
                     model.OriginalSnapshot.file_name_first_load = newFirstLoad;
