@@ -280,9 +280,11 @@ namespace ralroto.Forms.StandardProducts
         /// </summary>
         private static bool TryReadNumber(string text, out decimal value)
         {
-            return decimal.TryParse(text, System.Globalization.NumberStyles.Number,
+            return decimal.TryParse(text,
+                    System.Globalization.NumberStyles.Number & ~System.Globalization.NumberStyles.AllowThousands,
                     System.Globalization.CultureInfo.CurrentCulture, out value)
-                || decimal.TryParse(text, System.Globalization.NumberStyles.Number,
+                || decimal.TryParse(text,
+                    System.Globalization.NumberStyles.Number & ~System.Globalization.NumberStyles.AllowThousands,
                     System.Globalization.CultureInfo.InvariantCulture, out value);
         }
 
