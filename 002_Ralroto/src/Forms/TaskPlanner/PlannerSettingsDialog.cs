@@ -238,6 +238,7 @@ namespace ralroto.Forms.TaskPlanner
                 // already gone.
                 if (!this.IsClosed)
                 {
+                    this.SetSaving(false);
                     this.DialogResult = true;
                 }
             }
