@@ -179,9 +179,11 @@ namespace ralroto.Forms.TaskPlanner
 			details = result.Value;
 			// Must be read before original is replaced by the loaded task.
 			bool isArrivalFirst = original == null;
+			// The form is compared with the copy it was filled from, before that copy is replaced.
+			bool isUnedited = isArrivalFirst || !IsDirty();
 			original = details.Task;
 
-			if (isArrivalFirst || !IsDirty())
+			if (isUnedited)
 			{
 				// When the record has just arrived the fields haven't received
 				// user input yet; if some have, their input is more important
