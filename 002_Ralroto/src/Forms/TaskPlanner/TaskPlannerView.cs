@@ -1014,6 +1014,11 @@ namespace ralroto.Forms.TaskPlanner
                     await TaskPlannerStatusService.Current.RefreshNowAsync(System.Threading.CancellationToken.None);
                 }
             }
+            catch (Exception ex) when (!(ex is OutOfMemoryException))
+            {
+                Trace.TraceWarning("Task planner working account could not be switched. " + ex.Message);
+                return;
+            }
             finally
             {
                 this.StateActionsList.IsEnabled = true;
