@@ -131,6 +131,8 @@ namespace ralroto.Forms.TaskPlanner
         private void ClearReports()
         {
             MonthlyGrid.ItemsSource = null;
+            monthlyReport = null;
+            CopyMonthlyButton.IsEnabled = false;
             ProjectMemberBars.ItemsSource = null;
             ProjectSubtasksGrid.ItemsSource = null;
             ProjectLogList.ItemsSource = null;
