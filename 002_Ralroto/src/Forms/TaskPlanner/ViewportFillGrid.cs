@@ -22,8 +22,8 @@ namespace ralroto.Forms.TaskPlanner
         /// </summary>
         protected override Size MeasureOverride(Size constraint)
         {
-            // Under an unconstrained height the children measure against the viewport height,
-            // and the panel reports at least that height.
+            // Under an unconstrained height the children measure unconstrained,
+            // and the panel reports at least the viewport height.
             if (!double.IsInfinity(constraint.Height))
             {
                 return base.MeasureOverride(constraint);
@@ -31,7 +31,7 @@ namespace ralroto.Forms.TaskPlanner
 
             // A negative or unset ViewportHeight clamps to 0, giving the plain content height.
             double fillHeight = Math.Max(0d, this.ViewportHeight);
-            Size fitted = base.MeasureOverride(new Size(constraint.Width, fillHeight));
+            Size fitted = base.MeasureOverride(constraint);
             // Reports the larger of viewport and content height, so a 500 viewport with 300 of
             // content measures 500, and 700 of content measures 700.
             return new Size(fitted.Width, Math.Max(fillHeight, fitted.Height));
