@@ -63,12 +63,17 @@ namespace ralroto.Models
         }
 
         /// <summary>
-        /// Null becomes empty. Each doubled backslash collapses to one and surrounding whitespace
+        /// Null becomes empty. Each doubled backslash collapses to one, except that a leading
+        /// network-path prefix stays doubled, and surrounding whitespace
         /// is trimmed, e.g. "C:\\\\a\\\\b.sldprt " becomes "C:\\a\\b.sldprt".
         /// </summary>
         public static string NormalizePath(string path)
         {
-            return (path ?? "").Replace("\\\\", "\\").Trim();
+            string trimmed = (path ?? "").Trim();
+            string result = trimmed.Replace("\\\\", "\\");
+            if (trimmed.StartsWith("\\\\", StringComparison.Ordinal) && !result.StartsWith("\\\\", StringComparison.Ordinal))
+                result = "\\" + result;
+            return result;
         }
 
         /// <summary>
