@@ -12,6 +12,6 @@ namespace ralroto.Models
             Model = model;
         }
 
-        public SWModelsData Model { get; }
+        public SWModelsData Model { get; set; }
     }
 }

@@ -85,7 +85,14 @@ namespace ralroto.Models
 
             List<int> rows = GetRowIndexes(model);
             foreach (int row in rows)
+            {
                 models[row] = model;
+                if (treeRows != null)
+                    treeRows[row].Model = model;
+            }
+            if (flatOrder != null)
+                for (int i = 0; i < flatOrder.Count; i++)
+                    if (flatOrder[i].GetKey() == model.GetKey()) flatOrder[i] = model;
 
             Reindex();
         }
@@ -159,6 +166,9 @@ namespace ralroto.Models
             models.RemoveAt(index);
             if (treeRows != null) treeRows.RemoveAt(index);
             Reindex();
+            int primary;
+            if (treeRows != null && indexByKey.TryGetValue(model.GetKey(), out primary) && treeRows[primary].IsRepeated)
+                treeRows[primary].IsRepeated = false;
             // Trimming flatOrder happens after Reindex, so it only drops the model once its last
             // row is gone.
             if (flatOrder != null && !indexByKey.ContainsKey(model.GetKey()))

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace ralroto.Models
 {
     /// <summary>
-    /// Row-level tree layout state. Level and IsRepeated are fixed at construction; the rest is
-    /// filled in afterwards. SubtreeStart and SubtreeEnd are -1 until set, and a row counts as a
+    /// Row-level tree layout state. Level is fixed at construction; the rest is filled in
+    /// afterwards. SubtreeStart and SubtreeEnd are -1 until set, and a row counts as a
     /// last sibling until told otherwise.
     /// </summary>
     internal abstract class TreeRowLayout
@@ -21,7 +21,7 @@ namespace ralroto.Models
         }
 
         public int Level { get; }
-        public bool IsRepeated { get; }
+        public bool IsRepeated { get; set; }
         public string NodePath { get; set; } // RALROTO's own File/Path; never the cached SWModelsData.path.
         public bool HasChildren { get; set; }
         public int SubtreeStart { get; set; }
