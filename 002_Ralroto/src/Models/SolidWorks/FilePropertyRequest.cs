@@ -11,7 +11,7 @@ namespace ralroto.Models.SolidWorks
     ///   - `Target` is `custom` or `summary`; any other value is rejected with
     ///     the supported list in the error. Summary fields are fixed, so
     ///     rename/delete are rejected for them.
-    ///   - `configuration` omitted on `list` means "*"; on the other actions it
+    ///   - `configuration` omitted on `list` means "*" for custom; on summary and the other actions it
     ///     stays empty. It is not valid for summary properties, which belong
     ///     to the whole document.
     ///   - Set items require both `name` and `value`; `type`, when given, must
@@ -172,7 +172,8 @@ namespace ralroto.Models.SolidWorks
                 return Services.Chat.JsonObjectReader.GetString(data, "configuration").Trim();
             }
 
-            return action == FilePropertyAction.List ? AllConfigurations : "";
+            return action == FilePropertyAction.List
+                && !string.Equals(GetTargetName(data), SummaryTarget, StringComparison.Ordinal) ? AllConfigurations : "";
         }
 
         private static bool TryGetAction(
