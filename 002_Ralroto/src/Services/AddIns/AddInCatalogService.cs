@@ -777,9 +777,19 @@ namespace ralroto.Services.AddIns
                 if (name.StartsWith(StagingFolderPrefix, StringComparison.OrdinalIgnoreCase)
                     || name.StartsWith(TrashFolderPrefix, StringComparison.OrdinalIgnoreCase))
                 {
-                    DeleteFolderQuietly(folder);
+                    if (!HoldsMissingAddIn(folder))
+                        DeleteFolderQuietly(folder);
                 }
             }
+        }
+
+        // A transaction folder whose add-in folder is missing may hold the only
+        // copy of that add-in after a failed restore, so it is kept.
+        private static bool HoldsMissingAddIn(string folder)
+        {
+            AddInManifest manifest = AddInManifestReader.ReadFolder(folder, new List<AddInValidationIssue>());
+            string target = manifest == null ? null : GetInstalledFolder(manifest.Id);
+            return target != null && !Directory.Exists(target);
         }
 
         // A Guid keeps names unique for concurrent operations.
@@ -1046,7 +1056,7 @@ namespace ralroto.Services.AddIns
             }
 
             // If even this move fails, the update stays in a dot-prefixed staging folder, and the
-            // cleanup at the same startup deletes it.
+            // cleanup at the same startup deletes it unless the add-in folder is missing.
             TryMoveFolder(staging, update);
             return false;
         }
