@@ -150,13 +150,21 @@ namespace ralroto.Services.Diagnostics
                     Form activeForm = Form.ActiveForm;
                     if (activeForm == null)
                     {
-                        dialog.ShowDialog();
+                        if (dialog.ShowDialog() == DialogResult.Abort)
+                        {
+                            Application.Exit();
+                            Environment.Exit(1);
+                        }
                         return;
                     }
 
                     // The active form becomes the owner when there is one, so the dialog stays on
                     // top of it.
-                    dialog.ShowDialog(activeForm);
+                    if (dialog.ShowDialog(activeForm) == DialogResult.Abort)
+                    {
+                        Application.Exit();
+                        Environment.Exit(1);
+                    }
                 }
             }
             catch (Exception dialogException)
