@@ -59,9 +59,13 @@ namespace ralroto.Services.Export
         private static string GetNormalizedFolder(string folder)
         {
             // A null folder becomes an empty string, so the comparison never gets a null.
-            return (folder ?? "").TrimEnd(
+            // A drive root keeps one separator so it stays an absolute path.
+            string trimmed = (folder ?? "").TrimEnd(
                 Path.DirectorySeparatorChar,
                 Path.AltDirectorySeparatorChar);
+            if (trimmed.Length == 2 && trimmed[1] == Path.VolumeSeparatorChar)
+                return trimmed + Path.DirectorySeparatorChar;
+            return trimmed;
         }
 
         public List<ExportFileItem> GetSelectedFiles(
