@@ -113,12 +113,12 @@ namespace ralroto.Services.Files
                 return FileSystemItemResult.Skipped(fullPath, error);
             }
 
-            return SetMovedEntry(fullPath, targetPath, "[FSCHANGE-003] Entry was not moved.");
+            return SetReplacingEntry(fullPath, targetPath, () => SetMovedEntry(fullPath, targetPath, "[FSCHANGE-003] Entry was not moved."));
         }
 
         /// <summary>
         /// An existing folder is never replaced, even with overwrite allowed. Only a file is
-        /// deleted, and then permanently rather than to the recycle bin.
+        /// replaced, and the replaced file is then deleted permanently rather than to the recycle bin.
         /// </summary>
         private static bool TryClearTarget(string targetPath, bool isOverwriteAllowed, out string error)
         {
@@ -140,7 +140,7 @@ namespace ralroto.Services.Files
                 return false;
             }
 
-            return TryDeleteFile(targetPath, out error);
+            return true;
         }
 
         private static bool TryDeleteFile(string targetPath, out string error)
@@ -159,9 +159,53 @@ namespace ralroto.Services.Files
             }
         }
 
+        private static FileSystemItemResult SetReplacingEntry(string fullPath, string targetPath, Func<FileSystemItemResult> setEntry)
+        {
+            if (!File.Exists(targetPath))
+            {
+                return setEntry();
+            }
+
+            string backupPath = targetPath + "." + Guid.NewGuid().ToString("N") + ".tmp";
+            try
+            {
+                // A read-only file is kept, as deleting it would fail.
+                if ((File.GetAttributes(targetPath) & FileAttributes.ReadOnly) != 0)
+                {
+                    return FileSystemItemResult.Skipped(fullPath, "The existing file could not be replaced.");
+                }
+
+                File.Move(targetPath, backupPath);
+            }
+            catch (Exception exception) when (IsExpectedException(exception))
+            {
+                Trace.TraceWarning("[FSCHANGE-004] Existing file was not replaced. " + exception.Message);
+                return FileSystemItemResult.Skipped(fullPath, "The existing file could not be replaced.");
+            }
+
+            FileSystemItemResult result = setEntry();
+            if (File.Exists(targetPath) || Directory.Exists(targetPath))
+            {
+                string error;
+                TryDeleteFile(backupPath, out error);
+                return result;
+            }
+
+            try
+            {
+                File.Move(backupPath, targetPath);
+            }
+            catch (Exception exception) when (IsExpectedException(exception))
+            {
+                Trace.TraceWarning("[FSCHANGE-009] Existing file was not restored. " + exception.Message);
+            }
+
+            return result;
+        }
+
         /// <summary>
-        /// The replaced target is already gone by this point, so a failed move here leaves the
-        /// destination without it.
+        /// The replaced target is set aside by this point and is put back if the move here
+        /// fails.
         /// </summary>
         private static FileSystemItemResult SetMovedEntry(string fullPath, string targetPath, string logMessage)
         {
@@ -231,7 +275,7 @@ namespace ralroto.Services.Files
                 return FileSystemItemResult.Skipped(fullPath, error);
             }
 
-            return SetCopiedEntry(fullPath, targetPath);
+            return SetReplacingEntry(fullPath, targetPath, () => SetCopiedEntry(fullPath, targetPath));
         }
 
         private static FileSystemItemResult SetCopiedEntry(string fullPath, string targetPath)
