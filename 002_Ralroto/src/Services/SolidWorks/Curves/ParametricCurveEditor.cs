@@ -263,9 +263,10 @@ namespace ralroto.Services.SolidWorks.Curves
             }
 
             document.ClearSelection2(true);
-            // The sketch is found by its name with type "SKETCH". A renamed or missing sketch
-            // gives error 006.
-            if (!document.Extension.SelectByID2(match.Info.SketchName, "SKETCH", 0, 0, 0, false, 0, null, 0))
+            // The sketch is found by its name with type "3DSKETCH" or "SKETCH". A renamed or
+            // missing sketch gives error 006.
+            var sketchType = ParametricCurveFinder.Is3DSketchFeature(match.Feature) ? "3DSKETCH" : "SKETCH";
+            if (!document.Extension.SelectByID2(match.Info.SketchName, sketchType, 0, 0, 0, false, 0, null, 0))
             {
                 error = "[PARAMCURVEEDIT-006] Sketch '" + match.Info.SketchName + "' was not found in the active document.";
                 return false;
