@@ -83,6 +83,12 @@ namespace ralroto.Services.SolidWorks.Curves
                 return;
             }
 
+            // A sketch reached both at the top level and as a sub-feature is listed once.
+            if (matches.Exists(m => string.Equals(m.Info.SketchName, feature.Name ?? "", StringComparison.Ordinal)))
+            {
+                return;
+            }
+
             Sketch sketch = feature.GetSpecificFeature2() as Sketch;
             object[] segments = sketch == null ? null : sketch.GetSketchSegments() as object[];
 
