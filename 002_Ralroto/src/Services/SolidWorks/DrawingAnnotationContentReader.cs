@@ -224,7 +224,7 @@ internal static class DrawingAnnotationContentReader
     {
       if (displayDimension == null)
         return;
-      content.Text = DrawingAnnotationContentReader.GetText((Func<string>) (() => displayDimension.GetText(0)));
+      content.Text = DrawingAnnotationContentReader.GetText((Func<string>) (() => displayDimension.GetText((int) swDimensionTextParts_e.swDimensionTextAll)));
       Dimension dimension = DrawingAnnotationContentReader.GetDimension(displayDimension);
       if (dimension == null)
         return;
