@@ -251,7 +251,7 @@ namespace ralroto.Services.SolidWorks
         private static DrawingPropertyWriteResult ApplyToOpenDocument(global::SolidWorks.Interop.sldworks.ModelDoc2 document, DrawingPropertyWriteRequest request, DocumentPropertyChange change)
         {
             // The empty configuration name selects the property manager of the whole document.
-            var manager = document.Extension[""];
+            var manager = document.Extension.get_CustomPropertyManager("");
             if (manager == null)
             {
                 return CreateFailure(request, "[DRAWPROP-008] The document has no custom property manager.");
