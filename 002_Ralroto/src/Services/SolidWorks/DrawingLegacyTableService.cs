@@ -155,6 +155,9 @@ namespace ralroto.Services.SolidWorks
         {
             var occurrences = FindTables(document, drawing, resources);
             int replaced = 0;
+            // A deleted table whose replacement did not go in makes the whole document count as
+            // zero, so the callers do not save it without that table.
+            bool lostTable = false;
             foreach (var occurrence in occurrences)
             {
                 // The occurrence's sheet is activated so the new table is inserted on the sheet
@@ -172,9 +175,13 @@ namespace ralroto.Services.SolidWorks
                     {
                         replaced++;
                     }
+                    else
+                    {
+                        lostTable = true;
+                    }
                 }
             }
-            return replaced;
+            return lostTable ? 0 : replaced;
         }
 
         /// <summary>
