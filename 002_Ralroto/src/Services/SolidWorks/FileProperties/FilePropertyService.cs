@@ -108,19 +108,25 @@ namespace ralroto.Services.SolidWorks.FileProperties
                 return null;
             }
 
+            global::SolidWorks.Interop.sldworks.ModelDoc2 nameMatch = null;
             foreach (object item in documents)
             {
                 global::SolidWorks.Interop.sldworks.ModelDoc2 document = item as global::SolidWorks.Interop.sldworks.ModelDoc2;
                 // Items that aren't ModelDoc2 become an empty path, which IsSameDocument always
                 // rejects.
                 string path = document == null ? "" : Convert.ToString(document.GetPathName()) ?? "";
-                if (IsSameDocument(path, filePath))
+                if (path.Length > 0 && string.Equals(path, filePath, StringComparison.OrdinalIgnoreCase))
                 {
                     return document;
                 }
+
+                if (nameMatch == null && IsSameDocument(path, filePath))
+                {
+                    nameMatch = document;
+                }
             }
 
-            return null;
+            return nameMatch;
         }
 
         private static bool IsSameDocument(string openPath, string filePath)
@@ -138,8 +144,8 @@ namespace ralroto.Services.SolidWorks.FileProperties
             }
 
             // Matching falls back to the bare file name, so "C:\a\Part.sldprt" matches an open
-            // "D:\b\Part.SLDPRT". With two open files of the same name, the first one in
-            // GetDocuments order wins.
+            // "D:\b\Part.SLDPRT". An exact path match is preferred by the caller; otherwise, with
+            // two open files of the same name, the first one in GetDocuments order wins.
             return string.Equals(Path.GetFileName(openPath), Path.GetFileName(filePath), StringComparison.OrdinalIgnoreCase);
         }
 
