@@ -3,6 +3,7 @@ namespace SolidWorks.Interop.swconst
 {
     public enum swDeleteSelectionOptions_e
     {
-        swDelete_Children = 1,
+        swDelete_Absorbed = 1,
+        swDelete_Children = 2,
     }
 }

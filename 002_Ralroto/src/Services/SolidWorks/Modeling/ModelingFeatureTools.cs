@@ -93,7 +93,7 @@ namespace ralroto.Services.SolidWorks.Modeling
                 error = "[MODELFEAT-001] SolidWorks could not select the feature to delete.";
                 return false;
             }
-            int option = deleteAbsorbed ? (int)swDeleteSelectionOptions_e.swDelete_Children : 0;
+            int option = deleteAbsorbed ? (int)swDeleteSelectionOptions_e.swDelete_Absorbed : 0;
             bool deleted = document.Extension.DeleteSelection2(option);
             document.ClearSelection2(true);
             if (!deleted)
