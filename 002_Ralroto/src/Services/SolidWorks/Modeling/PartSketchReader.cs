@@ -22,9 +22,9 @@ namespace ralroto.Services.SolidWorks.Modeling
 
         private const double OriginTolerance = 1e-9;
         /// <summary>
-        /// Raw API codes compared without a named enum member.
+        /// API codes compared as integers; most have no named enum member.
         /// </summary>
-        private const int AngularDimensionParamType = 1;
+        private const int AngularDimensionParamType = (int)swDimensionParamType_e.swDimensionParamTypeDoubleAngular;
         private const int SecondDiameterDimensionType = 15;
         private const int DimensionRelationType41 = 41;
         private const int DimensionRelationType43 = 43;
@@ -401,7 +401,7 @@ namespace ralroto.Services.SolidWorks.Modeling
 
         public static bool IsAngular(Dimension dimension)
         {
-            // The raw value 1 marks an angular dimension, which decides degrees versus
+            // The angular parameter type marks an angular dimension, which decides degrees versus
             // millimetres.
             return ((IDimension)dimension).GetType() == AngularDimensionParamType;
         }

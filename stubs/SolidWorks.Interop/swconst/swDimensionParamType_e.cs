@@ -1,0 +1,8 @@
+// Stand-in for SolidWorks' interop (SolidWorks is not on this machine): members written from the callers.
+namespace SolidWorks.Interop.swconst
+{
+    public enum swDimensionParamType_e
+    {
+        swDimensionParamTypeDoubleAngular = 2,
+    }
+}
