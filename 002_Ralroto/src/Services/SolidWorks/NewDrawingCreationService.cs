@@ -387,7 +387,10 @@ namespace ralroto.Services.SolidWorks
             // C:\p\a.sldprt with name "a" becomes C:\p\a.SLDDRW. A root path yields a null
             // directory, which becomes "".
             string output = Path.Combine(Path.GetDirectoryName(item.ModelPath) ?? "", item.DrawingName + ".SLDDRW");
-            drawingModel.SaveAsSilent(output, false);
+            if (drawingModel.SaveAsSilent(output, false) != 0)
+            {
+                throw NewDrawingCreationException.Create(NewDrawingCreationFailureCode.UnexpectedError, item.ModelPath);
+            }
             if (Settings.Default.close_file_if_changes_have_taken_force)
             {
                 // Closes every open document, not only this drawing, when the setting is enabled.
