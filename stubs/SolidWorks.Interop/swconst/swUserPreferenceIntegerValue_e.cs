@@ -336,6 +336,7 @@ namespace SolidWorks.Interop.swconst
         swSystemColorsActiveSelectionListBox,
         swSystemColorsCrossHair,
         swSystemColorsDrawingsLockedFocus,
+        swSystemColorsDrawingsPaperBorder,
         swSystemColorsDrawingsPaperShadow,
         swSystemColorsDrawingsViewBorder,
         swSystemColorsNoteEditHandle,

@@ -346,8 +346,8 @@ namespace ralroto.Services.SolidWorks.Preferences
         }
 
         /// <summary>
-        /// The key and description name the sheet border, but the bound enum member is
-        /// swSystemColorsDrawingsPaperShadow. The enum member decides which preference is read or
+        /// The key and description name the sheet border, and the bound enum member is
+        /// swSystemColorsDrawingsPaperBorder. The enum member decides which preference is read or
         /// written.
         /// </summary>
         private static void AddMiscellaneousSystemColorsDrawingsSheetBorderDefinitions(List<SolidWorksPreferenceDefinition> definitions)
@@ -356,7 +356,7 @@ namespace ralroto.Services.SolidWorks.Preferences
                 "system_colors_drawings_sheet_border",
                 MiscellaneousGroup,
                 "System Colors Drawings Sheet Border.",
-                swconst.swUserPreferenceIntegerValue_e.swSystemColorsDrawingsPaperShadow,
+                swconst.swUserPreferenceIntegerValue_e.swSystemColorsDrawingsPaperBorder,
                 SolidWorksDocumentKinds.All));
         }
 
