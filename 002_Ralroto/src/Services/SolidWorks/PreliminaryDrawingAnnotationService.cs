@@ -61,7 +61,7 @@ namespace ralroto.Services.SolidWorks
             object result = drawing.InsertModelAnnotations3(
                 (int)swImportModelItemsSource_e.swImportModelItemsFromEntireModel,
                 options,
-                true,
+                false,
                 true,
                 false, true);
             drawingModel.ClearSelection2(true);
