@@ -95,11 +95,11 @@ namespace ralroto.Services.SolidWorks
                 return result;
 
             var seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            // The recent-files array is read in steps of two, so only even positions from the
-            // lower bound are taken as paths. Example: bounds 0..5 read indices 0, 2 and 4.
+            // Every position of the recent-files array from the lower bound is taken as a path.
+            // Example: bounds 0..5 read indices 0 through 5.
             for (int index = recentFiles.GetLowerBound(0);
                  index <= recentFiles.GetUpperBound(0);
-                 index += 2)
+                 index++)
             {
                 string filePath = (recentFiles.GetValue(index) as string ?? "").Trim();
                 // Duplicates are dropped case-insensitively after trimming, keeping the first
