@@ -180,7 +180,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
                     Direction = AxisMath.Take(cylinder, 3),
                     Radius = cylinder[6],
                     Area = face.GetArea(),
-                    IsConcave = face.FaceInSurfaceSense()
+                    IsConcave = !face.FaceInSurfaceSense()
                 });
             }
             return cylinders;
