@@ -207,7 +207,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator {
         private static double GetOptionalLength(StandardProductParameters parameters, string key, string unit, double fallback) {
             decimal value;
             // Missing, unparsable, zero or negative values all fall back.
-            if (!decimal.TryParse(parameters.GetValue(key), NumberStyles.Any, CultureInfo.InvariantCulture, out value) || value <= 0m) {
+            if (!decimal.TryParse(parameters.GetValue(key), NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value) || value <= 0m) {
                 return fallback;
             }
 
