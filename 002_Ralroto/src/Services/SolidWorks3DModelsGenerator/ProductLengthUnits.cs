@@ -99,7 +99,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             string errorMessage)
         {
             decimal value;
-            if (!decimal.TryParse(parameters.GetValue(key), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out value))
+            if (!decimal.TryParse(parameters.GetValue(key), System.Globalization.NumberStyles.Any & ~System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out value))
             {
                 throw new ArgumentException(errorMessage);
             }
