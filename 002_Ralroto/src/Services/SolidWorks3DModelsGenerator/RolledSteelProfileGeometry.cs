@@ -97,7 +97,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             decimal value;
             // Parsed as decimal with invariant culture so a comma decimal separator is rejected
             // rather than read by the local culture.
-            if (!decimal.TryParse(parameters.GetValue(key), NumberStyles.Number,
+            if (!decimal.TryParse(parameters.GetValue(key), NumberStyles.Number & ~NumberStyles.AllowThousands,
                 CultureInfo.InvariantCulture, out value))
                 throw new ArgumentException(GetRequiredMessage(key, code));
             return (double)value;
