@@ -157,7 +157,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             decimal value;
             if (!decimal.TryParse(
                     text,
-                    NumberStyles.Any,
+                    NumberStyles.Any & ~NumberStyles.AllowThousands,
                     CultureInfo.InvariantCulture,
                     out value))
             {
