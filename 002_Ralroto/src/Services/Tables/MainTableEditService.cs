@@ -125,7 +125,7 @@ namespace ralroto.Services.Tables
                 {
                     string[] cells = lines[rowOffset].Split('\t');
                     for (int columnOffset = 0; columnOffset < cells.Length; columnOffset++)
-                        AddPasteUpdate(table, updates, selectedCells[0].RowIndex + rowOffset, selectedCells[0].ColumnIndex + columnOffset, cells[columnOffset]);
+                        AddPasteUpdate(table, updates, selectedCells.Min(cell => cell.RowIndex) + rowOffset, selectedCells.Min(cell => cell.ColumnIndex) + columnOffset, cells[columnOffset]);
                 }
             }
             Forms.Main.AppServices.SetTableValues(updates);
