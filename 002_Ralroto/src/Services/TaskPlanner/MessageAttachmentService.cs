@@ -150,9 +150,8 @@ namespace ralroto.Services.TaskPlanner
             {
                 return;
             }
-            // A draft with no local file, or a failure without a code (folder, unreadable file),
-            // cannot be fixed by uploading again.
-            if (draft.FilePath.Length == 0 || (draft.Status == MessageAttachmentDraftStatus.Failed && draft.ErrorCode == null))
+            // A draft with no local file, or a folder, cannot be fixed by uploading again.
+            if (draft.FilePath.Length == 0 || Directory.Exists(draft.FilePath))
             {
                 return;
             }
