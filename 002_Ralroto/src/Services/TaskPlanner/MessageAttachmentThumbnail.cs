@@ -88,15 +88,19 @@ namespace ralroto.Services.TaskPlanner
         private static BitmapSource LoadScaled(string path)
         {
             BitmapFrame header;
+            int headerWidth;
+            int headerHeight;
             using (var stream = File.OpenRead(path))
             {
-                // DelayCreation reads only the header. Only the pixel sizes are used after the
+                // DelayCreation reads only the header. The pixel sizes are read before the
                 // stream closes.
                 header = BitmapFrame.Create(stream, BitmapCreateOptions.DelayCreation, BitmapCacheOption.None);
+                headerWidth = header.PixelWidth;
+                headerHeight = header.PixelHeight;
             }
 
             var (width, height) = MessageAttachmentRules.GetScaledSize(
-                header.PixelWidth, header.PixelHeight,
+                headerWidth, headerHeight,
                 MaxThumbnailPixels, MaxThumbnailPixels);
             // A zero width means there is no usable size, so no thumbnail is made.
             if (width == 0)
@@ -113,7 +117,7 @@ namespace ralroto.Services.TaskPlanner
                 image.StreamSource = stream;
                 // Only the width is set, so WPF keeps the aspect ratio. Images that are already
                 // small are decoded at their own size.
-                if (width < header.PixelWidth)
+                if (width < headerWidth)
                 {
                     image.DecodePixelWidth = width;
                 }
