@@ -141,8 +141,8 @@ namespace ralroto.Services.Windows
             }
 
             Dictionary<string, string> rules = GetRules();
-            // The overwrite flag is recomputed from the rule as stored before this change, because
-            // GetFileNameOverwriteExisting depends on whether that rule needed migration.
+            // The overwrite flag is re-read through GetFileNameOverwriteExisting before this
+            // change is stored.
             if (key == "file_name")
             {
                 Settings.Default.main_table_file_name_overwrite = GetFileNameOverwriteExisting(rules);
@@ -165,8 +165,8 @@ namespace ralroto.Services.Windows
         }
 
         /// <summary>
-        /// Overwrite counts as on only when the flag is set and the stored file-name rule is one
-        /// that migration changes; a missing or current rule gives false.
+        /// Overwrite counts as on when the flag is set, whether the stored file-name rule is
+        /// missing, current or one that migration changes.
         /// </summary>
         internal static bool GetFileNameOverwriteExisting(
             IDictionary<string, string> rules = null)
@@ -180,7 +180,7 @@ namespace ralroto.Services.Windows
             rules.TryGetValue("file_name", out rule);
             bool changed;
             MainTableAutomaticFillService.MigrateLegacyRule(rule, out changed);
-            return Settings.Default.main_table_file_name_overwrite && changed;
+            return Settings.Default.main_table_file_name_overwrite;
         }
 
         internal static bool GetFileNameCalculationEnabled()
