@@ -178,7 +178,7 @@ namespace ralroto.Services.Windows
             // were saved in, and only names that still exist as property rows survive.
             return AdditionalPropertySettingsService.GetSavedAdditionalPropertyRows()
                 .Where(property => !string.IsNullOrWhiteSpace(property.Name))
-                .Where(property => selected.Contains(property.Name)
+                .Where(property => selected.Contains(property.Name.Trim())
                     || selected.Contains(AdditionalPropertySettingsService.GetOriginalPropertyName(property.LegacyKey))
                     || (hasDimensions && dimensionKeys.Contains(property.LegacyKey)))
                 .Select(property => property.Name.Trim())
