@@ -53,7 +53,7 @@ namespace ralroto.Services.Word
                 throw new OfficeComException("A part cannot reference itself.");
             // AddPart reuses the existing target part and returns the instance now linked from the
             // parent. Its id is read back from the parent.
-            OpenXmlPart relationAnchor = parent.AddPart(target, id.Length == 0 ? null : id);
+            OpenXmlPart relationAnchor = id.Length == 0 ? parent.AddPart(target) : parent.AddPart(target, id);
             return Describe(parent.GetIdOfPart(relationAnchor), relationAnchor.RelationshipType,
                 relationAnchor.Uri.ToString(), false);
         }
@@ -80,11 +80,13 @@ namespace ralroto.Services.Word
             // relationship.
             if (relationType == HyperlinkType)
             {
-                result = parent.AddHyperlinkRelationship(absolute, true, id.Length == 0 ? null : id).Id;
+                result = (id.Length == 0 ? parent.AddHyperlinkRelationship(absolute, true)
+                    : parent.AddHyperlinkRelationship(absolute, true, id)).Id;
             }
             else
             {
-                result = parent.AddExternalRelationship(relationType, absolute, id.Length == 0 ? null : id).Id;
+                result = (id.Length == 0 ? parent.AddExternalRelationship(relationType, absolute)
+                    : parent.AddExternalRelationship(relationType, absolute, id)).Id;
             }
             return Describe(result, relationType, target, true);
         }
