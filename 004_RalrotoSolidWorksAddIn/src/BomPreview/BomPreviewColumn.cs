@@ -43,7 +43,7 @@ namespace Ralroto.SolidWorksAddIn.BomPreview
             {
                 throw new InvalidOperationException("[BOMCOL-001] The image column was not added to the BOM table.");
             }
-            int index = table.ColumnCount - 1;
+            int index = 1;
             // If marking fails the column has already been inserted but Find will not see it, and
             // an exception is thrown.
             if (!bom.SetColumnCustomProperty(index, MarkerProperty))
