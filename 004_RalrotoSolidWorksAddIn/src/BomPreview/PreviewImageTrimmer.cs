@@ -256,8 +256,8 @@ namespace Ralroto.SolidWorksAddIn.BomPreview
                         }
 
                         int value = pixels[sourceY * width + sourceX];
-                        // Strict less-than keeps the centre pixel when brightness is tied. Alpha
-                        // is ignored in this comparison.
+                        // Strict less-than keeps the centre pixel when brightness is tied. Nearly
+                        // transparent pixels rank brightest in this comparison.
                         if (GetBrightness(value) < GetBrightness(darkest))
                         {
                             darkest = value;
@@ -273,7 +273,13 @@ namespace Ralroto.SolidWorksAddIn.BomPreview
 
         private static int GetBrightness(int argb)
         {
-            // Sum of R, G and B, from 0 to 765; alpha is not included.
+            // Sum of R, G and B, from 0 to 765; nearly transparent pixels (alpha below 16) rank
+            // above that as 766, matching the background test.
+            if (((argb >> 24) & 0xFF) < 16)
+            {
+                return 766;
+            }
+
             return ((argb >> 16) & 0xFF) + ((argb >> 8) & 0xFF) + (argb & 0xFF);
         }
 
