@@ -15,8 +15,8 @@ namespace Ralroto.SolidWorksAddIn {
         private const int FrontFaceMark = 1;
         private const int TopFaceMark = 2;
         private const int BodyMark = 4;
-        private const int FrontViewDirection = 0;
-        private const int RightViewDirection = 2;
+        private const int FrontViewDirection = 1;
+        private const int TopViewDirection = 5;
         private const string DefaultItemName = "ITEM";
 
         private static readonly char[] ForbiddenNameCharacters =
@@ -103,7 +103,7 @@ namespace Ralroto.SolidWorksAddIn {
         }
 
         private View CreateRelativeView(CutMapCell cell) {
-            return _drawing.CreateRelativeView(_part.GetPathName(), cell.CenterX, cell.CenterY, FrontViewDirection, RightViewDirection);
+            return _drawing.CreateRelativeView(_part.GetPathName(), cell.CenterX, cell.CenterY, FrontViewDirection, TopViewDirection);
         }
 
         private bool TrySelectOrientation(
