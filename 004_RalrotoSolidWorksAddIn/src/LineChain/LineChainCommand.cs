@@ -49,11 +49,11 @@ namespace Ralroto.SolidWorksAddIn.LineChain
         }
 
         /// <summary>
-        /// NoLineSelected falls through both checks, so that case shows no message.
+        /// Selected falls through both checks, so a successful selection shows no message.
         /// </summary>
         private void ShowResult(LineChainResult result)
         {
-            if (result.Status == LineChainStatus.Selected)
+            if (result.Status == LineChainStatus.NoLineSelected)
             {
                 ShowMessage(LineChainTexts.SelectLine, swMessageBoxIcon_e.swMbInformation);
                 return;
