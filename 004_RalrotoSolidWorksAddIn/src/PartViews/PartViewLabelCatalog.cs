@@ -74,10 +74,10 @@ namespace Ralroto.SolidWorksAddIn.PartViews
             if (model != null)
             {
                 // An empty configuration name selects the document-level custom property manager.
-                AddPropertyNames(model.Extension[""], names);
+                AddPropertyNames(model.Extension.CustomPropertyManager[""], names);
                 if (!string.IsNullOrEmpty(configuration))
                 {
-                    AddPropertyNames(model.Extension[configuration], names);
+                    AddPropertyNames(model.Extension.CustomPropertyManager[configuration], names);
                 }
             }
 

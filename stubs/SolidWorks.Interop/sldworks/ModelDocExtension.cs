@@ -27,7 +27,6 @@ namespace SolidWorks.Interop.sldworks
         void StartRecordingUndoObject();
         int ToolboxPartType { get; }
         CustomPropertyManager get_CustomPropertyManager(string Configuration);
-        CustomPropertyManager this[string Configuration] { get; }
         double GetUserPreferenceDouble(int UserPreference, int UserPreferenceOption);
         int GetUserPreferenceInteger(int UserPreference, int UserPreferenceOption);
         string GetUserPreferenceString(int UserPreference, int UserPreferenceOption);
