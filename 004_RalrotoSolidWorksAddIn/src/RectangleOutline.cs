@@ -104,6 +104,7 @@ namespace Ralroto.SolidWorksAddIn
         private static bool AreAllPointsAtCorners(RectangleOutline outline,
             SketchCoordinate[] points)
         {
+            var covered = new bool[4];
             foreach (var point in points)
             {
                 var atSide = IsSame(point.X, outline.Left) || IsSame(point.X, outline.Right);
@@ -112,8 +113,9 @@ namespace Ralroto.SolidWorksAddIn
                 {
                     return false;
                 }
+                covered[(IsSame(point.X, outline.Left) ? 0 : 1) + (IsSame(point.Y, outline.Bottom) ? 0 : 2)] = true;
             }
-            return true;
+            return covered[0] && covered[1] && covered[2] && covered[3];
         }
 
         private static bool IsSame(double first, double second)
