@@ -104,6 +104,12 @@ namespace Ralroto.SolidWorksAddIn.Threads
                     start = Math.Min(start, point.Value);
                     end = Math.Max(end, point.Value);
                 }
+
+                if (IsOnSurface(segment.End))
+                {
+                    start = Math.Min(start, segment.End.AlongAxis);
+                    end = Math.Max(end, segment.End.AlongAxis);
+                }
             }
 
             // The result ignores segment order and spans the outermost surface points at depth 0.
