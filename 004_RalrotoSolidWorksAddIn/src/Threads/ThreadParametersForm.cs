@@ -45,6 +45,7 @@ namespace Ralroto.SolidWorksAddIn.Threads
         private ThreadTexts _texts;
         private bool _isUpdating;
         private ThreadParameters _result;
+        private string _defaultLengthText;
 
 
         private void SetInitialAllowance()
@@ -966,13 +967,14 @@ namespace Ralroto.SolidWorksAddIn.Threads
         {
             // A length the user entered is never replaced. The default is 1.5 times the diameter,
             // rounded to 0.1; for example, diameter 10 gives 15.
-            if (lengthTextBox.Text.Length > 0 || _blankDiameter <= 0.0)
+            if ((lengthTextBox.Text.Length > 0 && lengthTextBox.Text != _defaultLengthText) || _blankDiameter <= 0.0)
             {
                 return;
             }
 
             _isUpdating = true;
             lengthTextBox.Text = ThreadNumberFormat.Format(Math.Round(_blankDiameter * DefaultLengthFactor, 1));
+            _defaultLengthText = lengthTextBox.Text;
             _isUpdating = false;
         }
 
