@@ -46,6 +46,16 @@ namespace Ralroto.SolidWorksAddIn.Threads
             if (!sketch.Is3D())
                 return _transformer.GetSketchDirection(sketch, 2);
 
+            // A full circle has coincident start and end points, so its axis comes from the arc's
+            // normal, carried into model space through a point one unit along it from the center.
+            var centerPoint = arc.GetCenterPoint2() as SketchPoint;
+            var normal = arc.IsCircle() == 1 ? arc.GetNormalVector() as double[] : null;
+            if (centerPoint != null && normal != null && normal.Length >= 3)
+                return Vector3.GetDifference(
+                    _transformer.GetModelPoint(sketch, new Vector3(centerPoint.X + normal[0],
+                        centerPoint.Y + normal[1], centerPoint.Z + normal[2])),
+                    center);
+
             var start = GetModelPoint(sketch, arc.GetStartPoint2() as SketchPoint);
             var end = GetModelPoint(sketch, arc.GetEndPoint2() as SketchPoint);
             Vector3 startRadius = Vector3.GetDifference(start, center);

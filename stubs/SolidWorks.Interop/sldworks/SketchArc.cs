@@ -5,6 +5,7 @@ namespace SolidWorks.Interop.sldworks
     {
         SketchPoint GetCenterPoint2();
         SketchPoint GetEndPoint2();
+        object GetNormalVector();
         double GetRadius();
         int GetRotationDir();
         SketchPoint GetStartPoint2();
