@@ -62,7 +62,7 @@ namespace Ralroto.SolidWorksAddIn.TreeOrganizer
             {
                 position.Select2(false, 0);
             }
-            var folder = _model.FeatureManager.InsertFeatureTreeFolder2((int)swFeatureTreeFolderType_e.swFeatureTreeFolder_Containing);
+            var folder = _model.FeatureManager.InsertFeatureTreeFolder2((int)swFeatureTreeFolderType_e.swFeatureTreeFolder_EmptyBefore);
             _model.ClearSelection2(true);
             if (folder == null)
             {

@@ -3,6 +3,7 @@ namespace SolidWorks.Interop.swconst
 {
     public enum swFeatureTreeFolderType_e
     {
-        swFeatureTreeFolder_Containing,
+        swFeatureTreeFolder_EmptyBefore = 1,
+        swFeatureTreeFolder_Containing = 2,
     }
 }
