@@ -226,7 +226,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
 
             decimal value;
 
-            if (!decimal.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out value))
+            if (!decimal.TryParse(text, NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
             {
                 throw new ArgumentException("[ITPINGEOM-012] " + key + " must be a number.");
             }
