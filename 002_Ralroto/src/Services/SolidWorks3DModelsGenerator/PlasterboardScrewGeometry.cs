@@ -172,7 +172,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
         private static double GetOptionalLength(StandardProductParameters parameters, string key, string unit)
         {
             decimal value;
-            return decimal.TryParse(parameters.GetValue(key), NumberStyles.Any, CultureInfo.InvariantCulture, out value) && value > 0m
+            return decimal.TryParse(parameters.GetValue(key), NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value) && value > 0m
                 ? ProductLengthUnits.GetLengthInMeters(value, unit) : 0.0;
         }
 
