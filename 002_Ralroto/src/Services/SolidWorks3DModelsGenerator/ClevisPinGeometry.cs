@@ -109,7 +109,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             if (text.Length == 0)
                 return null;
             decimal value;
-            if (!decimal.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out value))
+            if (!decimal.TryParse(text, NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
                 throw new ArgumentException("[CLEVISGEN-034] " + key + " must be a number.");
             return ProductLengthUnits.GetLengthInMeters(value, unit);
         }
