@@ -102,7 +102,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             if (raw.Length == 0)
                 return 0d;
             decimal value;
-            if (!decimal.TryParse(raw, NumberStyles.Any, CultureInfo.InvariantCulture, out value) || value < 0m)
+            if (!decimal.TryParse(raw, NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value) || value < 0m)
                 throw new ArgumentException("[PARPINGEOM-004] " + key + " must be a number that is not negative.");
             return ProductLengthUnits.GetLengthInMeters(value, unit);
         }
