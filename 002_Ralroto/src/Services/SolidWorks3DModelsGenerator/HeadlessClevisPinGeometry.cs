@@ -135,9 +135,9 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             }
 
             decimal value;
-            // NumberStyles.Any with the invariant culture accepts a decimal point, thousands
-            // separators and signs. A negative value is rejected later in ValidateSplitPinHoles.
-            if (!decimal.TryParse(inputValue, NumberStyles.Any, CultureInfo.InvariantCulture, out value))
+            // With the invariant culture this accepts a decimal point and signs; a decimal comma
+            // is refused. A negative value is rejected later in ValidateSplitPinHoles.
+            if (!decimal.TryParse(inputValue, NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
             {
                 throw new ArgumentException("[HEADLESSPINGEOM-009] " + key + " must be a number.");
             }
