@@ -85,9 +85,9 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
                 return 0d;
 
             decimal value;
-            // NumberStyles.Any with the invariant culture takes '.' as the decimal mark and also
-            // accepts signs and thousands separators.
-            if (!decimal.TryParse(raw, NumberStyles.Any, CultureInfo.InvariantCulture, out value))
+            // With the invariant culture '.' is the decimal mark and signs are accepted; a decimal
+            // comma is refused, not read as a thousands separator.
+            if (!decimal.TryParse(raw, NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
                 throw new ArgumentException("[CPSSGEOM-008] " + key + " must be a number.");
             if (value <= 0m)
                 throw new ArgumentException("[CPSSGEOM-009] " + key + " must be greater than zero.");
