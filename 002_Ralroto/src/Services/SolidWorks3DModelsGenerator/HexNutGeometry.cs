@@ -272,7 +272,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             decimal pitch;
             if (decimal.TryParse(
                 parameters.GetValue("thread_pitch"),
-                NumberStyles.Any,
+                NumberStyles.Any & ~NumberStyles.AllowThousands,
                 CultureInfo.InvariantCulture,
                 out pitch))
             {
@@ -282,7 +282,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             decimal threadsPerInch;
             if (decimal.TryParse(
                 parameters.GetValue("threads_per_inch"),
-                NumberStyles.Any,
+                NumberStyles.Any & ~NumberStyles.AllowThousands,
                 CultureInfo.InvariantCulture,
                 out threadsPerInch) && threadsPerInch > 0m)
             {
@@ -387,7 +387,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             decimal degrees;
             if (!decimal.TryParse(
                     GetChamferText(raw),
-                    NumberStyles.Any,
+                    NumberStyles.Any & ~NumberStyles.AllowThousands,
                     CultureInfo.InvariantCulture,
                     out degrees)
                 || degrees <= 0m || degrees >= 90m)
