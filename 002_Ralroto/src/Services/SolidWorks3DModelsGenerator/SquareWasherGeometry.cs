@@ -120,7 +120,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
       decimal taperPercent;
       if (!decimal.TryParse(
             value,
-            NumberStyles.Any,
+            NumberStyles.Any & ~NumberStyles.AllowThousands,
             CultureInfo.InvariantCulture,
             out taperPercent))
       {
