@@ -291,7 +291,7 @@ internal sealed class StudGeometry
         // rejected here, although Validate later rejects thread lengths shorter than the chamfer.
         if (!decimal.TryParse(
                 raw,
-                NumberStyles.Any,
+                NumberStyles.Any & ~NumberStyles.AllowThousands,
                 CultureInfo.InvariantCulture,
                 out value))
         {
