@@ -48,7 +48,7 @@ internal static class StandardPartDimensions
             // unparsable values all give the same error.
             if (!decimal.TryParse(
                     parameters.GetValue(field),
-                    NumberStyles.Number,
+                    NumberStyles.Number & ~NumberStyles.AllowThousands,
                     CultureInfo.InvariantCulture,
                     out value) || value <= 0)
             {
