@@ -199,7 +199,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             decimal slotWidth;
             if (decimal.TryParse(
                     parameters.GetValue("slot_width"),
-                    NumberStyles.Any,
+                    NumberStyles.Any & ~NumberStyles.AllowThousands,
                     CultureInfo.InvariantCulture,
                     out slotWidth) && slotWidth > 0)
             {
@@ -216,7 +216,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             decimal angle;
             if (!decimal.TryParse(
                     parameters.GetValue("slot_angle").Trim().Replace("°", string.Empty),
-                    NumberStyles.Any,
+                    NumberStyles.Any & ~NumberStyles.AllowThousands,
                     CultureInfo.InvariantCulture,
                     out angle))
             {
