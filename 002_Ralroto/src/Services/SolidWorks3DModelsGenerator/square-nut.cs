@@ -174,7 +174,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             }
 
             double degrees;
-            if (!double.TryParse(declared, System.Globalization.NumberStyles.Number,
+            if (!double.TryParse(declared, System.Globalization.NumberStyles.Number & ~System.Globalization.NumberStyles.AllowThousands,
                 System.Globalization.CultureInfo.InvariantCulture, out degrees))
             {
                 throw new ArgumentException(
@@ -201,7 +201,7 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             }
 
             double degrees;
-            if (!double.TryParse(declared, System.Globalization.NumberStyles.Number,
+            if (!double.TryParse(declared, System.Globalization.NumberStyles.Number & ~System.Globalization.NumberStyles.AllowThousands,
                 System.Globalization.CultureInfo.InvariantCulture, out degrees))
             {
                 throw new ArgumentException(
