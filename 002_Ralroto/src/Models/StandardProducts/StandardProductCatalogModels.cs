@@ -226,15 +226,15 @@ namespace ralroto.Models.StandardProducts
         }
 
         /// <summary>
-        /// Invariant culture with NumberStyles.Any, so "12.5" parses as 12.5 whatever the user
-        /// locale; an empty or unparsable value gives null.
+        /// Invariant culture without thousands separators, so "12.5" parses as 12.5 whatever the user
+        /// locale; an empty or unparsable value, such as "12,5", gives null.
         /// </summary>
         private decimal? GetDecimal(string key)
         {
             decimal value;
             return decimal.TryParse(
                 GetValue(key),
-                NumberStyles.Any,
+                NumberStyles.Any & ~NumberStyles.AllowThousands,
                 CultureInfo.InvariantCulture,
                 out value)
                 ? value
