@@ -76,6 +76,16 @@ namespace Ralroto.Tests.SolidWorks
             Assert.Throws<ArgumentException>(() => ParallelPinGeometry.Create(Parameters("pin_diameter", "6", "pin_length", "30", "end_radius", "2")));
             Assert.Throws<ArgumentException>(() => ParallelPinGeometry.Create(Parameters("pin_diameter", "6", "pin_length", "30", "point_chamfer_angle", "90")));
         }
+
+        [Fact]
+        public void ADecimalCommaIsRefusedRatherThanReadAsAThousandsSeparator()
+        {
+            // "30,5" would otherwise be read as 305 mm, a pin ten times too long that still passes every check.
+            Assert.StartsWith("[PARPINGEOM-003]", Assert.Throws<ArgumentException>(
+                () => ParallelPinGeometry.Create(Parameters("pin_diameter", "6", "pin_length", "30,5"))).Message);
+            Assert.StartsWith("[PARPINGEOM-004]", Assert.Throws<ArgumentException>(
+                () => ParallelPinGeometry.Create(Parameters("pin_diameter", "6", "pin_length", "30", "end_radius", "6,5"))).Message);
+        }
     }
 
     public sealed class StandardProductCatalogTests
