@@ -164,6 +164,26 @@ namespace Ralroto.Tests.AddIn004
         }
 
         [Fact]
+        public void BomLinePictureKeepsItsLinesOnATransparentBackground()
+        {
+            string source = Path.Combine(folder, "lines-source.png");
+            string target = Path.Combine(folder, "lines.png");
+            using (var drawing = new System.Drawing.Bitmap(60, 40, System.Drawing.Imaging.PixelFormat.Format32bppArgb))
+            {
+                using (var graphics = System.Drawing.Graphics.FromImage(drawing))
+                    graphics.Clear(System.Drawing.Color.FromArgb(0));
+                for (int x = 10; x < 50; x++)
+                    drawing.SetPixel(x, 20, System.Drawing.Color.FromArgb(64, 64, 64));
+                drawing.Save(source, System.Drawing.Imaging.ImageFormat.Png);
+            }
+
+            Assert.True(PreviewImageTrimmer.TrySave(source, target, 250, true));
+
+            using (var picture = new System.Drawing.Bitmap(target))
+                Assert.Equal(System.Drawing.Color.FromArgb(64, 64, 64).ToArgb(), picture.GetPixel(picture.Width / 2, picture.Height / 2).ToArgb());
+        }
+
+        [Fact]
         public void CutMapCellsFillAnA3SheetRowByRowFromTheTop()
         {
             var layout = new CutMapLayout(0.42, 0.297);
