@@ -113,6 +113,11 @@ namespace Ralroto.Localization
         /// </summary>
         private static CultureInfo TryCreateCulture(string cultureName)
         {
+            if (cultureName == null)
+            {
+                return null;
+            }
+
             try
             {
                 return CultureInfo.GetCultureInfo(cultureName);
