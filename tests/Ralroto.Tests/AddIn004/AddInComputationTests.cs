@@ -214,6 +214,15 @@ namespace Ralroto.Tests.AddIn004
         }
 
         [Fact]
+        public void NewLinesMakeARectangleOnlyWhenTheirEndsTakeAllFourCorners()
+        {
+            // The ends of four new lines, two a line, as the rectangle command reads them.
+            Assert.True(RectangleOutline.TryCreate(Points(0, 0, 4, 0, 4, 0, 4, 2, 4, 2, 0, 2, 0, 2, 0, 0), out _));
+            // A right triangle (top, right side, diagonal drawn twice) leaves the corner 0,0 empty.
+            Assert.False(RectangleOutline.TryCreate(Points(0, 2, 4, 2, 4, 2, 4, 0, 4, 0, 0, 2, 0, 2, 4, 0), out _));
+        }
+
+        [Fact]
         public void ScreenshotRequestIsHandedToTheDesktopOnceThroughItsFile()
         {
             string image = Path.Combine(ScreenshotShareRequest.GetShareFolder(), "test.png");
@@ -252,6 +261,11 @@ namespace Ralroto.Tests.AddIn004
             ThreadProfileGeometry profile = ThreadProfileGeometryFactory.Create(size.Profile, size.Pitch, false);
             return ThreadSizeFit.Create(
                 ThreadDiameterCalculator.GetBlankDiameter(size, false, true, 1.0), 0, edgeDiameter, profile.Depth, false, true);
+        }
+
+        private static SketchCoordinate[] Points(params double[] values)
+        {
+            return Enumerable.Range(0, values.Length / 2).Select(index => new SketchCoordinate(values[2 * index], values[2 * index + 1])).ToArray();
         }
 
         private static ChainLink Link(double x1, double y1, double x2, double y2)
