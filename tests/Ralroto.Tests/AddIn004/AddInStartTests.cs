@@ -77,6 +77,30 @@ namespace Ralroto.Tests.AddIn004
             Assert.Equal("", shown[2]["thumbnailRadioButton"]);
         }
 
+        [Fact]
+        public void ThreadLengthDefaultFollowsTheTypedDiameterButNotOverAnEnteredLength()
+        {
+            var lengths = new List<string>();
+            using (AnswerDialogs(form =>
+            {
+                // No edge diameter is known: the user types one digit by digit, then a length.
+                var diameter = form.Controls.Find("diameterTextBox", true).Single();
+                var length = form.Controls.Find("lengthTextBox", true).Single();
+                diameter.Text = "1";
+                diameter.Text = "12";
+                lengths.Add(length.Text);
+                length.Text = "30";
+                diameter.Text = "14";
+                lengths.Add(length.Text);
+                form.DialogResult = DialogResult.Cancel;
+            }))
+            {
+                Assert.Null(ThreadParametersForm.GetParameters(0, 20));
+            }
+
+            Assert.Equal(new[] { "18", "30" }, lengths);
+        }
+
         /// <summary>
         /// A timer on this thread ticks inside each modal loop and answers the dialog it finds.
         /// </summary>
