@@ -100,6 +100,26 @@ namespace Ralroto.Tests.Automation
         }
 
         [Fact]
+        public void FileToolKeepsTheDestinationFileWhenCopyingOverItFails()
+        {
+            Settings.Default.assistant_require_confirmation = false;
+            string source = Path.Combine(folder, "part.txt"), copies = Path.Combine(folder, "copies");
+            Directory.CreateDirectory(copies);
+            File.WriteAllText(source, "new");
+            File.WriteAllText(Path.Combine(copies, "part.txt"), "old");
+
+            Dictionary<string, object> copied;
+            // The source is held open by another program, so it cannot be read.
+            using (new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.None))
+                copied = Call(("desktop_windows_file_system", Args("action", "select_folder", "path", folder)),
+                    ("desktop_windows_file_system", Args("action", "copy", "paths", new object[] { source }, "destination_folder", copies, "overwrite", true)))[1];
+
+            Assert.Equal("completed", copied["status"]);
+            Assert.Equal(1, Convert.ToInt32(((Dictionary<string, object>)copied["result"])["skipped_count"]));
+            Assert.Equal("old", File.ReadAllText(Path.Combine(copies, "part.txt")));
+        }
+
+        [Fact]
         public void SolidWorksToolAnswersWithItsErrorWhenNoneRuns()
         {
             var reply = Call(("desktop_solidworks_get_version", null))[0];
