@@ -129,6 +129,15 @@ namespace Ralroto.Tests.Automation
         }
 
         [Fact]
+        public void FilePropertiesToolTakesASummaryListWithoutAConfiguration()
+        {
+            var reply = Call(("desktop_solidworks_manage_file_properties", Args("action", "list", "target", "summary")))[0];
+
+            // The request is valid and reaches SolidWorks, which does not run here.
+            Assert.Equal("[FILEPROP-001] SolidWorks is not running.", Error(reply));
+        }
+
+        [Fact]
         public void ToolOutsideTheCatalogIsRefused()
         {
             var reply = Call(("desktop_windows_format_disk", Args("drive", "C")))[0];
