@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Ralroto.Tests.MainTable
 {
-    /// <summary>Cell formulas and automatic fill, run the way the main window runs them.</summary>
+    /// <summary>Cell formulas, automatic fill and paste, run the way the main window runs them.</summary>
     [Collection("MainTable")]
     public sealed class FormulaAndFillTests : IDisposable
     {
@@ -49,6 +49,20 @@ namespace Ralroto.Tests.MainTable
             MainTableEditService.Undo(table.Table);
 
             Assert.Equal("", table.Value(0, "Price"));
+        }
+
+        [Fact]
+        public void PastedBlockStartsAtTheTopLeftOfTheSelection()
+        {
+            table.AddModel("a.SLDPRT", "Mass", "", "Price", "");
+            table.AddModel("b.SLDPRT", "Mass", "", "Price", "");
+            int mass = table.Column("Mass"), price = table.Column("Price");
+            // Selected from the bottom right up, so the first listed cell is not the top-left one.
+            table.Table.SetSelection(new[] { table.Table[price, 1], table.Table[mass, 1], table.Table[price, 0], table.Table[mass, 0] });
+
+            MainTableEditService.PasteText(table.Table, "1\t2\r\n3\t4");
+
+            Assert.Equal(new[] { "1", "2", "3", "4" }, new[] { table.Value(0, "Mass"), table.Value(0, "Price"), table.Value(1, "Mass"), table.Value(1, "Price") });
         }
 
         [Fact]
