@@ -82,10 +82,12 @@ namespace Ralroto.Tests.Office
             string handle = (string)Word(word, new Dictionary<string, object> { { "operation", "open" }, { "path", source } })["handle"];
             var stale = Record.Exception(() => Word(word, new Dictionary<string, object> { { "operation", "replace_text" }, { "handle", handle }, { "part", "/word/document.xml" }, { "find", "rev A" }, { "replace", "rev B" }, { "expected_count", 2 } }));
             Word(word, new Dictionary<string, object> { { "operation", "replace_text" }, { "handle", handle }, { "part", "/word/document.xml" }, { "find", "rev A" }, { "replace", "rev B" }, { "expected_count", 1 } });
+            var link = Word(word, new Dictionary<string, object> { { "operation", "add_relationship" }, { "handle", handle }, { "parent_part", "/word/document.xml" }, { "external", true }, { "target_uri", "https://example.com/drawings" } });
             string saved = Path.Combine(folder, "saved.docx");
             Word(word, new Dictionary<string, object> { { "operation", "save" }, { "handle", handle }, { "path", saved } });
 
             Assert.Contains("expected_count", stale.Message);
+            Assert.NotEmpty((string)link["relationship_id"]);
             using (WordprocessingDocument document = WordprocessingDocument.Open(saved, false))
             {
                 Assert.Equal("Drawing 001 rev B", document.MainDocumentPart.Document.Body.InnerText);
