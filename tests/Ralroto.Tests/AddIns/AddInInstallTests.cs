@@ -46,5 +46,19 @@ namespace Ralroto.Tests.AddIns
             Assert.Equal("Ralroto.AddIn.Example.ExampleAddIn", load.Instance.GetType().FullName);
             Assert.True(AddInLoader.IsFolderLoaded(record.Folder));
         }
+
+        [Fact]
+        public void StartKeepsAnAddInLeftOnlyInATransactionFolder()
+        {
+            Assert.True(new AddInCatalogService(folder => new AddInValidationService().ValidateFiles(folder))
+                .Install(AddInValidationCommandTests.GetExampleFolder()).IsSuccessful);
+            // An update whose swap and restore both failed leaves the old files only in the trash folder.
+            string trash = Path.Combine(root, ".trash-" + Guid.NewGuid().ToString("N"));
+            Directory.Move(Path.Combine(root, "ralroto.example"), trash);
+
+            new AddInCatalogService(folder => new AddInValidationService().ValidateFiles(folder)).ApplyPendingOperations();
+
+            Assert.True(Directory.Exists(trash));
+        }
     }
 }
