@@ -164,6 +164,26 @@ namespace Ralroto.Tests.AddIn004
         }
 
         [Fact]
+        public void BomLinePictureKeepsItsLinesOnATransparentBackground()
+        {
+            string source = Path.Combine(folder, "lines-source.png");
+            string target = Path.Combine(folder, "lines.png");
+            using (var drawing = new System.Drawing.Bitmap(60, 40, System.Drawing.Imaging.PixelFormat.Format32bppArgb))
+            {
+                using (var graphics = System.Drawing.Graphics.FromImage(drawing))
+                    graphics.Clear(System.Drawing.Color.FromArgb(0));
+                for (int x = 10; x < 50; x++)
+                    drawing.SetPixel(x, 20, System.Drawing.Color.FromArgb(64, 64, 64));
+                drawing.Save(source, System.Drawing.Imaging.ImageFormat.Png);
+            }
+
+            Assert.True(PreviewImageTrimmer.TrySave(source, target, 250, true));
+
+            using (var picture = new System.Drawing.Bitmap(target))
+                Assert.Equal(System.Drawing.Color.FromArgb(64, 64, 64).ToArgb(), picture.GetPixel(picture.Width / 2, picture.Height / 2).ToArgb());
+        }
+
+        [Fact]
         public void CutMapCellsFillAnA3SheetRowByRowFromTheTop()
         {
             var layout = new CutMapLayout(0.42, 0.297);
@@ -191,6 +211,15 @@ namespace Ralroto.Tests.AddIn004
                 new[] { seed, before, after, branchA, branchB, dashed }));
 
             Assert.Equal(new[] { before, seed, after }, chain);
+        }
+
+        [Fact]
+        public void NewLinesMakeARectangleOnlyWhenTheirEndsTakeAllFourCorners()
+        {
+            // The ends of four new lines, two a line, as the rectangle command reads them.
+            Assert.True(RectangleOutline.TryCreate(Points(0, 0, 4, 0, 4, 0, 4, 2, 4, 2, 0, 2, 0, 2, 0, 0), out _));
+            // A right triangle (top, right side, diagonal drawn twice) leaves the corner 0,0 empty.
+            Assert.False(RectangleOutline.TryCreate(Points(0, 2, 4, 2, 4, 2, 4, 0, 4, 0, 0, 2, 0, 2, 4, 0), out _));
         }
 
         [Fact]
@@ -232,6 +261,11 @@ namespace Ralroto.Tests.AddIn004
             ThreadProfileGeometry profile = ThreadProfileGeometryFactory.Create(size.Profile, size.Pitch, false);
             return ThreadSizeFit.Create(
                 ThreadDiameterCalculator.GetBlankDiameter(size, false, true, 1.0), 0, edgeDiameter, profile.Depth, false, true);
+        }
+
+        private static SketchCoordinate[] Points(params double[] values)
+        {
+            return Enumerable.Range(0, values.Length / 2).Select(index => new SketchCoordinate(values[2 * index], values[2 * index + 1])).ToArray();
         }
 
         private static ChainLink Link(double x1, double y1, double x2, double y2)
