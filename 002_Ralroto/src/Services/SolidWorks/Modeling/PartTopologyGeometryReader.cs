@@ -363,10 +363,10 @@ namespace ralroto.Services.SolidWorks.Modeling
             double[] a = GetVertex(triangles, index, 0);
             double[] b = GetVertex(triangles, index, 1);
             double[] c = GetVertex(triangles, index, 2);
-            double ab = GetDistance(b, c);
+            double bc = GetDistance(b, c);
             double ac = GetDistance(a, c);
-            double bc = GetDistance(a, b);
-            double perimeter = ab + ac + bc;
+            double ab = GetDistance(a, b);
+            double perimeter = bc + ac + ab;
             // A zero perimeter means all three vertices coincide; such a triangle gives no
             // candidate.
             if (perimeter <= 0)
@@ -375,9 +375,9 @@ namespace ralroto.Services.SolidWorks.Modeling
             }
             return new[]
             {
-                (ab * a[0] + ac * b[0] + bc * c[0]) / perimeter,
-                (ab * a[1] + ac * b[1] + bc * c[1]) / perimeter,
-                (ab * a[2] + ac * b[2] + bc * c[2]) / perimeter
+                (bc * a[0] + ac * b[0] + ab * c[0]) / perimeter,
+                (bc * a[1] + ac * b[1] + ab * c[1]) / perimeter,
+                (bc * a[2] + ac * b[2] + ab * c[2]) / perimeter
             };
         }
 
