@@ -26,11 +26,11 @@ internal sealed class DrawingContentReadService
       using (DrawingDocumentSession session = DrawingDocumentSession.Open(application, request.DrawingPath, out error))
       {
         if (session == null)
-          return (DrawingContentReport) null;
+          return null;
         if (session.Drawing != null)
           return DrawingContentReadService.CreateReport(session, request);
         error = "[DRAWREAD-007] The document is not a SolidWorks drawing.";
-        return (DrawingContentReport) null;
+        return null;
       }
     }
 
@@ -41,7 +41,7 @@ internal sealed class DrawingContentReadService
       List<DrawingSheetViews> sheets = DrawingSheetViewReader.GetSheets(session.Drawing);
       DrawingContentReport report = new DrawingContentReport();
       report.DrawingPath = session.FilePath;
-      report.DrawingName = DrawingContentReadService.GetText((Func<string>) (() => session.Document.GetTitle()));
+      report.DrawingName = DrawingContentReadService.GetText(() => session.Document.GetTitle());
       report.ActiveSheetName = DrawingContentReadService.GetActiveSheetName(session.Drawing);
       report.WasOpenedByTool = session.WasOpenedByTool;
       DrawingContentReadService.SetActionContent(report, sheets, request, session.Document);
@@ -95,7 +95,7 @@ internal sealed class DrawingContentReadService
       DrawingContentRequest request)
     {
       int matchedCount;
-      report.Tables.AddRange((IEnumerable<DrawingTableContent>) DrawingTableContentReader.Read(sheets, request, out matchedCount));
+      report.Tables.AddRange(DrawingTableContentReader.Read(sheets, request, out matchedCount));
       report.MatchedCount = matchedCount;
       report.IsTruncated = matchedCount > report.Tables.Count;
     }
@@ -106,7 +106,7 @@ internal sealed class DrawingContentReadService
       DrawingContentRequest request)
     {
       int matchedCount;
-      report.Annotations.AddRange((IEnumerable<DrawingAnnotationContent>) DrawingAnnotationContentReader.Read(sheets, request, out matchedCount));
+      report.Annotations.AddRange(DrawingAnnotationContentReader.Read(sheets, request, out matchedCount));
       report.MatchedCount = matchedCount;
       report.IsTruncated = matchedCount > report.Annotations.Count;
     }
@@ -118,10 +118,10 @@ internal sealed class DrawingContentReadService
       ModelDoc2 document)
     {
       // The font filter is applied before aggregation, so totals cover only the matching fonts.
-      List<DrawingFontUsageEntry> fontUsageEntryList = DrawingFontUsageReader.Read(sheets, request).FindAll((Predicate<DrawingFontUsageEntry>) (entry => request.IsFontMatched(entry.FontName)));
+      List<DrawingFontUsageEntry> fontUsageEntryList = DrawingFontUsageReader.Read(sheets, request).FindAll(entry => request.IsFontMatched(entry.FontName));
       HashSet<string> installedFonts = DrawingFontUsageReader.GetInstalledFontNames();
-      report.Fonts.AddRange((IEnumerable<DrawingFontUsage>) DrawingFontUsageAggregator.Aggregate(fontUsageEntryList, new Func<string, bool>(installedFonts.Contains)));
-      report.DocumentFonts.AddRange((IEnumerable<DrawingDocumentFont>) DrawingFontUsageReader.ReadDocumentFonts(document));
+      report.Fonts.AddRange(DrawingFontUsageAggregator.Aggregate(fontUsageEntryList, installedFonts.Contains));
+      report.DocumentFonts.AddRange(DrawingFontUsageReader.ReadDocumentFonts(document));
       // Without a font name, only aggregated fonts are reported and the result is never marked
       // truncated; per-item entries are listed only when a font name is given.
       if (request.FontName.Length == 0)
@@ -130,7 +130,7 @@ internal sealed class DrawingContentReadService
       }
       else
       {
-        report.FontItems.AddRange((IEnumerable<DrawingFontItem>) DrawingFontUsageAggregator.TakeItems(fontUsageEntryList, request.Limit));
+        report.FontItems.AddRange(DrawingFontUsageAggregator.TakeItems(fontUsageEntryList, request.Limit));
         report.MatchedCount = fontUsageEntryList.Count;
         report.IsTruncated = fontUsageEntryList.Count > report.FontItems.Count;
       }
@@ -156,7 +156,7 @@ internal sealed class DrawingContentReadService
       DrawingContentReadService.SetSheetProperties(content, sheet.Sheet);
       foreach (View view in sheet.Views)
         content.Views.Add(DrawingContentReadService.CreateViewContent(sheet, view));
-      content.Tables.AddRange((IEnumerable<DrawingTableContent>) DrawingTableContentReader.GetSummaries(sheet));
+      content.Tables.AddRange(DrawingTableContentReader.GetSummaries(sheet));
       DrawingContentReadService.SetElementCounts(content, sheet);
       return content;
     }
@@ -181,8 +181,8 @@ internal sealed class DrawingContentReadService
       content.TemplateName = "";
       if (sheet == null)
         return;
-      content.SheetFormatName = DrawingContentReadService.GetText((Func<string>) (() => sheet.GetSheetFormatName()));
-      content.TemplateName = DrawingContentReadService.GetText((Func<string>) (() => sheet.GetTemplateName()));
+      content.SheetFormatName = DrawingContentReadService.GetText(() => sheet.GetSheetFormatName());
+      content.TemplateName = DrawingContentReadService.GetText(() => sheet.GetTemplateName());
       double[] properties = DrawingContentReadService.GetSheetProperties(sheet);
       // When fewer than seven properties come back, only the width and height are read, from
       // GetSize.
@@ -203,7 +203,7 @@ internal sealed class DrawingContentReadService
 
     private static double[] GetSheetProperties(Sheet sheet)
     {
-      return DrawingContentReadService.GetDoubleArray((Func<object>) (() => sheet.GetProperties2()));
+      return DrawingContentReadService.GetDoubleArray(() => sheet.GetProperties2());
     }
 
     private static void SetSheetSize(DrawingSheetContent content, Sheet sheet)
@@ -225,12 +225,12 @@ internal sealed class DrawingContentReadService
       DrawingSheetViews sheet,
       View view)
     {
-      DrawingViewContent content = new DrawingViewContent() { Name = DrawingSheetViewReader.GetViewName(view), Type = DrawingElementTypeNames.GetViewTypeName(DrawingContentReadService.GetInt((Func<int>) (() => view.Type))) };
-      content.ModelPath = DrawingContentReadService.GetText((Func<string>) (() => view.GetReferencedModelName()));
-      content.Configuration = DrawingContentReadService.GetText((Func<string>) (() => view.ReferencedConfiguration));
+      DrawingViewContent content = new DrawingViewContent() { Name = DrawingSheetViewReader.GetViewName(view), Type = DrawingElementTypeNames.GetViewTypeName(DrawingContentReadService.GetInt(() => view.Type)) };
+      content.ModelPath = DrawingContentReadService.GetText(() => view.GetReferencedModelName());
+      content.Configuration = DrawingContentReadService.GetText(() => view.ReferencedConfiguration);
       content.Scale = DrawingContentReadService.GetViewScale(view);
       content.AnnotationCount = DrawingAnnotationContentReader.GetAnnotationCount(sheet, view);
-      content.TableCount = DrawingContentReadService.GetInt((Func<int>) (() => view.GetTableAnnotationCount()));
+      content.TableCount = DrawingContentReadService.GetInt(() => view.GetTableAnnotationCount());
       // The sheet itself appears as a view with the type name "sheet".
       content.IsSheet = content.Type == "sheet";
       DrawingContentReadService.SetViewPosition(content, view);
@@ -239,7 +239,7 @@ internal sealed class DrawingContentReadService
 
     private static void SetViewPosition(DrawingViewContent content, View view)
     {
-      double[] doubleArray = DrawingContentReadService.GetDoubleArray((Func<object>) (() => view.Position));
+      double[] doubleArray = DrawingContentReadService.GetDoubleArray(() => view.Position);
       if (doubleArray == null || doubleArray.Length < 2)
         return;
       content.PositionXMm = DrawingContentReadService.GetMillimeters(doubleArray[0]);
@@ -248,7 +248,7 @@ internal sealed class DrawingContentReadService
 
     private static string GetViewScale(View view)
     {
-      double[] doubleArray = DrawingContentReadService.GetDoubleArray((Func<object>) (() => view.ScaleRatio));
+      double[] doubleArray = DrawingContentReadService.GetDoubleArray(() => view.ScaleRatio);
       return doubleArray != null && doubleArray.Length >= 2 ? DrawingContentReadService.FormatScale(doubleArray[0], doubleArray[1]) : "";
     }
 
@@ -256,7 +256,7 @@ internal sealed class DrawingContentReadService
     {
       try
       {
-        return drawing.GetCurrentSheet() is Sheet currentSheet ? DrawingContentReadService.GetText((Func<string>) (() => currentSheet.GetName())) : "";
+        return drawing.GetCurrentSheet() is Sheet currentSheet ? DrawingContentReadService.GetText(() => currentSheet.GetName()) : "";
       }
       catch (COMException ex)
       {
@@ -271,7 +271,7 @@ internal sealed class DrawingContentReadService
       return denominator == 0.0 ? "" : DrawingContentReadService.FormatNumber(numerator) + ":" + DrawingContentReadService.FormatNumber(denominator);
     }
 
-    private static string FormatNumber(double value) => value.ToString("0.####", (IFormatProvider) CultureInfo.InvariantCulture);
+    private static string FormatNumber(double value) => value.ToString("0.####", CultureInfo.InvariantCulture);
 
     /// <summary>
     /// For example, 0.297 m becomes 297 mm, rounded to 2 decimals.
@@ -286,7 +286,7 @@ internal sealed class DrawingContentReadService
       }
       catch (COMException ex)
       {
-        return (double[]) null;
+        return null;
       }
     }
 
