@@ -4531,9 +4531,9 @@ namespace ralroto.Forms.Chat
         private static string GetCollapsedMessageText(string message)
         {
             string text = GetCollapsedMessageLines(message ?? "");
-            if (text.Length > 240)
+            if (text.Length > CollapsedMessageMaxLength)
             {
-                text = text.Substring(0, 240);
+                text = text.Substring(0, CollapsedMessageMaxLength);
             }
 
             return text.TrimEnd() + "...";
@@ -4542,7 +4542,7 @@ namespace ralroto.Forms.Chat
         private static string GetCollapsedMessageLines(string message)
         {
             string[] lines = NormalizeLineEndings(message).Split('\n');
-            int lineCount = Math.Min(lines.Length, 3);
+            int lineCount = Math.Min(lines.Length, CollapsedMessageMaxLineCount);
             return string.Join(Environment.NewLine, lines, 0, lineCount);
         }
 

@@ -56,8 +56,7 @@ namespace ralroto.Forms.StandardProducts {
 		}
 
 		/// <summary>
-		/// Layout sizes in device-independent units; ProductColumnWidth must match the literal 72
-		/// used in ConfigureProductGrid and GetProductTableWidth.
+		/// Layout sizes in device-independent units.
 		/// </summary>
 		private const double TileWidth = 132;
 		private const double TileHeight = 92;
@@ -1852,10 +1851,10 @@ namespace ralroto.Forms.StandardProducts {
 		}
 
 		/// <summary>
-		/// 72 is ProductColumnWidth; at least one parameter column is always counted.
+		/// At least one parameter column is always counted.
 		/// </summary>
 		private double GetProductTableWidth() {
-			return (GetProductParameterColumnCount() * 72) + ProductActionColumnWidth;
+			return (GetProductParameterColumnCount() * ProductColumnWidth) + ProductActionColumnWidth;
 		}
 
 		private void ConfigureProductGrid(Grid grid) {
@@ -1863,7 +1862,7 @@ namespace ralroto.Forms.StandardProducts {
 			var parameterColumnCount = GetProductParameterColumnCount();
 			for (var index = 0; index < parameterColumnCount; index++) {
 				grid.ColumnDefinitions.Add(new ColumnDefinition {
-					Width = new GridLength(72),
+					Width = new GridLength(ProductColumnWidth),
 					SharedSizeGroup = "ProductColumn" + index
 				});
 			}
@@ -3350,7 +3349,7 @@ namespace ralroto.Forms.StandardProducts {
 		private async Task ShowUnrecognizedStandardAsync(string partName) {
 			ClearSearchControls();
 			var searchText = StandardNumberMatcher.GetSearchText(partName);
-			if (searchText.Length >= 3) {
+			if (searchText.Length >= MinimumSearchTextLength) {
 				SearchTextBox.Text = searchText;
 			}
 			ShowStandardsView();

@@ -26,15 +26,12 @@ namespace ralroto.Models.SolidWorks
 		{
 			options = null;
 			int maxDepth;
-			// The literals 20/50 and 500/2000 repeat DefaultMaxDepth/MaximumMaxDepth and
-			// DefaultMaxNodes/MaximumMaxNodes; changing a constant alone does not change the
-			// accepted range.
-			if (!TryGetLimit(arguments, "max_depth", 20, 50, out maxDepth, out error))
+			if (!TryGetLimit(arguments, "max_depth", DefaultMaxDepth, MaximumMaxDepth, out maxDepth, out error))
 			{
 				return false;
 			}
 			int maxNodes;
-			if (!TryGetLimit(arguments, "max_nodes", 500, 2000, out maxNodes, out error))
+			if (!TryGetLimit(arguments, "max_nodes", DefaultMaxNodes, MaximumMaxNodes, out maxNodes, out error))
 			{
 				return false;
 			}

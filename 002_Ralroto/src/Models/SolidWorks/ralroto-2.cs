@@ -142,7 +142,7 @@ namespace ralroto.Models.SolidWorks
 				Action = action,
 				Name = JsonObjectReader.GetString(data, "name").Trim(),
 				CurveIndex = JsonObjectReader.GetNullableInt(data, "curve_index").GetValueOrDefault(),
-				Limit = JsonObjectReader.GetNullableInt(data, "limit").GetValueOrDefault(50)
+				Limit = JsonObjectReader.GetNullableInt(data, "limit").GetValueOrDefault(DefaultLimit)
 			};
 			parametricCurveRequest.SetExpressions(data);
 			return parametricCurveRequest;
@@ -243,12 +243,11 @@ namespace ralroto.Models.SolidWorks
 			{
 				return true;
 			}
-			// 200 here is MaximumLimit written out; the two must be kept in step.
-			if (Limit >= 1 && Limit <= 200)
+			if (Limit >= 1 && Limit <= MaximumLimit)
 			{
 				return true;
 			}
-			error = "Argument 'limit' must be between 1 and " + 200.ToString(CultureInfo.InvariantCulture) + ".";
+			error = "Argument 'limit' must be between 1 and " + MaximumLimit.ToString(CultureInfo.InvariantCulture) + ".";
 			return false;
 		}
 
@@ -259,9 +258,9 @@ namespace ralroto.Models.SolidWorks
 			{
 				// Every expression is checked after trimming, whatever the action, so leading or
 				// trailing spaces do not count toward the 500-character cap.
-				if (item.Value.Length > 500)
+				if (item.Value.Length > MaximumExpressionLength)
 				{
-					error = "Argument '" + item.Key + "' is longer than " + 500.ToString(CultureInfo.InvariantCulture) + " characters.";
+					error = "Argument '" + item.Key + "' is longer than " + MaximumExpressionLength.ToString(CultureInfo.InvariantCulture) + " characters.";
 					return false;
 				}
 			}

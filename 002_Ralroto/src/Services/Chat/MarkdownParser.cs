@@ -214,8 +214,8 @@ namespace ralroto.Services.Chat
                 level++;
             }
 
-            // More than six hashes means the line is ordinary text, matching MaxHeadingLevel.
-            if (level == 0 || level > 6)
+            // More than MaxHeadingLevel hashes means the line is ordinary text.
+            if (level == 0 || level > MaxHeadingLevel)
             {
                 return 0;
             }

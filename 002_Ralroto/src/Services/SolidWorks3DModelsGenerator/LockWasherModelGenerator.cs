@@ -220,9 +220,8 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
                     CultureInfo.InvariantCulture,
                     out angle))
             {
-                // An unparseable or empty angle falls back to 15°, the same value as
-                // DefaultSlotAngleDegrees.
-                angle = 15m;
+                // An unparseable or empty angle falls back to DefaultSlotAngleDegrees (15°).
+                angle = (decimal)DefaultSlotAngleDegrees;
             }
             // Values of 90° and above are rejected because Tan would blow up or flip sign.
             // Negative values are also rejected.
