@@ -7,8 +7,7 @@ using ralroto.Services.Chat;
 
 namespace ralroto.Services.TaskPlanner
 {
-    // Create, edit, reorder, delete and template columns
-    // ("TaskPlanner/BOARD_TREE_COLUMNS_SPEC.md", section 2). Every change
+    // Create, edit, reorder, delete and template columns. Every change
     // refreshes the workspace's columns, and tasks too when a column move can
     // change where a status comes out (creating or editing a column's flag,
     // deleting a column whose tasks move to another one). The board header
@@ -66,7 +65,7 @@ namespace ralroto.Services.TaskPlanner
             // columns reloaded and nothing more.
             if (changes.Fields.Contains("is_done"))
             {
-                // Its tasks' flags follow (BOARD_TREE_COLUMNS_SPEC.md, section 2).
+                // Its tasks' flags follow.
                 await workspace.RefreshTasksAsync(GetColumnTaskIds(columnId));
             }
 

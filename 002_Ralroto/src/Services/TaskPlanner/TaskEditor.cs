@@ -4,7 +4,7 @@ using ralroto.Models.TaskPlanner;
 
 namespace ralroto.Services.TaskPlanner
 {
-    // What "When" names in the task editor (TASK_PLANNER_WINDOW.md, point 13).
+    // What "When" names in the task editor.
     internal enum TaskScheduleMode
     {
         None,

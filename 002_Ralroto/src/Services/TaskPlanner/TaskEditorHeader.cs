@@ -1,8 +1,7 @@
 namespace ralroto.Services.TaskPlanner
 {
-    // Wording helpers for the task editor's window header
-    // (TASK_PLANNER_WINDOW.md, point 13.1) — rules of the screen only, no
-    // window or controls, so they can be tested on their own.
+    // Wording helpers for the task editor's window header — rules of the
+    // screen only, no window or controls, so they can be tested on their own.
     internal static class TaskEditorHeader
     {
         /// <summary>
