@@ -15,11 +15,11 @@ using ralroto.Models.Chat;
 using ralroto.Services.Chat;
 using ralroto.Services.Localization;
 using DrawingColor = System.Drawing.Color;
-using DrawingCursors = System.Windows.Input.Cursors;
+using WpfCursors = System.Windows.Input.Cursors;
 using DrawingImage = System.Drawing.Image;
 using DrawingPointF = System.Drawing.PointF;
 using DrawingRectangle = System.Drawing.Rectangle;
-using SwMedia = System.Windows.Media;
+using WpfMedia = System.Windows.Media;
 using WinFormsClipboard = System.Windows.Forms.Clipboard;
 using WinFormsColorDialog = System.Windows.Forms.ColorDialog;
 using WinFormsDialogResult = System.Windows.Forms.DialogResult;
@@ -292,7 +292,7 @@ namespace ralroto.Forms.Chat
 
         private void SetCanvasCursor()
         {
-            ViewportSurface.Cursor = activeTool == ImageAnnotationKind.Pan ? DrawingCursors.SizeAll : DrawingCursors.Cross;
+            ViewportSurface.Cursor = activeTool == ImageAnnotationKind.Pan ? WpfCursors.SizeAll : WpfCursors.Cross;
         }
 
         /// <summary>
@@ -533,7 +533,7 @@ namespace ralroto.Forms.Chat
             isPanning = true;
             panStart = location;
             ViewportSurface.CaptureMouse();
-            ViewportSurface.Cursor = DrawingCursors.SizeAll;
+            ViewportSurface.Cursor = WpfCursors.SizeAll;
         }
 
         private void PanTo(Point location)
@@ -675,7 +675,7 @@ namespace ralroto.Forms.Chat
             AddArrowHead(endX, endY, angle, headLength, brush, thickness);
         }
 
-        private void AddArrowHead(double endX, double endY, double angle, double length, SwMedia.Brush brush, double thickness)
+        private void AddArrowHead(double endX, double endY, double angle, double length, WpfMedia.Brush brush, double thickness)
         {
             var leftAngle = angle + Math.PI - (Math.PI / 6.0);
             var rightAngle = angle + Math.PI + (Math.PI / 6.0);
@@ -683,7 +683,7 @@ namespace ralroto.Forms.Chat
             AddLine(endX, endY, endX + Math.Cos(rightAngle) * length, endY + Math.Sin(rightAngle) * length, brush, thickness);
         }
 
-        private void AddLine(double startX, double startY, double endX, double endY, SwMedia.Brush brush, double thickness)
+        private void AddLine(double startX, double startY, double endX, double endY, WpfMedia.Brush brush, double thickness)
         {
             AnnotationCanvas.Children.Add(new System.Windows.Shapes.Line
             {
@@ -701,9 +701,9 @@ namespace ralroto.Forms.Chat
         /// <summary>
         /// Frozen so it can be shared, with no change notification cost.
         /// </summary>
-        private static SwMedia.SolidColorBrush CreateBrush(DrawingColor color)
+        private static WpfMedia.SolidColorBrush CreateBrush(DrawingColor color)
         {
-            var brush = new SwMedia.SolidColorBrush(SwMedia.Color.FromArgb(color.A, color.R, color.G, color.B));
+            var brush = new WpfMedia.SolidColorBrush(WpfMedia.Color.FromArgb(color.A, color.R, color.G, color.B));
             brush.Freeze();
             return brush;
         }
@@ -909,15 +909,15 @@ namespace ralroto.Forms.Chat
         /// The image goes through a PNG stream into a WPF BitmapSource. OnLoad decodes it before
         /// the stream is disposed. Without it the bitmap would read from a closed stream.
         /// </summary>
-        private static SwMedia.Imaging.BitmapSource CreateBitmapSource(DrawingImage image)
+        private static WpfMedia.Imaging.BitmapSource CreateBitmapSource(DrawingImage image)
         {
             using (var memory = new MemoryStream())
             {
                 image.Save(memory, ImageFormat.Png);
                 memory.Position = 0;
-                var bitmap = new SwMedia.Imaging.BitmapImage();
+                var bitmap = new WpfMedia.Imaging.BitmapImage();
                 bitmap.BeginInit();
-                bitmap.CacheOption = SwMedia.Imaging.BitmapCacheOption.OnLoad;
+                bitmap.CacheOption = WpfMedia.Imaging.BitmapCacheOption.OnLoad;
                 bitmap.StreamSource = memory;
                 bitmap.EndInit();
                 bitmap.Freeze();
