@@ -296,17 +296,17 @@ namespace ralroto.Forms.Main
 
         private void selectFolderToolStripMenuItem1_Click(object sender, EventArgs e)
         {
-            var folderBrowserDialog1 = new FolderBrowserDialog();
+            var dialog = new FolderBrowserDialog();
 
-            folderBrowserDialog1.SelectedPath = Settings.Default.selected_folder;
-            folderBrowserDialog1.Description = Globalization.FolderSettingsChooseFolderContainsSoldWorksFilesSubfolderInclude;
+            dialog.SelectedPath = Settings.Default.selected_folder;
+            dialog.Description = Globalization.FolderSettingsChooseFolderContainsSoldWorksFilesSubfolderInclude;
 
-            if (folderBrowserDialog1.ShowDialog(this) == System.Windows.Forms.DialogResult.Cancel)
+            if (dialog.ShowDialog(this) == System.Windows.Forms.DialogResult.Cancel)
             {
                 return;
             }
 
-            Settings.Default.selected_folder = folderBrowserDialog1.SelectedPath;
+            Settings.Default.selected_folder = dialog.SelectedPath;
             Settings.Default.Save();
 
             SearchOption searchOption = SearchOption.AllDirectories;
@@ -321,10 +321,10 @@ namespace ralroto.Forms.Main
 
             string[] assembly, part;
 
-            assembly = AppServices.get_folder_files(folderBrowserDialog1.SelectedPath, "*.SLDASM",
+            assembly = AppServices.get_folder_files(dialog.SelectedPath, "*.SLDASM",
                 searchOption).ToArray();
 
-            part = AppServices.get_folder_files(folderBrowserDialog1.SelectedPath, "*.SLDPRT",
+            part = AppServices.get_folder_files(dialog.SelectedPath, "*.SLDPRT",
                 searchOption).ToArray();
 
             // Assemblies are listed before parts, each group sorted on its own, so the grid shows

@@ -452,8 +452,7 @@ namespace ralroto.Forms.TaskPlanner
                 // Cleared locally first so the strip hides at once, without waiting for the status
                 // refresh.
                 SetCurrentLog(null, TaskPlannerStatusService.Current.GetServerNow());
-                System.Threading.Tasks.Task task1 = TaskPlannerStatusService.Current.RefreshNowAsync(System.Threading.CancellationToken.None);
-                await task1;
+                await TaskPlannerStatusService.Current.RefreshNowAsync(System.Threading.CancellationToken.None);
             }
             catch (Exception ex) when (!(ex is OutOfMemoryException))
             {

@@ -128,9 +128,9 @@ namespace ralroto.Models.Excel
             else ExcelClosedXmlJson.GetInteger(path, "index", 0, 99);
             var steps = ExcelClosedXmlJson.GetArray(path, "steps", false);
             if (steps.Length > 32) throw new ExcelClosedXmlException("Paths are limited to 32 steps.");
-            foreach (object value2 in steps)
+            foreach (object stepValue in steps)
             {
-                var step = ExcelClosedXmlJson.GetObject(value2);
+                var step = ExcelClosedXmlJson.GetObject(stepValue);
                 ExcelClosedXmlJson.ValidateFields(step, "type", "name", "arguments", "generic_types");
                 string type = ExcelClosedXmlJson.GetString(step, "type");
                 if (type != "property" && type != "method" && type != "index") throw new ExcelClosedXmlException("Unsupported ClosedXML path step.");
@@ -175,7 +175,7 @@ namespace ralroto.Models.Excel
             var table = value as Dictionary<string, object>;
             // Searches recursively for any dictionary whose "type" is "method", at any depth. This
             // also matches such objects inside argument values, not only inside path steps.
-            if (table != null) { object value2; return table.TryGetValue("type", out value2) && object.Equals(value2, "method") || table.Values.Any(HasMethodPath); }
+            if (table != null) { object type; return table.TryGetValue("type", out type) && object.Equals(type, "method") || table.Values.Any(HasMethodPath); }
             var array = value as object[];
             return array != null && array.Any(HasMethodPath);
         }
