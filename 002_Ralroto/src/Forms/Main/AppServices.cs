@@ -174,7 +174,7 @@ namespace ralroto.Forms.Main
             /// <summary>Values read from each file, by "path\file name".</summary>
             internal Dictionary<string, string[]> all_data_from_file = new Dictionary<string, string[]>();
             /// <summary>Values read from each file, by file number.</summary>
-            internal Dictionary<int, string[]> all_data_from_file2 = new Dictionary<int, string[]>();
+            internal Dictionary<int, string[]> all_data_from_file_by_number = new Dictionary<int, string[]>();
         }
 
         internal sealed class preview_data

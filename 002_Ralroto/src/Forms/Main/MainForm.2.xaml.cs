@@ -890,9 +890,9 @@ namespace ralroto.Forms.Main
                 return;
             }
 
-            if (AppServices.context_menu_class.all_data_from_file2.ContainsKey(model.file_number))
+            if (AppServices.context_menu_class.all_data_from_file_by_number.ContainsKey(model.file_number))
             {
-                AddCellValueItems(AppServices.context_menu_class.all_data_from_file2[model.file_number]);
+                AddCellValueItems(AppServices.context_menu_class.all_data_from_file_by_number[model.file_number]);
                 return;
             }
 

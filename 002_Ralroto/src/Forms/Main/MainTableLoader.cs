@@ -154,7 +154,7 @@ namespace ralroto.Forms.Main
             store.Clear();
             AppServices.history.text_thread.Clear();
             AppServices.context_menu_class.all_data_from_file.Clear();
-            AppServices.context_menu_class.all_data_from_file2.Clear();
+            AppServices.context_menu_class.all_data_from_file_by_number.Clear();
             AppServices.progress_bar_start(limit.AllowedFiles.Length, bar);
             try
             {
@@ -218,7 +218,7 @@ namespace ralroto.Forms.Main
                 AppServices.context_menu_class.all_data_from_file.TryGetValue(key, out earlier);
                 string[] values = (earlier ?? new string[0]).Concat(model.Parameters.Select(item => item.Value)).Where(value => !string.IsNullOrEmpty(value)).Distinct().ToArray();
                 AppServices.context_menu_class.all_data_from_file[key] = values;
-                AppServices.context_menu_class.all_data_from_file2[model.file_number] = values;
+                AppServices.context_menu_class.all_data_from_file_by_number[model.file_number] = values;
             }
         }
 
