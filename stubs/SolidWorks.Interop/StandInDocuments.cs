@@ -84,7 +84,6 @@ namespace SolidWorks.Interop.sldworks
         public void EditDelete() => throw new NotImplementedException();
         public void EditSketch() => throw new NotImplementedException();
         public ModelDocExtension Extension => throw new NotImplementedException();
-        public string this[int FieldId] { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
         public object FeatureByPositionReverse(int Position) => throw new NotImplementedException();
         public FeatureManager FeatureManager => throw new NotImplementedException();
         public bool ForceRebuild3(bool TopOnly) => throw new NotImplementedException();
@@ -123,6 +122,8 @@ namespace SolidWorks.Interop.sldworks
         public bool Visible { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
         public string get_CustomInfo(string FieldName) => throw new NotImplementedException();
         public string get_CustomInfo2(string Configuration, string FieldName) => throw new NotImplementedException();
+        public string get_SummaryInfo(int FieldId) => throw new NotImplementedException();
+        public void set_SummaryInfo(int FieldId, string Text) => throw new NotImplementedException();
     }
 
     public sealed class StandInPartDoc : StandInModelDoc, PartDoc

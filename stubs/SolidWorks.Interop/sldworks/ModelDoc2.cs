@@ -28,7 +28,6 @@ namespace SolidWorks.Interop.sldworks
         bool EditRebuild3();
         void EditSketch();
         ModelDocExtension Extension { get; }
-        string this[int FieldId] { get; set; }
         object FeatureByPositionReverse(int Position);
         FeatureManager FeatureManager { get; }
         object FirstFeature();
@@ -75,5 +74,7 @@ namespace SolidWorks.Interop.sldworks
         bool Visible { get; set; }
         string get_CustomInfo(string FieldName);
         string get_CustomInfo2(string Configuration, string FieldName);
+        string get_SummaryInfo(int FieldId);
+        void set_SummaryInfo(int FieldId, string Text);
     }
 }

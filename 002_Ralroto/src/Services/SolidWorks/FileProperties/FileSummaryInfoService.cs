@@ -5,7 +5,7 @@ using ralroto.Models.SolidWorks;
 namespace ralroto.Services.SolidWorks.FileProperties
 {
     /// <summary>
-    /// Reads and writes the document's summary information fields through the ModelDoc2 indexer.
+    /// Reads and writes the document's summary information fields through ModelDoc2.SummaryInfo.
     /// The field names and their indexes come from FilePropertyCatalog.
     /// </summary>
     internal sealed class FileSummaryInfoService
@@ -43,7 +43,7 @@ namespace ralroto.Services.SolidWorks.FileProperties
             int index = FilePropertyCatalog.GetSummaryFieldValue(name);
             // A negative index from the catalog means an unknown field, which reads as "". Null
             // from SolidWorks is also read as "".
-            return index < 0 ? "" : document[index] ?? "";
+            return index < 0 ? "" : document.get_SummaryInfo(index) ?? "";
         }
 
         private static string GetFieldType(string name)
@@ -89,14 +89,14 @@ namespace ralroto.Services.SolidWorks.FileProperties
 
             // The index comes from the same catalog that passed the editable check, so it is
             // assumed to be valid here.
-            document[FilePropertyCatalog.GetSummaryFieldValue(name)] = value;
+            document.set_SummaryInfo(FilePropertyCatalog.GetSummaryFieldValue(name), value);
             return GetWriteResult(document, name, value, status);
         }
 
         private static FilePropertyChange GetWriteResult(global::SolidWorks.Interop.sldworks.ModelDoc2 document, string name, string value, string status)
         {
             string currentValue = GetFieldValue(document, name);
-            // The value is read back after writing, because the indexer assignment gives no
+            // The value is read back after writing, because setting SummaryInfo gives no
             // result.
             return string.Equals(currentValue, value, StringComparison.Ordinal)
                 ? CreateChange(name, status, currentValue)
