@@ -179,7 +179,7 @@ namespace Ralroto.SolidWorksAddIn.BomPreview
         {
             // A sheet that cannot be found or reports a non-positive scale falls back to 1:1
             // instead of failing.
-            var sheet = drawing[sheetName];
+            var sheet = drawing.get_Sheet(sheetName);
             if (!(sheet?.GetProperties2() is double[] properties) ||
                 properties.Length < 4 ||
                 properties[2] <= 0 ||

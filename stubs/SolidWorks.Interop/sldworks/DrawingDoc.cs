@@ -3,7 +3,7 @@ namespace SolidWorks.Interop.sldworks
 {
     public interface DrawingDoc
     {
-        Sheet this[string sheetName] { get; }
+        Sheet get_Sheet(string Name);
         bool ActivateSheet(string name);
         bool ActivateView(string name);
         object GetCurrentSheet();

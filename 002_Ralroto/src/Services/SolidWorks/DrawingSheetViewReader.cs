@@ -89,7 +89,7 @@ namespace ralroto.Services.SolidWorks
 
             try
             {
-                return drawing[sheetName] as Sheet;
+                return drawing.get_Sheet(sheetName) as Sheet;
             }
             catch (COMException)
             {
