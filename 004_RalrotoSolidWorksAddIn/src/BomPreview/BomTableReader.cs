@@ -244,7 +244,7 @@ namespace Ralroto.SolidWorksAddIn.BomPreview
             {
                 // Only one text column per row is included; edits in other columns leave the
                 // fingerprint unchanged.
-                builder.Append('|').Append(table[row, textColumn]);
+                builder.Append('|').Append(table.get_Text(row, textColumn));
             }
 
             return builder.ToString();

@@ -3,7 +3,7 @@ namespace SolidWorks.Interop.sldworks
 {
     public interface TableAnnotation
     {
-        string this[int row, int column] { get; }
+        string get_Text(int row, int column);
         int Type { get; }
         string Title { get; set; }
         bool TitleVisible { get; set; }

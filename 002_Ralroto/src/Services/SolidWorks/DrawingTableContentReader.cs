@@ -150,10 +150,10 @@ namespace ralroto.Services.SolidWorks
             {
                 int cellRow = row;
                 int cellColumn = column;
-                // The indexer gives the stored cell text and get_DisplayedText the shown text, so
+                // get_Text gives the stored cell text and get_DisplayedText the shown text, so
                 // the two can differ in cells whose content is computed.
                 cells[column] = rawText
-                    ? GetText(() => table[cellRow, cellColumn])
+                    ? GetText(() => table.get_Text(cellRow, cellColumn))
                     : GetText(() => table.get_DisplayedText(cellRow, cellColumn));
             }
             return cells;
