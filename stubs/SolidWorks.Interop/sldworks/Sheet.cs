@@ -3,7 +3,7 @@ namespace SolidWorks.Interop.sldworks
 {
     public interface Sheet
     {
-        TableAnchor this[int index] { get; }
+        TableAnchor get_TableAnchor(int Type);
         string CustomPropertyView { get; }
         bool SheetFormatVisible { get; set; }
         TitleBlock TitleBlock { get; }

@@ -120,9 +120,9 @@ namespace ralroto.Services.SolidWorks.RegularElements
             yMm = 0;
             try
             {
-                // Index 0 of the sheet is taken as the General Table anchor; any COM failure
+                // Anchor type 0 is taken as the General Table anchor; any COM failure
                 // reports no anchor.
-                global::SolidWorks.Interop.sldworks.TableAnchor anchor = sheet == null ? null : sheet[0];
+                global::SolidWorks.Interop.sldworks.TableAnchor anchor = sheet == null ? null : sheet.get_TableAnchor(0);
                 double[] position = anchor == null ? null : anchor.Position as double[];
                 if (position == null || position.Length < 2)
                 {
