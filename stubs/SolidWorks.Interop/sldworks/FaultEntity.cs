@@ -4,6 +4,6 @@ namespace SolidWorks.Interop.sldworks
     public interface FaultEntity
     {
         int Count { get; }
-        int this[int index] { get; }
+        int get_ErrorCode(int Index);
     }
 }

@@ -78,7 +78,7 @@ namespace ralroto.Services.SolidWorks.Modeling
             // gives FaultCount 3000 and 50 listed faults.
             for (int index = 0; index < info.FaultCount && index < MaximumFaultsPerBody; index++)
             {
-                int code = faults[index];
+                int code = faults.get_ErrorCode(index);
                 info.Faults.Add(new PartFaultInfo
                 {
                     Code = code,
