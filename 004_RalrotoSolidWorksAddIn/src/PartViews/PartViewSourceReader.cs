@@ -39,7 +39,7 @@ namespace Ralroto.SolidWorksAddIn.PartViews
             // A view whose referenced document is not loaded falls back to the session, which
             // supplies the model by path and configuration.
             var model = view.ReferencedDocument ?? session.GetModel(view.GetReferencedModelName(), view.ReferencedConfiguration);
-            if (!((object)model is AssemblyDoc))
+            if (!(model is AssemblyDoc))
                 throw new InvalidOperationException("[PARTSRC-004] The selected drawing view must reference an assembly.");
             var configuration = model.GetConfigurationByName(view.ReferencedConfiguration) as Configuration;
             var root = configuration == null ? null : configuration.GetRootComponent3(true);
@@ -70,11 +70,11 @@ namespace Ralroto.SolidWorksAddIn.PartViews
                 var model = component.GetModelDoc2() as ModelDoc2 ?? session.GetModel(path, configuration);
                 // Subassemblies are walked recursively, so only parts reach the result. Suppressed
                 // components, and everything under them, are left out.
-                if ((object)model is AssemblyDoc)
+                if (model is AssemblyDoc)
                 {
                     ReadChildren(component, session, parts);
                 }
-                else if ((object)model is PartDoc)
+                else if (model is PartDoc)
                 {
                     // A part needs a saved file on disk before a view can be made of it, so a
                     // single virtual or unsaved part stops the whole read.
