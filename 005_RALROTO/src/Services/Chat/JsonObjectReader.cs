@@ -173,10 +173,10 @@ namespace ralroto.Services.Chat
             var result = new List<Dictionary<string, object>>();
             foreach (var item in values)
             {
-                var object_value =
+                var itemObject =
                     item as Dictionary<string, object>;
                 // Non-object array items are dropped silently.
-                if (object_value != null) result.Add(object_value);
+                if (itemObject != null) result.Add(itemObject);
             }
             return result;
         }
