@@ -325,7 +325,7 @@ namespace Ralroto.SolidWorksAddIn
                         float y = size * (0.23f + row * 0.33f);
                         float partSize = size * 0.21f;
                         graphics.DrawRectangle(partPen, x, y, partSize, size * 0.17f);
-                        graphics.DrawLine(outlinePen, x, y + size * 0.23f, x + size * 0.21f, y + size * 0.23f);
+                        graphics.DrawLine(outlinePen, x, y + size * 0.23f, x + partSize, y + size * 0.23f);
                     }
                 }
             }
@@ -823,12 +823,12 @@ namespace Ralroto.SolidWorksAddIn
         {
             // The cut takes at most a quarter of the width and never more than the bar height. The
             // top edge stops where the diagonal cut begins.
-            float fileWidth = Math.Min(height, width * 0.25f);
-            graphics.DrawLine(barPen, left, top, left + width - fileWidth, top);
+            float cutWidth = Math.Min(height, width * 0.25f);
+            graphics.DrawLine(barPen, left, top, left + width - cutWidth, top);
             graphics.DrawLine(barPen, left, top + height, left + width, top + height);
             graphics.DrawLine(barPen, left, top, left, top + height);
             // The right end is left open, so the diagonal alone marks the cut.
-            graphics.DrawLine(cutPen, left + width - fileWidth, top, left + width, top + height);
+            graphics.DrawLine(cutPen, left + width - cutWidth, top, left + width, top + height);
         }
 
         private static void DrawOriginMarker(
