@@ -237,7 +237,7 @@ namespace Ralroto.SolidWorksAddIn.BomPreview
                 // A null table removes pictures of every table by the shared name prefix;
                 // otherwise only that table's prefix is used.
                 string prefix = table == null
-                    ? "RALROTO_BOMIMG_"
+                    ? BomPictureName.Prefix
                     : BomPictureName.GetTablePrefix(BomPictureName.GetTableId(table.BomFeature.Name));
                 List<SheetPicture> pictures = BomPicturePlacer.GetPictures((DrawingDoc)document, prefix);
                 int deleted;
@@ -364,7 +364,7 @@ namespace Ralroto.SolidWorksAddIn.BomPreview
         {
             // Matches names of the form prefix+slotId+"_"+code, where the code holds no further
             // underscore; this keeps slot "1" from matching slot "1_2".
-            string prefix = "RALROTO_BOMIMG_" + slotId + "_";
+            string prefix = BomPictureName.Prefix + slotId + "_";
             return pictures.Values.FirstOrDefault(picture =>
                 picture.Name.StartsWith(prefix, StringComparison.Ordinal) &&
                 picture.Name.IndexOf('_', prefix.Length) < 0);

@@ -295,7 +295,7 @@ namespace Ralroto.SolidWorksAddIn.BomPreview
                 // The preview column is excluded from the fallback because its content is the
                 // picture and not the row's text.
                 if (fallback < 0 && !IsNumberColumn(type) &&
-                    bom.GetColumnCustomProperty(column) != "RALROTO_BOM_PREVIEW")
+                    bom.GetColumnCustomProperty(column) != BomPreviewColumn.MarkerProperty)
                 {
                     fallback = column;
                 }
