@@ -58,7 +58,7 @@ namespace Ralroto.SolidWorksAddIn.BomPreview
             Dictionary<int, string> imagePaths;
             List<BomPictureState> desired;
             List<int> failed;
-            BomPicturePlan initialPlan;
+            BomPicturePlan finalPlan;
 
             using (BomPreviewImageProvider images = new BomPreviewImageProvider(this._application, options))
             {
@@ -80,8 +80,8 @@ namespace Ralroto.SolidWorksAddIn.BomPreview
             // For failed slots the existing picture is kept rather than deleted, so a render error
             // does not blank a cell that had a picture.
             desired = BomPicturePlan.KeepExistingForFailed(desired, existing, failed);
-            initialPlan = BomPicturePlan.Create(desired, existing);
-            BomPreviewReport report = this.ApplyPlan(document, snapshot, existing, initialPlan, desired, imagePaths);
+            finalPlan = BomPicturePlan.Create(desired, existing);
+            BomPreviewReport report = this.ApplyPlan(document, snapshot, existing, finalPlan, desired, imagePaths);
             report.Failed = failed.Count;
             return report;
         }

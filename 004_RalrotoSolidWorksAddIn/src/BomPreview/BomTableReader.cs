@@ -371,11 +371,11 @@ namespace Ralroto.SolidWorksAddIn.BomPreview
         {
             // In an indented BOM the same part can occur under several parents, so the parent path
             // keeps those rows apart.
-            var structure = bom.BomFeature.TableType == (int)swBomType_e.swBomType_Indented;
+            var isIndented = bom.BomFeature.TableType == (int)swBomType_e.swBomType_Indented;
             return BomPictureName.CreateRowKey(
                 component.GetPathName(),
                 component.ReferencedConfiguration,
-                structure ? GetParentPath(component.Name2) : string.Empty);
+                isIndented ? GetParentPath(component.Name2) : string.Empty);
         }
 
         static string GetParentPath(string componentName)
