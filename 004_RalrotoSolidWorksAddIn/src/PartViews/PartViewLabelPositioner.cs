@@ -44,8 +44,8 @@ namespace Ralroto.SolidWorksAddIn.PartViews
                 && position.Length >= 2
                 && SheetRegion.IsFinite(position[0])
                 && SheetRegion.IsFinite(position[1])
-                && Math.Abs(position[0] - target.Left) <= 0.0000001
-                && Math.Abs(position[1] - target.Top) <= 0.0000001;
+                && Math.Abs(position[0] - target.Left) <= SheetRegion.Tolerance
+                && Math.Abs(position[1] - target.Top) <= SheetRegion.Tolerance;
         }
     }
 }

@@ -157,8 +157,8 @@ namespace Ralroto.SolidWorksAddIn.PartViews
         /// </summary>
         private static SheetRegion GetCompactPosition(IEnumerable<SheetRegion> free, SheetRegion size, SheetRegion cluster)
         {
-            return free.Where(region => region.Width + 0.0000001 >= size.Width
-                    && region.Height + 0.0000001 >= size.Height)
+            return free.Where(region => region.Width + SheetRegion.Tolerance >= size.Width
+                    && region.Height + SheetRegion.Tolerance >= size.Height)
                 .Select(region => new SheetRegion(region.Left, region.Top - size.Height, size.Width, size.Height))
                 .Select(position => new { Position = position, Bounds = GetCombinedBounds(cluster, position) })
                 .OrderBy(item => GetCompactness(item.Bounds))
@@ -233,7 +233,7 @@ namespace Ralroto.SolidWorksAddIn.PartViews
                 .ThenBy(region => region.Left)
                 .ToList();
             return preferred.FirstOrDefault(region => minimumSizes.All(size =>
-                size.Width <= region.Width + 0.0000001 && size.Height <= region.Height + 0.0000001))
+                size.Width <= region.Width + SheetRegion.Tolerance && size.Height <= region.Height + SheetRegion.Tolerance))
                 ?? preferred.FirstOrDefault();
         }
 
@@ -268,10 +268,10 @@ namespace Ralroto.SolidWorksAddIn.PartViews
                 yield return region;
                 yield break;
             }
-            if (obstacle.Left - region.Left > 0.0000001) yield return new SheetRegion(region.Left, region.Bottom, obstacle.Left - region.Left, region.Height);
-            if (region.Right - obstacle.Right > 0.0000001) yield return new SheetRegion(obstacle.Right, region.Bottom, region.Right - obstacle.Right, region.Height);
-            if (obstacle.Bottom - region.Bottom > 0.0000001) yield return new SheetRegion(region.Left, region.Bottom, region.Width, obstacle.Bottom - region.Bottom);
-            if (region.Top - obstacle.Top > 0.0000001) yield return new SheetRegion(region.Left, obstacle.Top, region.Width, region.Top - obstacle.Top);
+            if (obstacle.Left - region.Left > SheetRegion.Tolerance) yield return new SheetRegion(region.Left, region.Bottom, obstacle.Left - region.Left, region.Height);
+            if (region.Right - obstacle.Right > SheetRegion.Tolerance) yield return new SheetRegion(obstacle.Right, region.Bottom, region.Right - obstacle.Right, region.Height);
+            if (obstacle.Bottom - region.Bottom > SheetRegion.Tolerance) yield return new SheetRegion(region.Left, region.Bottom, region.Width, obstacle.Bottom - region.Bottom);
+            if (region.Top - obstacle.Top > SheetRegion.Tolerance) yield return new SheetRegion(region.Left, obstacle.Top, region.Width, region.Top - obstacle.Top);
         }
     }
 }
