@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SolidWorks.Interop.sldworks;
+using SolidWorks.Interop.swconst;
 using Ralroto.SolidWorksAddIn.BomPreview;
 
 namespace Ralroto.SolidWorksAddIn.PartViews
@@ -76,7 +77,7 @@ namespace Ralroto.SolidWorksAddIn.PartViews
             var drawnRows = BomTablePieceLayout.GetDrawnRows(
                 table.TotalRowCount,
                 table.GetHeaderCount(),
-                table.GetHeaderStyle() == 2,
+                table.GetHeaderStyle() == (int)swTableHeaderStyles_e.swTableHeader_Bottom,
                 split == 1,
                 start,
                 end);
@@ -88,11 +89,13 @@ namespace Ralroto.SolidWorksAddIn.PartViews
             if (width <= 0 || height <= 0)
                 return null;
             // The anchor decides which corner the position gives: types 1 and 3 anchor the left
-            // edge, and types 1 and 2 the bottom. A table 100 wide anchored on the right at X 300
+            // edge, and types 1 and 2 the top. A table 100 wide anchored on the right at X 300
             // therefore starts at X 200.
-            bool left = table.AnchorType == 1 || table.AnchorType == 3;
-            bool bottom = table.AnchorType == 1 || table.AnchorType == 2;
-            return new SheetRegion(left ? position[0] : position[0] - width, bottom ? position[1] - height : position[1], width, height);
+            bool isLeftAnchor = table.AnchorType == (int)swBOMConfigurationAnchorType_e.swBOMConfigurationAnchor_TopLeft
+                || table.AnchorType == (int)swBOMConfigurationAnchorType_e.swBOMConfigurationAnchor_BottomLeft;
+            bool isTopAnchor = table.AnchorType == (int)swBOMConfigurationAnchorType_e.swBOMConfigurationAnchor_TopLeft
+                || table.AnchorType == (int)swBOMConfigurationAnchorType_e.swBOMConfigurationAnchor_TopRight;
+            return new SheetRegion(isLeftAnchor ? position[0] : position[0] - width, isTopAnchor ? position[1] - height : position[1], width, height);
         }
 
         private static IEnumerable<int> GetColumnRange(int count, int direction, int start, int end)
