@@ -143,19 +143,19 @@ namespace Ralroto.SolidWorksAddIn.PartViews
 
         public void PlaceView(CreatedPartView item, SheetRegion bounds)
         {
-            var actualPosition = PartViewLayoutPlanner.GetViewPosition(
+            var calculatedPosition = PartViewLayoutPlanner.GetViewPosition(
                 item.OriginX,
                 item.OriginY,
                 item.Geometry,
                 bounds,
                 GetLabelBounds(item));
-            item.View.Position = actualPosition;
+            item.View.Position = calculatedPosition;
             RefreshDrawing();
             var appliedPosition = GetViewPosition(item.View);
             // SolidWorks may silently adjust or ignore the position; a difference above
             // SheetRegion.Tolerance is treated as failure.
-            if (Math.Abs(appliedPosition[0] - actualPosition[0]) > SheetRegion.Tolerance ||
-                Math.Abs(appliedPosition[1] - actualPosition[1]) > SheetRegion.Tolerance)
+            if (Math.Abs(appliedPosition[0] - calculatedPosition[0]) > SheetRegion.Tolerance ||
+                Math.Abs(appliedPosition[1] - calculatedPosition[1]) > SheetRegion.Tolerance)
             {
                 throw new InvalidOperationException("[PARTWRITE-018] SolidWorks did not apply the calculated view coordinates.");
             }
@@ -219,8 +219,8 @@ namespace Ralroto.SolidWorksAddIn.PartViews
             // Sheet properties hold the scale numerator and denominator at indexes 2 and 3; both
             // must be positive for the division.
             var sheet = (Sheet)_drawing.GetCurrentSheet();
-            var scale = sheet.GetProperties() as double[];
-            if (scale == null || scale.Length < 4 || scale[2] <= 0 || scale[3] <= 0)
+            var properties = sheet.GetProperties() as double[];
+            if (properties == null || properties.Length < 4 || properties[2] <= 0 || properties[3] <= 0)
             {
                 throw new InvalidOperationException("[PARTWRITE-013] The sheet scale is unavailable for view borders.");
             }
@@ -230,14 +230,14 @@ namespace Ralroto.SolidWorksAddIn.PartViews
             }
             // Border coordinates are divided by this ratio, e.g. a sheet scale of 1:2 gives 0.5
             // and doubles every coordinate.
-            var sheetScale = scale[2] / scale[3];
-            var sketch = _model.SketchManager;
-            var previousAddToSketch = sketch.AddToDB;
+            var sheetScale = properties[2] / properties[3];
+            var sketchManager = _model.SketchManager;
+            var previousAddToDatabase = sketchManager.AddToDB;
             try
             {
                 // Sketch entities are added directly without snapping or inference; the previous
                 // setting is restored even when a line fails.
-                sketch.AddToDB = true;
+                sketchManager.AddToDB = true;
                 foreach (CreatedPartView item in _views.Where(view => view.Bounds != null))
                 {
                     CreateBorder(item.Bounds, sheetScale);
@@ -245,7 +245,7 @@ namespace Ralroto.SolidWorksAddIn.PartViews
             }
             finally
             {
-                sketch.AddToDB = previousAddToSketch;
+                sketchManager.AddToDB = previousAddToDatabase;
             }
         }
 
