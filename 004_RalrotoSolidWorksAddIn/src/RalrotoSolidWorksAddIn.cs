@@ -75,8 +75,7 @@ namespace Ralroto.SolidWorksAddIn
 
                 // If this fails, SOLIDWORKS cannot route command callbacks to this object, so
                 // connecting stops before any UI is built.
-                bool callbackInfo = _application.SetAddinCallbackInfo2(0, this, cookie);
-                if (!callbackInfo)
+                if (!_application.SetAddinCallbackInfo2(0, this, cookie))
                 {
                     AddInDiagnosticsLog.WriteError("TSFPADDIN-002", "SOLIDWORKS rejected the add-in callback registration.");
                     return false;
