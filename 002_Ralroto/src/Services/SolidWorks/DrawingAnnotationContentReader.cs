@@ -39,7 +39,7 @@ internal static class DrawingAnnotationContentReader
     public static Dictionary<string, int> GetTypeCounts(DrawingSheetViews sheet)
     {
       // Ordinal comparison keeps type names that differ only in case as separate keys.
-      Dictionary<string, int> typeCounts = new Dictionary<string, int>((IEqualityComparer<string>) StringComparer.Ordinal);
+      Dictionary<string, int> typeCounts = new Dictionary<string, int>(StringComparer.Ordinal);
       foreach (View view in sheet.Views)
       {
         foreach (Annotation annotation in DrawingAnnotationContentReader.GetAnnotations(sheet, view))
@@ -104,7 +104,7 @@ internal static class DrawingAnnotationContentReader
       string viewName,
       string type)
     {
-      DrawingAnnotationContent content = new DrawingAnnotationContent() { SheetName = sheetName, ViewName = viewName, Type = type, Name = DrawingAnnotationContentReader.GetText((Func<string>) (() => annotation.GetName())), Text = "", LinkedText = "", DimensionName = "" };
+      DrawingAnnotationContent content = new DrawingAnnotationContent() { SheetName = sheetName, ViewName = viewName, Type = type, Name = DrawingAnnotationContentReader.GetText(() => annotation.GetName()), Text = "", LinkedText = "", DimensionName = "" };
       DrawingAnnotationContentReader.SetPosition(content, annotation);
       // The specific annotation is fetched once here; when it is null, only the name and position
       // are filled.
@@ -214,51 +214,51 @@ internal static class DrawingAnnotationContentReader
     {
       if (note == null)
         return;
-      content.Text = DrawingAnnotationContentReader.GetText((Func<string>) (() => note.GetText()));
+      content.Text = DrawingAnnotationContentReader.GetText(() => note.GetText());
       if (content.Text.Length == 0)
-        content.Text = DrawingAnnotationContentReader.GetText((Func<string>) (() => note.GetTextAtIndex(1)));
-      content.LinkedText = DrawingAnnotationContentReader.GetText((Func<string>) (() => note.PropertyLinkedText));
+        content.Text = DrawingAnnotationContentReader.GetText(() => note.GetTextAtIndex(1));
+      content.LinkedText = DrawingAnnotationContentReader.GetText(() => note.PropertyLinkedText);
     }
 
     private static void SetDimension(DrawingAnnotationContent content, DisplayDimension displayDimension)
     {
       if (displayDimension == null)
         return;
-      content.Text = DrawingAnnotationContentReader.GetText((Func<string>) (() => displayDimension.GetText((int) swDimensionTextParts_e.swDimensionTextAll)));
+      content.Text = DrawingAnnotationContentReader.GetText(() => displayDimension.GetText((int) swDimensionTextParts_e.swDimensionTextAll));
       Dimension dimension = DrawingAnnotationContentReader.GetDimension(displayDimension);
       if (dimension == null)
         return;
-      content.DimensionName = DrawingAnnotationContentReader.GetText((Func<string>) (() => dimension.FullName));
+      content.DimensionName = DrawingAnnotationContentReader.GetText(() => dimension.FullName);
       // The value is rounded to 4 decimals; a read failure leaves it null rather than 0.
-      content.Value = DrawingAnnotationContentReader.GetValue((Func<double>) (() => dimension.Value));
+      content.Value = DrawingAnnotationContentReader.GetValue(() => dimension.Value);
     }
 
     private static void SetItemTexts(DrawingAnnotationContent content, Gtol gtol)
     {
       if (gtol == null)
         return;
-      content.Text = DrawingAnnotationContentReader.JoinTexts((Func<int>) (() => gtol.GetTextCount()), (Func<int, string>) (index => gtol.GetTextAtIndex(index)));
+      content.Text = DrawingAnnotationContentReader.JoinTexts(() => gtol.GetTextCount(), index => gtol.GetTextAtIndex(index));
     }
 
     private static void SetWeldSymbol(DrawingAnnotationContent content, WeldSymbol symbol)
     {
       if (symbol == null)
         return;
-      content.Text = DrawingAnnotationContentReader.JoinTexts((Func<int>) (() => symbol.GetTextCount()), (Func<int, string>) (index => symbol.GetTextAtIndex(index)));
+      content.Text = DrawingAnnotationContentReader.JoinTexts(() => symbol.GetTextCount(), index => symbol.GetTextAtIndex(index));
     }
 
     private static void SetCustomSymbol(DrawingAnnotationContent content, CustomSymbol symbol)
     {
       if (symbol == null)
         return;
-      content.Text = DrawingAnnotationContentReader.JoinTexts((Func<int>) (() => symbol.GetTextCount()), (Func<int, string>) (index => symbol.GetTextAtIndex(index)));
+      content.Text = DrawingAnnotationContentReader.JoinTexts(() => symbol.GetTextCount(), index => symbol.GetTextAtIndex(index));
     }
 
     private static void SetDatumTag(DrawingAnnotationContent content, DatumTag tag)
     {
       if (tag == null)
         return;
-      content.Text = DrawingAnnotationContentReader.GetText((Func<string>) (() => tag.GetLabel()));
+      content.Text = DrawingAnnotationContentReader.GetText(() => tag.GetLabel());
     }
 
     private static void SetSurfaceFinish(DrawingAnnotationContent content, SFSymbol symbol)
@@ -269,7 +269,7 @@ internal static class DrawingAnnotationContentReader
       foreach (KeyValuePair<string, swSurfaceFinishSymbolText_e> surfaceFinishField in DrawingAnnotationContentReader.GetSurfaceFinishFields())
       {
         swSurfaceFinishSymbolText_e part = surfaceFinishField.Value;
-        string text = DrawingAnnotationContentReader.GetText((Func<string>) (() => symbol.GetText((int) part)));
+        string text = DrawingAnnotationContentReader.GetText(() => symbol.GetText((int) part));
         // Empty parts are left out, so a symbol with only a roughness value yields
         // "roughness_value=3.2".
         if (text.Length > 0)
@@ -310,7 +310,7 @@ internal static class DrawingAnnotationContentReader
       {
         // The loop index is copied so the closure captures the value for this iteration.
         int textIndex = index;
-        string text = DrawingAnnotationContentReader.GetText((Func<string>) (() => getText(textIndex)));
+        string text = DrawingAnnotationContentReader.GetText(() => getText(textIndex));
         if (text.Length > 0)
           stringList.Add(text);
       }
@@ -327,7 +327,7 @@ internal static class DrawingAnnotationContentReader
       }
       catch (COMException ex)
       {
-        return (object) null;
+        return null;
       }
     }
 
@@ -339,7 +339,7 @@ internal static class DrawingAnnotationContentReader
       }
       catch (COMException ex)
       {
-        return (Dimension) null;
+        return null;
       }
     }
 
@@ -351,7 +351,7 @@ internal static class DrawingAnnotationContentReader
       }
       catch (COMException ex)
       {
-        return (double[]) null;
+        return null;
       }
     }
 
