@@ -113,7 +113,6 @@ namespace ralroto.Forms.Chat
                 "PersonalSourceFormat",
                 "Personal credits ({0})",
                 overview.CreditSource.PersonalCreditsBalance)));
-            List<CreditSourceOption> options2 = options;
             options.AddRange(overview.BusinessAccounts.Select(account => CreditSourceOption.CreateBusiness(
                 account,
                 FormatText(
@@ -121,7 +120,7 @@ namespace ralroto.Forms.Chat
                     "{0} — {1} credits",
                     account.Name,
                     account.CreditsBalance))));
-            return options2;
+            return options;
         }
 
         private CreditSourceOption GetSelectedOption(
