@@ -3,6 +3,6 @@ namespace SolidWorks.Interop.swconst
 {
     public enum swTableSplitDirection_e
     {
-        swTableSplit_Horizontal,
+        swTableSplit_Horizontal = 1,
     }
 }
