@@ -153,8 +153,8 @@ namespace ralroto.Services.SolidWorks3DModelsGenerator
             SketchManager sketchManager,
             PanHeadScrewGeometry geometry)
         {
-            // Centre at (HeadTopRadius, 0), starting at the origin (apex) and ending at the head
-            // band start, so the dome meets the axis at x = 0.
+            // Centre at (HeadTopRadius, 0), starting at the head band start and ending at the
+            // origin (apex), so the dome meets the axis at x = 0.
             SketchSegment dome = sketchManager.CreateArc(
                 geometry.HeadTopRadius,
                 0,

@@ -272,15 +272,15 @@ namespace ralroto.Services.SolidWorks.Templates
             {
                 annotation.Layer = request.Layer;
             }
-            // Unknown or missing justification names map to 0, which skips the call and keeps the
-            // note's current justification.
+            // Unknown or missing justification names map to 0 (vertical: -1), which skips the call
+            // and keeps the note's current justification.
             int horizontal = GetJustification(request.HorizontalJustification);
             if (horizontal > 0)
             {
                 note.SetTextJustification(horizontal);
             }
             int vertical = GetVerticalJustification(request.VerticalJustification);
-            if (vertical > 0)
+            if (vertical >= 0)
             {
                 note.SetTextVerticalJustification(vertical);
             }
@@ -371,10 +371,10 @@ namespace ralroto.Services.SolidWorks.Templates
 
         private static int GetVerticalJustification(string name)
         {
-            if (string.Equals(name, "top", StringComparison.Ordinal)) return 1;
-            if (string.Equals(name, "middle", StringComparison.Ordinal)) return 2;
-            if (string.Equals(name, "bottom", StringComparison.Ordinal)) return 3;
-            return 0;
+            if (string.Equals(name, "top", StringComparison.Ordinal)) return 0;
+            if (string.Equals(name, "middle", StringComparison.Ordinal)) return 1;
+            if (string.Equals(name, "bottom", StringComparison.Ordinal)) return 2;
+            return -1;
         }
 
         public static List<string> GetJustificationNames()
